@@ -1,0 +1,39 @@
+using UnityEngine;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Blob;
+using Microsoft.WindowsAzure.Storage.Table;
+
+namespace Assets.CommonComponents
+{
+    /// <summary>
+    /// generic helper for logging in Azure
+    /// </summary>
+    /// <typeparam name="T"></typeparam>
+    public class AzureTableHelper<T> where T : TableEntity
+    {
+        private CloudStorageAccount storageAccount;
+        private CloudTableClient tableClient;
+        private CloudTable table;
+
+        public AzureTableHelper(string connection, string tablename)
+        {
+            // Retrieve storage account from connection string.
+            storageAccount = CloudStorageAccount.Parse(connection);
+
+            tableClient = storageAccount.CreateCloudTableClient();
+            table = tableClient.GetTableReference(tablename);
+            // The task is neither awaited nor observed, so an insert can run before the table
+            // exists and its errors go unseen.
+            table.CreateIfNotExistsAsync();
+        }
+
+        public void LogEntity(T contents)
+        {
+            TableOperation insertOperation = TableOperation.Insert(contents);
+            // Fire-and-forget: failures, including a duplicate key under Insert, are not reported
+            // to the caller.
+            table.ExecuteAsync(insertOperation);
+
+        }
+    }
+}

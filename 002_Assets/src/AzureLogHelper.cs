@@ -1,0 +1,70 @@
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Table;
+using RulesLibrary.Contracts;
+using System.Collections.Generic;
+
+public class AzureLogEntity : TableEntity
+{
+    public LogLevel Level { get; set; }
+    public string Message { get; set; }
+}
+
+public class AzureLogHelper
+{
+    /// <summary>
+    /// Static, so turning it off stops every helper. Entries logged while it is off are dropped,
+    /// not queued.
+    /// </summary>
+    public static bool SendNetworkLogs = true;
+
+    private CloudStorageAccount storageAccount;
+    private CloudTableClient tableClient;
+    private CloudTable table;
+    private int _batchCount;
+    private List<AzureLogEntity> _LogLines;
+
+    private int _counter;
+    public string Counter
+    {
+        get
+        {
+            // Each read advances the counter: 0000001, then 0000002. The zero padding keeps string
+            // order equal to numeric order up to seven digits.
+            _counter++;
+            return _counter.ToString().PadLeft(7, '0');
+        }
+    }
+
+    public AzureLogHelper(string connection, int batchCount = 10)
+    {
+        _LogLines = new List<AzureLogEntity>(batchCount * 2);
+        _batchCount = batchCount;
+        storageAccount = CloudStorageAccount.Parse(connection);
+        tableClient = storageAccount.CreateCloudTableClient();
+        table = tableClient.GetTableReference("dalnolixlogs");
+        table.CreateIfNotExistsAsync();
+    }
+
+    public void LogLine(AzureLogEntity contents)
+    {
+        if (!SendNetworkLogs)
+        {
+            return;
+        }
+
+        _LogLines.Add(contents);
+        // Entries stay in memory until the batch size is reached, then go out together as one
+        // batch.
+        if (_LogLines.Count >= _batchCount)
+        {
+            var batch = new TableBatchOperation();
+            foreach (var line in _LogLines)
+            {
+                batch.Insert(line);
+            }
+
+            table.ExecuteBatchAsync(batch);
+            _LogLines.Clear();
+        }
+    }
+}

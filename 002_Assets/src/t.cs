@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component.
+/// </summary>
+public class t : MonoBehaviour
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

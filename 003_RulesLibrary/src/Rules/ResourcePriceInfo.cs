@@ -1,0 +1,22 @@
+using TransportTypes.GameTypes;
+
+namespace RulesLibrary.Rules
+{
+    /// <summary>
+    /// Price entry for one resource in a trade: the resource, the quantity and any discount
+    /// applied.
+    /// </summary>
+    public class ResourcePriceInfo
+    {
+        public ResourceType resource { get; }
+        public int amount { get; }
+        public int discount { get; }
+
+        public ResourcePriceInfo(ResourceType res, int am, int dis)
+        {
+            resource = res;
+            amount = am;
+            discount = dis;
+        }
+    }
+}
