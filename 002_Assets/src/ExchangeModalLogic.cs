@@ -282,7 +282,7 @@ public class ExchangeModalLogic : MonoBehaviour
         {
             entry.Amount += change;
 
-            if (exchangeItem.Resource == ResourceType.Cranes)
+            if (exchangeItem.Resource == ResourceType.Crane)
             {
                 var allowed = GameManager.Info.Manager.Rules.CanBuildCranes(Math.Abs(entry.Amount), currPlayer, GameManager.Info.Manager.GameState);
                 Debug.Log($"Building {entry.Amount} cranes, and we're allowed? {allowed}");
@@ -369,9 +369,9 @@ public class ExchangeModalLogic : MonoBehaviour
         // Cranes are offered even when AllowedToTrade refuses this rival. All other rows depend on
         // that rule. Each name string must match a row object under TradePage, or FindDescendant
         // will not find it.
-        SetupBankSellRow("Resource Exchange (11)", ResourceType.Cranes, true); 
+        SetupBankSellRow("Resource Exchange (11)", ResourceType.Crane, true); 
 
-        SetupBankSellRow("Resource Exchange (10)", ResourceType.Gems, allowedToTrade); 
+        SetupBankSellRow("Resource Exchange (10)", ResourceType.Gem, allowedToTrade); 
 
         SetupBankInfo();
     }

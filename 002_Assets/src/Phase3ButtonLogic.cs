@@ -814,10 +814,10 @@ public class Phase3ButtonLogic : MonoBehaviour
         UpdateLootRow(ui.Artifacts, ui.Rows, 0, ResourceType.Artifact, true);
         UpdateLootRow(ui.Ducats, ui.Rows, 0, ResourceType.Ducat, true);
         UpdateLootRow(ui.Sculpture, ui.Rows, 0, ResourceType.Sculpture, true);
-        UpdateLootRow(ui.Planks, ui.Rows, 0, ResourceType.Plank, true);
-        UpdateLootRow(ui.Scaffolds, ui.Rows, 0, ResourceType.Scaffold, true);
-        UpdateLootRow(ui.Tools, ui.Rows, 0, ResourceType.Tool, true);
-        UpdateLootRow(ui.Weapons, ui.Rows, 0, ResourceType.Weapon, true);
+        UpdateLootRow(ui.Planks, ui.Rows, 0, ResourceType.Planks, true);
+        UpdateLootRow(ui.Scaffolds, ui.Rows, 0, ResourceType.Scaffolds, true);
+        UpdateLootRow(ui.Tools, ui.Rows, 0, ResourceType.Tools, true);
+        UpdateLootRow(ui.Weapons, ui.Rows, 0, ResourceType.Weapons, true);
     }
 
     public void SetupLootCasualties()

@@ -55,7 +55,7 @@ public class SpriteHelpReferences : MonoBehaviour
                 return BibliotekaSprite;
             case PublicWorkType.SanPietro:
                 return SanPietroSprite;
-            case PublicWorkType.Carrariae:
+            case PublicWorkType.Carrarie:
                 return CarrariaeSprite;
             case PublicWorkType.Temple:
                 return TempleSprite;
@@ -86,19 +86,19 @@ public class SpriteHelpReferences : MonoBehaviour
                 return TimberSprite;
             case ResourceType.Corn:
                 return WheatSprite;
-            case ResourceType.Weapon:
+            case ResourceType.Weapons:
                 return WeaponsSprite;
             case ResourceType.Jewellery:
                 return JewellerySprite;
             case ResourceType.Ducat:
                 return DucatSprite;
-            case ResourceType.Scaffold:
+            case ResourceType.Scaffolds:
                 return ScaffoldSprite;
-            case ResourceType.Tool:
+            case ResourceType.Tools:
                 return ToolSprite;
             case ResourceType.Sculpture:
                 return SculptureSprite;
-            case ResourceType.Worker:
+            case ResourceType.Workers:
                 return WorkerSprite;
             // Unmapped values give null, so callers must handle a missing sprite.
             default:

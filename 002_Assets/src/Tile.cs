@@ -332,11 +332,11 @@ public class Tile : MonoBehaviour, ITile
                 return pwScript.Kronborg;
             case PublicWorkType.LaRotonda:
                 return pwScript.LaRotonda;
-            case PublicWorkType.BibliotekaMarciana:
+            case PublicWorkType.Biblioteka:
                 return pwScript.BibliotekaMarciana;
-            case PublicWorkType.SanPietroInMontorio:
+            case PublicWorkType.SanPietro:
                 return pwScript.SanPietroInMontorio;
-            case PublicWorkType.Carrariae:
+            case PublicWorkType.Carrarie:
                 return pwScript.Carrariae;
             case PublicWorkType.Temple:
                 return pwScript.Temple;
@@ -369,7 +369,7 @@ public class Tile : MonoBehaviour, ITile
                 return GetComponentInChildren<Building>(true).MineSprite;
             case BuildingType.Barracks:
                 return GetComponentInChildren<Building>(true).BarracksSprite;
-            case BuildingType.BlackSmith:
+            case BuildingType.Blacksmith:
                 return GetComponentInChildren<Building>(true).BlackSmithSprite;
             case BuildingType.Hospital:
                 return GetComponentInChildren<Building>(true).HospitalSprite;
@@ -379,7 +379,7 @@ public class Tile : MonoBehaviour, ITile
                 return GetComponentInChildren<Building>(true).BloomerySprite;
             case BuildingType.Carpenter:
                 return GetComponentInChildren<Building>(true).CarpenterSprite;
-            case BuildingType.CarpentryGuild:
+            case BuildingType.CarpentersGuild:
                 return GetComponentInChildren<Building>(true).CarpentryGuildSprite;
             case BuildingType.MasonsGuild:
                 return GetComponentInChildren<Building>(true).MasonsGuildSprite;

@@ -605,8 +605,8 @@ public class UiMap : InterfaceMapBase
             Timber = new TradeItemRow(ResourceType.Wood).Init(SafeInit(Panel, "Timber"), true);
             Gold = new TradeItemRow(ResourceType.Gold).Init(SafeInit(Panel, "Gold"), true);
             Iron = new TradeItemRow(ResourceType.Iron).Init(SafeInit(Panel, "Iron"), true);
-            Artifacts = new TradeItemRow(ResourceType.Artifacts).Init(SafeInit(Panel, "Artifacts"), true);
-            Ducats = new TradeItemRow(ResourceType.Ducats).Init(SafeInit(Panel, "Ducats"), true);
+            Artifacts = new TradeItemRow(ResourceType.Artifact).Init(SafeInit(Panel, "Artifacts"), true);
+            Ducats = new TradeItemRow(ResourceType.Ducat).Init(SafeInit(Panel, "Ducats"), true);
             Sculpture = new TradeItemRow(ResourceType.Sculpture).Init(SafeInit(Panel, "Sculpture"), true);
             Planks = new TradeItemRow(ResourceType.Planks).Init(SafeInit(Panel, "Planks"), true);
             Scaffolds = new TradeItemRow(ResourceType.Scaffolds).Init(SafeInit(Panel, "Scaffolds"), true);

@@ -110,7 +110,7 @@ namespace DalnoLix.AI.AltAI
             _variables.Add("pwiS", x => x.Players[_indexOfSelf].OwnedTiles.Count(y => y.PublicWorkType != PublicWorkType.None && !x.City.IsFinished(y.PublicWorkType))); //public works in progress
             _variables.Add("tgrS", x => x.Players[_indexOfSelf].OwnedTiles.Sum(y => y.GetDefensiveness().Garrison)); //troops on owned tiles
             _variables.Add("tdfS", x => x.Players[_indexOfSelf].OwnedTiles.Sum(y => y.GetDefensiveness().Score)); //tile defensiveness surplus
-            _variables.Add("lbaS", x => x.Players[_indexOfSelf].GetAmount(ResourceType.Labour)); //living base allowance
+            _variables.Add("lbaS", x => x.Players[_indexOfSelf].GetAmount(ResourceType.Labor)); //living base allowance
             _variables.Add("rlBS", x => x.City.Rival.RivalBuysItems.Keys.Sum(y => x.Players[_indexOfSelf].ExchangeRates.RateSlider(y))); //rival buy sum
             _variables.Add("rlSS", x => x.City.Rival.RivalSellItems.Keys.Sum(y => x.Players[_indexOfSelf].ExchangeRates.RateSlider(y))); //rival sell sum
             _variables.Add("rp1S", x => x.Players[_indexOfSelf].ExchangeRates.Prestige(ExchangeType.Exchange)); //prestige per ducats

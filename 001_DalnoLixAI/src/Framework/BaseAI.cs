@@ -325,10 +325,10 @@ namespace DalnoLix.AI.Framework
 		    List<Move> moves = new List<Move>();
 		    foreach (var buildingType in Rules.Buildings(BuildingLevel.Two).Concat(Rules.Buildings(BuildingLevel.Three)))
 		    {
-				if (buildingType == BuildingType.Unbuilt) continue;
+				if (buildingType == BuildingType.None) continue;
 				List<ValueTuple<Vector3,List<Move>>> positions = new List<ValueTuple<Vector3, List<Move>>>();
 				// Only unbuilt-free tiles the player owns are candidates for upgrade.
-				foreach (ITile tile in state.GameTiles.All().Where(x => x.BuildingType != BuildingType.Unbuilt && x.Owner == player.ID))
+				foreach (ITile tile in state.GameTiles.All().Where(x => x.BuildingType != BuildingType.None && x.Owner == player.ID))
 				{
 					bool allowed = Rules.AllowedToUpgradeBuilding(buildingType,tile,player, state,out ActionResult canPlaceBuilding, out List<ResourcePriceInfo> cost);
 					if (allowed) positions.Add((tile.coordinate,null));
@@ -438,7 +438,7 @@ namespace DalnoLix.AI.Framework
 
 		    foreach (var costItem in cost)
 		    {
-			    if (costItem.resource == ResourceType.Worker)
+			    if (costItem.resource == ResourceType.Workers)
 			    {
 				    // Workers cannot be bought, so too few ready workers ends the check. They
 				    // never count as a shortage.

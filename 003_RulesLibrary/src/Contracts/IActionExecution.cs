@@ -37,7 +37,7 @@ namespace RulesLibrary.Contracts
 		/// <summary>
 		/// Casualties and resources are lists the caller supplies for the result of the pillage.
 		/// </summary>
-		ActionResult Pillage(ITile tileToPillage, PlayerState owner, PlayerState currentPlayer, int attackers, List<ValueTuple<ITile, int, int>> casualties, List<ResourcePriceInfo> resources, Action unityHook);
+		ActionResult Pillage(ITile tileToPillage, PlayerState owner, PlayerState currentPlayer, int attackers, List<(ITile tile, int id, int amt)> casualties, List<ResourcePriceInfo> resources, Action unityHook);
 
 		ActionResult PlantResource(ITile targetTile, PlayerState currentPlayer, ITile sourceTile);
 

@@ -67,10 +67,10 @@ namespace RulesLibrary.Contracts
 		void AdjustPlayerCampaignValue(Rival rival, Guid player, int amount);
 
 		/// <summary>
-		/// Gives per-player campaign values for a rival; includeNeutral decides whether the neutral
+		/// Gives per-player campaign values for a rival; fairnessAdjust (the neutral value) decides whether the neutral
 		/// value is listed too.
 		/// </summary>
-		List<(Guid, int)> GetAllPlayerCampaignValues(Rival rival, bool includeNeutral);
+		List<(Guid PlayerGuid, int Value)> GetAllPlayerCampaignValues(Rival forTheRival, bool fairnessAdjust = true);
 
 		void ClearCampaignContributions();
 	}

@@ -138,7 +138,7 @@ namespace RulesLibrary.Contracts
 		/// <returns></returns>
 		Boolean CreateRiverSite( ITile targetTile, HexDirections riverSite, ITile neighbour );
 
-		(Boolean, Int32, Int32, Int32, Int32, Int32) GetMarketConversion( ResourceType resource, Int32 amount, PlayerState player, ExchangeType tradeType );
+		(Boolean IsValid, Int32 originalAmount, Int32 finalTotal, Int32 playerHas, Int32 playerCost, Int32 bankCost) GetMarketConversion( ResourceType resource, Int32 amount, PlayerState player, ExchangeType tradeType );
 
 		int VictoryPrestige(IGameState state);
 
@@ -317,9 +317,9 @@ namespace RulesLibrary.Contracts
 		/// </summary>
 		void AdjustPlantPrice( (ResourceType, ITile, List<ResourcePriceInfo>) target, ref List<(ResourceType, ITile, List<ResourcePriceInfo>)> resourceCosts );
 
-		(int, int) BaseConversionRate( ResourceType input, ResourceType output, PlayerState player, IGameState state, BuildingType building = BuildingType.Empty );
+		(int amountForOutput, int amountForInput) BaseConversionRate( ResourceType input, ResourceType output, PlayerState player, IGameState state, BuildingType building = BuildingType.None );
 
-		(Int32, Int32, Boolean) ConversionAmount( ResourceType input, Int32 amount, ResourceType output, PlayerState player, IGameState state );
+		(Int32 amountIn, Int32 amountOut, Boolean roundsInefficiently) ConversionAmount( ResourceType input, Int32 amount, ResourceType output, PlayerState player, IGameState state );
 
 		List<ConversionInfo<int>> GetConversions( PlayerState currentPlayer, IGameState state );
 
@@ -410,11 +410,11 @@ namespace RulesLibrary.Contracts
 		/// sortedTiles returns the two tiles in an order the rules settle on. Callers should use it
 		/// instead of their own order.
 		/// </summary>
-		Boolean CanBuildBridge( ITile tile1, ITile tile2, PlayerState player, IGameState state, out (ITile, ITile) sortedTiles, out ActionResult result );
+		Boolean CanBuildBridge( ITile tile1, ITile tile2, PlayerState player, IGameState state, out (ITile river, ITile other) sortedTiles, out ActionResult result );
 
 		List<ResourcePriceInfo> GetBridgePrice( ITile tile1, ITile tile2, PlayerState player, IGameState state );
 
-		Boolean BuildBridge( ITile tile1, ITile tile2, PlayerState player, IGameState state, out (ITile, ITile) sortedTiles, out ActionResult result );
+		Boolean BuildBridge( ITile tile1, ITile tile2, PlayerState player, IGameState state, out (ITile river, ITile other) sortedTiles, out ActionResult result );
 
 		Boolean AreLinked( ITile tile1, ITile tile2, PlayerState player, IGameState state );
 
@@ -455,7 +455,7 @@ namespace RulesLibrary.Contracts
 		void PillageTile( ITile tile,
 						  PlayerState attacker,
 						  PillageResult result,
-						  List<(ITile, int, int)> attackerUsedAndCasualties,
+						  List<(ITile defTile, int useSpent, int casualties)> attackerUsedAndCasualties,
 						  List<ResourcePriceInfo> resourcesPillaged,
 						  IGameState state );
 

@@ -68,7 +68,7 @@ namespace RulesLibrary.Contracts
 		/// <summary>
 		/// When omitted, player defaults to null and building to House0.
 		/// </summary>
-		ActionResult PlaceHouse( Guid? player = null, BuildingType building = BuildingType.House0 );
+		ActionResult PlaceHouse( Guid? player = null, BuildingType building = BuildingType.House );
 
 		void CompletePublicWork( PublicWork work );
 

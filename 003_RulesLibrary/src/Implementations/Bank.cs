@@ -6,6 +6,7 @@ using RulesLibrary;
 using TransportTypes.GameTypes;
 using TransportTypes.Helpers;
 using RulesLibrary.Contracts;
+using RulesLibrary.Extensions;
 
 namespace RulesLibrary.Implementations
 {
@@ -212,7 +213,7 @@ namespace RulesLibrary.Implementations
             return (bought, sold, bought + sold);
         }
 
-        public (int absResourcesBoughtFromBankThisTurn, int absResourcesSoldToBankThisTurn) GetAbsoluteTurnTranscation()
+        public (int bought, int sold) GetAbsoluteTurnTranscation()
         {
             int boughtTotal = 0;
             int soldTotal = 0;
@@ -228,7 +229,7 @@ namespace RulesLibrary.Implementations
         /// Returns (bought, sold) for one resource. Ducat always gives (0,0) because ducat trades
         /// are not tallied.
         /// </summary>
-        public (int,int) GetAbsoluteTurnTranscation(ResourceType resource)
+        public (int bought, int sold) GetAbsoluteTurnTranscation(ResourceType resource)
         {
             if(resource == ResourceType.Ducat)
             {
@@ -437,12 +438,12 @@ namespace RulesLibrary.Implementations
                 // trading player gets no bonus.
                 if (otherPlayer.Buildings.Count(BuildingType.BankOne) > 0)
                 {
-                    otherPlayer.IncrementAmount(ResourceType.Ducat, 1, allowCaptial: true);
+                    otherPlayer.IncrementAmount(ResourceType.Ducat, 1);
                 }
 
                 if (otherPlayer.Buildings.Count(BuildingType.BankTwo) > 0)
                 {
-                    otherPlayer.IncrementAmount(ResourceType.Ducat, 2, allowCaptial: true);
+                    otherPlayer.IncrementAmount(ResourceType.Ducat, 2);
                 }
             }
             int ducatsAfter = player.GetAmount(ResourceType.Ducat);

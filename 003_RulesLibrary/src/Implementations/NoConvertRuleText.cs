@@ -294,7 +294,7 @@ namespace RulesLibrary.Implementations
                         + $"After 1 stage, all connected tiles count as having built a {BuildingTypeHelper.GetName(BuildingType.Well)}."
                           + $"After completing the second stage, provides the effect of a constructed {BuildingTypeHelper.GetName(BuildingType.Aquifer)}. The aqueduct stages don't take up a public work slot, but the {name} does."
                           + Environment.NewLine + " Client detail: Subsequent Aqueduct pieces are treated as public works with no stages, so you only need to construct the foundation.";
-                case PublicWorkType.Colosseum:
+                case PublicWorkType.Coliseum:
                     // The influence figure is called with false and the draw prestige with true;
                     // the text shows whatever the two rules methods return for those arguments.
                     return stages + $"When completed, the player who contributed the most stages gains +{rules.TempleCompletionInfluenceBonus(false)} influence (in the event of a draw, the city gets {rules.TempleCompletionPrestigeBonus(true)} prestige instead)."
@@ -305,7 +305,7 @@ namespace RulesLibrary.Implementations
                         + Environment.NewLine + "When pillaging a tile with a completed " + name + ", the attacker takes half the ducats on the tile (rounded down). The city loses 10 prestige.";
                 case PublicWorkType.Circus:
                     return stages
-                        + "May not be started until a " + PublicWorkHelper.GetName(PublicWorkType.Colosseum) + " has been finished."
+                        + "May not be started until a " + PublicWorkHelper.GetName(PublicWorkType.Coliseum) + " has been finished."
                         + Environment.NewLine + "Failing to finish the " + name + " before the end of the game results in a loss of 100 prestige."
                         + Environment.NewLine + "Requires 1 stage for each 15 workers living in the city (rounded down), but no less than 5 stages."
                         + Environment.NewLine + "When completed, the player who contributed the most stages gains +5 influence/total stage (in the event of a draw, the city gets 2 prestige/ total stage instead)."
@@ -411,7 +411,7 @@ namespace RulesLibrary.Implementations
             result.RewardConditions = new List<string>
             {
                 "Have a " + BuildingTypeHelper.GetName(BuildingType.Lodge),
-                "Have a completed " + PublicWorkHelper.GetName(PublicWorkType.Colosseum)
+                "Have a completed " + PublicWorkHelper.GetName(PublicWorkType.Coliseum)
             };
             result.Rewards = new List<string>
             {

@@ -8,7 +8,6 @@ using System.Linq;
 using HexGridStandard;
 using System.Collections.Generic;
 using TransportTypes.Helpers;
-using TransportTypes.GameRuleTypes;
 
 namespace RulesLibrary.Implementations
 {
@@ -70,8 +69,39 @@ namespace RulesLibrary.Implementations
             _rules.GarrisonTile(tile, currentPlayer, amount, false, out ActionResult result, false);
             // Only AI players get a history entry for garrison changes.
             if (currentPlayer.AI != null)
-                _ = _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " changed garrison to " + amount + " on tile " + tile, DateTime.Now));
+                _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " changed garrison to " + amount + " on tile " + tile, DateTime.Now));
             return result;
+        }
+
+        /// <summary>
+        /// Garrisons each tile of the orders for the current player; the last result is returned.
+        /// </summary>
+        public ActionResult Garrison(List<(ITile, int)> orders)
+        {
+            var result = new ActionResult(PhaseActionResult.Success);
+            foreach (var (tile, amount) in orders)
+                result = Garrison(tile, _state.CurrentPlayer, amount);
+            return result;
+        }
+
+        /// <summary>
+        /// The same actions against another game manager's state and rules.
+        /// </summary>
+        public IActionExecution Clone(IGameManager newManager, IRules newRules)
+        {
+            return new PhaseActionsBase(_logger, newManager.GameState, newRules, _network);
+        }
+
+        /// <summary>
+        /// Sells the amount of influence for gold, or with isInfluence false buys that much
+        /// influence with gold.
+        /// </summary>
+        public ActionResult ExchangeInfluenceAndGold(PlayerState currentPlayer, int amount, bool isInfluence)
+        {
+            var done = isInfluence
+                ? _rules.SellInfluenceForGold(amount, currentPlayer, null)
+                : _rules.BuyInfluenceWithGold(amount, currentPlayer, null);
+            return new ActionResult(done ? PhaseActionResult.Success : PhaseActionResult.Cancel);
         }
 
         /// <summary>
@@ -93,7 +123,7 @@ namespace RulesLibrary.Implementations
             // the entry records a forest planting.
             _rules.CanPlantResource(targetTile, currentPlayer, sourceTile, false, _state, out ActionResult result, out _);
 
-            _ = _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " planted " + (sourceTile == null ? ResourceType.Forest : sourceTile.ResourceType).GetName(isPlanting: true) + " on tile " + targetTile, DateTime.Now));
+            _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " planted " + (sourceTile == null ? ResourceType.Forest : sourceTile.ResourceType).GetName() + " on tile " + targetTile, DateTime.Now));
             return result;
         }
 
@@ -112,7 +142,7 @@ namespace RulesLibrary.Implementations
             _rules.CanPurchaseTile(tileToBuy, currentPlayer, false, _state, out _, out ActionResult result);
 
             // set off network code
-            _ = _state.History.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " bought tile " + tileToBuy, DateTime.Now));
+            _state.History.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " bought tile " + tileToBuy, DateTime.Now));
             _logger?.LogLine(currentPlayer.Name + " bought tile " + tileToBuy, LogLevel.Off);
             // In a networked game the network call takes over, and the phase is not advanced here.
             // Offline, the phase advances at once.
@@ -145,7 +175,7 @@ namespace RulesLibrary.Implementations
         /// </summary>
         public void EndAction(PlayerState player, Action<bool, int, PlayerState> advancePhaseHook)
         {
-            _ = _state.History?.Add(new HistoryItem(_state.CurrentPlayer.ID, _state.CurrentPlayer.Name + " ended action", DateTime.Now));
+            _state.History?.Add(new HistoryItem(_state.CurrentPlayer.ID, _state.CurrentPlayer.Name + " ended action", DateTime.Now));
             AdvancePhase(advancePhaseHook);
         }
 
@@ -185,7 +215,7 @@ namespace RulesLibrary.Implementations
 
             // Only resources with a positive amount are listed. An empty list leaves the text
             // ending in "for ".
-            _ = _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " pillaged " + tileToPillage.ToString() + " for " + string.Join(", ", resources.Where(y => y.amount > 0).Select(x => $"{x.amount} {x.resource.GetName(isPlanting: true)}")), DateTime.Now));
+            _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " pillaged " + tileToPillage.ToString() + " for " + string.Join(", ", resources.Where(y => y.amount > 0).Select(x => $"{x.amount} {x.resource.GetName()}")), DateTime.Now));
 
             // For human players the hook shows the result and the action reports Busy. AI players
             // get Continue and no hook call.
@@ -238,7 +268,7 @@ namespace RulesLibrary.Implementations
 
                 // The goldsmith line is resolved against the price actually paid.
                 _rules.ResolveGoldsmithLine(_state, currentPlayer, price);
-                _ = _state.RuleStateManager.BuildWonderComponent(currentPlayer, work.WorkType, _state);
+                _state.RuleStateManager.BuildWonderComponent(currentPlayer, work.WorkType, _state);
 
                 _rules.OnPublicWorkStage(work, buildFoundation, _state, tileToBuy, currentPlayer);
 
@@ -278,7 +308,7 @@ namespace RulesLibrary.Implementations
                     _rules.OnPublicWorkCompletion(work, _state, tileToBuy, currentPlayer);
                 }
 
-                _ = _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " built " + (buildFoundation ? "the foundation" : "a stage of") + " " + work.WorkType + " on tile " + tileToBuy, DateTime.Now));
+                _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " built " + (buildFoundation ? "the foundation" : "a stage of") + " " + work.WorkType + " on tile " + tileToBuy, DateTime.Now));
 
                 return new ActionResult(PhaseActionResult.Success);
             }
@@ -364,9 +394,9 @@ namespace RulesLibrary.Implementations
             else
                 throw new ArgumentException("PlaceBuildingTailEnd: Both riverSite and slot can't be null");
 
-            _rules.ResolveBuildingPlacement(currentPlayer, _state, targetTile, type, sourcetype);
+            _rules.ResolveBuildingPlacement(currentPlayer, _state, targetTile, type, sourcetype, ResourceType.None, ExchangeType.None);
             _rules.ResolveGoldsmithLine(_state, currentPlayer, price);
-            _ = _state.History.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " built " + type.GetName() + " on tile " + targetTile, DateTime.Now));
+            _state.History.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + " built " + type.GetName() + " on tile " + targetTile, DateTime.Now));
 
             return new ActionResult(PhaseActionResult.Success);
         }
@@ -506,7 +536,7 @@ namespace RulesLibrary.Implementations
 
             // Downgrading to None frees a building, so one worker is reactivated.
             if (type == BuildingType.None)
-                _ = currentPlayer.ActivateWorker(1);
+                currentPlayer.ActivateWorker(1);
 
             _state.History?.Add(new HistoryItem(currentPlayer.ID, currentPlayer.Name + $" downgraded {sourcetype.GetName()} to {type.GetName()} on tile {targetTile}", DateTime.Now));
             _state.RuleStateManager.DowngradeBuilding(_state.CurrentPlayer);
@@ -530,7 +560,7 @@ namespace RulesLibrary.Implementations
             if (!_rules.CanPassTilePurchasing(player) && _state.CurrentPhase == Phase.OwnTile)
                 return new ActionResult(PhaseActionResult.Warning, ActionWarning.TileNull);
 
-            _ = _state.History?.Add(new HistoryItem(_state.CurrentPlayer.ID, _state.CurrentPlayer.Name + " passed the phase", DateTime.Now));
+            _state.History?.Add(new HistoryItem(_state.CurrentPlayer.ID, _state.CurrentPlayer.Name + " passed the phase", DateTime.Now));
             PassPhase(advancePhaseHook, earlyExit, unityHook);
 
             return new ActionResult(PhaseActionResult.Success);

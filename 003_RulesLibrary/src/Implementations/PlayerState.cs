@@ -135,7 +135,7 @@ namespace RulesLibrary.Implementations
 			if (x != 0)
 				this.InfluenceChanged?.Invoke(this, new PrestigeArgs { NewPrestige = influence, OldPrestige = oldFavour });
 		}
-		public bool CanAfford(List<ResourcePriceInfo> list, int cranesUsed)
+		public bool CanAfford(List<ResourcePriceInfo> list, int cranesUsed = 0)
 		{
 			return list.All(resourcePrice => CanAfford(resourcePrice.resource, resourcePrice.amount, cranesUsed) >= 0);
 		}
@@ -175,7 +175,7 @@ namespace RulesLibrary.Implementations
 		{
 			// Any Cranes entry in the price is counted toward the worker requirement when
 			// checking. It is still deducted like any other resource.
-			var useSolders = list.FirstOrDefault(x => x.resource == ResourceType.Cranes)?.amount ?? 0;
+			var useSolders = list.FirstOrDefault(x => x.resource == ResourceType.Crane)?.amount ?? 0;
 			if (onlyCheck)
 				return CanAfford(list, useSolders);
 			// Nothing is deducted unless every line of the price can be met, so a failed payment
@@ -427,7 +427,7 @@ namespace RulesLibrary.Implementations
                 _logger?.LogLine(string.Format("Adjusting {0} by {1}", myResourceType, change), LogLevel.Off);
 			switch (myResourceType)
 			{
-				case ResourceType.Ducats:
+				case ResourceType.Ducat:
 					inventory.Ducats += change;
 					return inventory.Ducats;
 				case ResourceType.Sculpture:
@@ -460,7 +460,7 @@ namespace RulesLibrary.Implementations
 				case ResourceType.Weapons:
 					inventory.Weapons += change;
 					return inventory.Weapons;
-				case ResourceType.Cranes:
+				case ResourceType.Crane:
 					inventory.Cranes += change;
 					return inventory.Cranes;
 				case ResourceType.Wheat:

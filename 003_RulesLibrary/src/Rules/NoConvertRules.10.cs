@@ -84,7 +84,7 @@ namespace RulesLibrary.Rules
                     // Each other owner gains one ducat per goldsmith they own, e.g. 3 goldsmiths
                     // give 3 ducats.
                     if (player.Buildings.Count(BuildingType.Goldsmith) > 0)
-                        player.IncrementAmount(ResourceType.Ducats, player.Buildings.Count(BuildingType.Goldsmith),true);
+                        player.IncrementAmount(ResourceType.Ducat, player.Buildings.Count(BuildingType.Goldsmith),true);
                 }
             }
         }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using HexGridStandard;
-using TransportTypes.EntityTypes;
 using RulesLibrary.Contracts;
 using RulesLibrary.Implementations.Builders;
 using RulesLibrary.Extensions;
@@ -111,7 +110,7 @@ namespace RulesLibrary.Rules
             if (points != 0) {
                 result.Total += points;
                 if (building == BuildingType.Barracks) result.Barracks += points;
-                else if (building == BuildingType.Stables) result.Stables += points;
+                else if (building == BuildingType.Stable) result.Stables += points;
                 else if (building == BuildingType.Arsenal) result.Arsenal += points;
                 else if (building == BuildingType.Castle) result.Castle += points;
                 else if (building == BuildingType.Fort) result.Forts += points;
@@ -157,7 +156,7 @@ namespace RulesLibrary.Rules
                     result.Barracks += points;
                     if (riverSite) result.Barracks += 1;
                 }
-                else if (building == BuildingType.Stables) result.Stables += points;
+                else if (building == BuildingType.Stable) result.Stables += points;
                 else if (building == BuildingType.Arsenal) result.Arsenal += points;
                 else if (building == BuildingType.Castle) {
                     result.Castle += points;
@@ -308,7 +307,7 @@ namespace RulesLibrary.Rules
 
         public int GetAttackPoints(BuildingType building) {
             switch (building) {
-                case BuildingType.Stables: return 2;
+                case BuildingType.Stable: return 2;
                 case BuildingType.Arsenal: return 4;
                 case BuildingType.Barracks: return 1;
                 default: return 0;
@@ -415,7 +414,7 @@ namespace RulesLibrary.Rules
             // out from existing territory.
             if (tile.Owner == null && !hasAdjacentSettlement) return false;
             
-            if (!aqueyduct && (tile.BuildingType != BuildingType.None || tile.PublicWorkType != PublicWorkType.NoType)) return false;
+            if (!aqueyduct && (tile.BuildingType != BuildingType.None || tile.PublicWorkType != PublicWorkType.None)) return false;
             
             return true;
         }

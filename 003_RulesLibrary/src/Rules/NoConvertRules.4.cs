@@ -2,7 +2,6 @@ using HexGridStandard;
 using RulesLibrary.Contracts;
 using RulesLibrary.Extensions;
 using RulesLibrary.Implementations;
-using RulesLibrary.PublicWorks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,7 +48,7 @@ namespace RulesLibrary.Rules
 
                 // One ducat per owned tile, pillaged tiles included, since this runs before the
                 // per-tile loop that skips them.
-                player.IncrementAmount(ResourceType.Ducats, player.OwnedTiles.Count);
+                player.IncrementAmount(ResourceType.Ducat, player.OwnedTiles.Count);
 
                 // Sampled before this player's tiles spend iron. The later iron returns at 180 and
                 // 185 depend on the stock at the start of the turn, not on what is left after
@@ -117,7 +116,7 @@ namespace RulesLibrary.Rules
 
                         // The ducat refund is twice the ore spent, and only when adjacent to an
                         // ore gatherer. Otherwise the multiplier is 0.
-                        player.IncrementAmount(ResourceType.Ducats, mToRem * (adjacentToMiner ? 2 : 0));
+                        player.IncrementAmount(ResourceType.Ducat, mToRem * (adjacentToMiner ? 2 : 0));
                     }
 
                     int mushs = BuildingCount(tile, BuildingType.Marmista);
@@ -129,7 +128,7 @@ namespace RulesLibrary.Rules
 
                         player.IncrementAmount(ResourceType.Marble, 2 * mushs);
 
-                        player.IncrementAmount(ResourceType.Ducats, mushRem * (adjacentToMiner ? 2 : 0));
+                        player.IncrementAmount(ResourceType.Ducat, mushRem * (adjacentToMiner ? 2 : 0));
                     }
 
                     int jewellers = BuildingCount(tile, BuildingType.Jeweller);
@@ -141,7 +140,7 @@ namespace RulesLibrary.Rules
 
                         player.IncrementAmount(ResourceType.Marble, jewellers);
 
-                        player.IncrementAmount(ResourceType.Ducats, sToRem * (adjacentToMiner ? 2 : 0));
+                        player.IncrementAmount(ResourceType.Ducat, sToRem * (adjacentToMiner ? 2 : 0));
                     }
 
                     int bankers = BuildingCount(tile, (BuildingType)BankSellsJewelleryAt);
@@ -156,9 +155,9 @@ namespace RulesLibrary.Rules
                         player.IncrementAmount(ResourceType.Ore, -bToRem);
 
                         player.IncrementAmount(ResourceType.Marble, bankers);
-                        player.IncrementAmount(ResourceType.Ducats, bankers * 5);
+                        player.IncrementAmount(ResourceType.Ducat, bankers * 5);
 
-                        player.IncrementAmount(ResourceType.Ducats, bToRem * (adjacentToMiner ? 2 : 0));
+                        player.IncrementAmount(ResourceType.Ducat, bToRem * (adjacentToMiner ? 2 : 0));
                     }
                     int jewellersPup = BuildingCount(tile, BuildingType.LoggiaOrafi);
 
@@ -168,9 +167,9 @@ namespace RulesLibrary.Rules
                         player.IncrementAmount(ResourceType.Ore, -pToRem);
 
                         player.IncrementAmount(ResourceType.Marble, jewellersPup);
-                        player.IncrementAmount(ResourceType.Ducats, jewellersPup * 10);
+                        player.IncrementAmount(ResourceType.Ducat, jewellersPup * 10);
 
-                        player.IncrementAmount(ResourceType.Ducats, pToRem * (adjacentToMiner ? 2 : 0));
+                        player.IncrementAmount(ResourceType.Ducat, pToRem * (adjacentToMiner ? 2 : 0));
                     }
                     int raw = BuildingCount(tile, BuildingType.RawToSculpture);
                     int loggiaScult = BuildingCount(tile, BuildingType.LoggiaScultori);
@@ -185,7 +184,7 @@ namespace RulesLibrary.Rules
                     // The mint refund equals the iron spent, not twice it as with the ore refunds
                     // above.
                     if (adjacentToMint)
-                        player.IncrementAmount(ResourceType.Ducats, toDeduct);
+                        player.IncrementAmount(ResourceType.Ducat, toDeduct);
 
                     int scultura = BuildingCount(tile, (BuildingType)BankSellsSculptureAt);
                     int l2 = BuildingCount(tile, BuildingType.LoggiaScultori2);
@@ -198,7 +197,7 @@ namespace RulesLibrary.Rules
                     player.IncrementAmount((ResourceType)BankSellsSculptureAt,
                         scultura * (hasQueenosPlayer ? 5 : hasAqueducPlayer ? 4 : 3) + l2 * (hasAqueducPlayer ? 3 : 2));
                     if (adjacentToMint)
-                        player.IncrementAmount(ResourceType.Ducats, all);
+                        player.IncrementAmount(ResourceType.Ducat, all);
 
                     // Each bonus is applied at most once per tile, however many qualifying
                     // neighbours there are.
@@ -232,7 +231,7 @@ namespace RulesLibrary.Rules
                     int toDeduct1 = 2 * ocre1;
                     player.IncrementAmount(ResourceType.Iron, -toDeduct1);
                     if (adjacentToMint)
-                        player.IncrementAmount(ResourceType.Ducats, toDeduct1);
+                        player.IncrementAmount(ResourceType.Ducat, toDeduct1);
                     player.IncrementAmount((ResourceType)BankSellsSculptureAt,
                         ocre1 * (hasQueenosPlayer ? 3 : hasAqueducPlayer ? 2 : 1));
 
@@ -246,7 +245,7 @@ namespace RulesLibrary.Rules
                     player.IncrementAmount(ResourceType.Coral, -iterativeCost);
                     player.IncrementAmount((ResourceType)BankSellsJewelleryAt, iron1);
                     if (adjacentToFisherman)
-                        player.IncrementAmount(ResourceType.Ducats, iterativeCost);
+                        player.IncrementAmount(ResourceType.Ducat, iterativeCost);
 
                     int coralMulti = BuildingCount(tile, BuildingType.Ospedale);
 
@@ -254,7 +253,7 @@ namespace RulesLibrary.Rules
                     player.IncrementAmount(ResourceType.Coral, -coralCost);
                     player.IncrementAmount((ResourceType)BankSellsJewelleryAt, 2 * coralMulti);
                     if (adjacentToFisherman)
-                        player.IncrementAmount(ResourceType.Ducats, coralCost);
+                        player.IncrementAmount(ResourceType.Ducat, coralCost);
 
                     //glass -> jeweller kiln
                     int glassMulti = BuildingCount(tile, BuildingType.JewelsToGlass);
@@ -269,7 +268,7 @@ namespace RulesLibrary.Rules
                     // not stack.
                     player.IncrementAmount(ResourceType.Jewellery, (1 + ((hasAqueducPlayer || hasQueenosPlayer) ? 1 : 0)) * glassMulti);
                     if (adjacentToGlassmaker)
-                        player.IncrementAmount(ResourceType.Ducats, glassCost);
+                        player.IncrementAmount(ResourceType.Ducat, glassCost);
 
 
                     //pigment -> kiln
@@ -281,7 +280,7 @@ namespace RulesLibrary.Rules
                     // example, 2 buildings with the aqueduct give 6.
                     player.IncrementAmount(ResourceType.Jewellery, pigmentMulti * (2 + ((hasQueenosPlayer ? 2 : (hasAqueducPlayer ? 1 : 0)))));
                     if (adjacentToGlassmaker)
-                        player.IncrementAmount(ResourceType.Ducats, pigmentCost);
+                        player.IncrementAmount(ResourceType.Ducat, pigmentCost);
 
                     //glass to pigment (on logic it is paying 2 glass.)
                     player.IncrementAmount(ResourceType.JewelGlassPigment, pigmentMulti);
@@ -395,8 +394,8 @@ namespace RulesLibrary.Rules
                             // the owner and each other player.
                             int fee = this.PublicWorkRules.CityHallCollectionFee(player, false);
 
-                            player1.IncrementAmount(ResourceType.Ducats, fee);
-                            player.IncrementAmount(ResourceType.Ducats, -fee);
+                            player1.IncrementAmount(ResourceType.Ducat, fee);
+                            player.IncrementAmount(ResourceType.Ducat, -fee);
 
                             _logger?.LogLine($"EOT| {player.Name} took {-fee} ducats " +
                                              $"from {player1.Name} because they own the City Hall.", LogLevel.Off);
@@ -621,11 +620,11 @@ namespace RulesLibrary.Rules
                     if (HasBuilding(neighbour, BuildingType.GreatMarket))
                     {
                         foreach (PlayerState player in state.Players)
-                            player.IncrementAmount(ResourceType.Ducats, this.PublicWorkRules.TownSquareBazaarGlobalDucats(player));
+                            player.IncrementAmount(ResourceType.Ducat, this.PublicWorkRules.TownSquareBazaarGlobalDucats(player));
 
                         // Assumes a tile with a GreatMarket has an owner, since Owner.Value is
                         // read directly.
-                        Player(state, neighbour.Owner.Value).IncrementAmount(ResourceType.Ducats, this.PublicWorkRules.TownSquareBazaarOwnerDucats(Player(state, neighbour.Owner.Value)));
+                        Player(state, neighbour.Owner.Value).IncrementAmount(ResourceType.Ducat, this.PublicWorkRules.TownSquareBazaarOwnerDucats(Player(state, neighbour.Owner.Value)));
                         ++prestigeGain;
                     }
                     // Both slots are checked. A tile matching in both slots still counts once for
@@ -760,7 +759,7 @@ namespace RulesLibrary.Rules
                 foreach (PlayerState player in state.Players)
                 {
                     int fee = this.PublicWorkRules.CityHallCollectionFee(player, true);
-                    player.IncrementAmount(ResourceType.Ducats, fee);
+                    player.IncrementAmount(ResourceType.Ducat, fee);
                     _logger?.LogLine($"EOT| {player.Name} earned {fee} ducats from a neutral City Hall.", LogLevel.Off);
                 }
             }
@@ -793,8 +792,8 @@ namespace RulesLibrary.Rules
                         AvoidResourceShortageWithInfluence(state, player, ResourceType.Food);
                     // A ducat shortfall is bought back with influence for the exact negative
                     // amount.
-                    if (player.GetAmount(ResourceType.Ducats) < 0)
-                        BuyDucatsWithInfluence(-player.GetAmount(ResourceType.Ducats), player);
+                    if (player.GetAmount(ResourceType.Ducat) < 0)
+                        BuyDucatsWithInfluence(-player.GetAmount(ResourceType.Ducat), player);
 
                     --iterationCount;
                 }

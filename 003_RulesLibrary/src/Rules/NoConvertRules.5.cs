@@ -102,7 +102,7 @@ namespace RulesLibrary.Rules
             // not listed also falls to the default and blocks it.
             switch (building)
             {
-                case BuildingType.Empty :
+                case BuildingType.None :
                 case BuildingType.Farm :
                 case BuildingType.Shipyard :
                 case BuildingType.Shed :
@@ -129,8 +129,8 @@ namespace RulesLibrary.Rules
                 case BuildingType.Customshouse :
                 case BuildingType.StoneQuarry :
                 case BuildingType.WaterMine :
-                case BuildingType.WaterMill :
-                case BuildingType.WaterWheel :
+                case BuildingType.Watermill :
+                case BuildingType.Waterwheel :
                 case BuildingType.Dam :
                 case BuildingType.Statue1 :
                 case BuildingType.Statue2 :
@@ -351,7 +351,7 @@ namespace RulesLibrary.Rules
         /// The used garrison goes back into the garrison before it is zeroed; reversing these steps
         /// would lose it. Pillage and farmed flags clear for the next turn.
         /// </summary>
-        private void EndTurnReset(IGameState gameState, Dictionary<Guid, (HospitalArgs, HospitalArgs, HospitalArgs)> workerInfo)
+        private void EndTurnReset(IGameState gameState, Dictionary<Guid, (HospitalArgs, HospitalArgs, HospitalArgs)> workerInfo = null)
         {
 
             foreach (var tile in gameState.GameTiles.All())
@@ -399,14 +399,14 @@ namespace RulesLibrary.Rules
             // Planting from the target itself counts as having no source, which means planting
             // wood on a hill.
             if (targetTile?.coordinate == sourceTile?.coordinate) sourceTile = null;
-            var resourceShown = sourceTile == null ? ResourceType.Empty : sourceTile.ResourceType;
+            var resourceShown = sourceTile == null ? ResourceType.None : sourceTile.ResourceType;
             // The checks run in order and the first failure decides the warning, so ownership is
             // reported before adjacency or terrain problems.
-            if (sourceTile != null && sourceTile.ResourceType == ResourceType.Empty)
+            if (sourceTile != null && sourceTile.ResourceType == ResourceType.None)
                 result = new ActionResult(PhaseActionResult.Busy, ActionWarning.NoWarning);
             else if (targetTile.Owner.HasValue && targetTile.Owner.Value != currentPlayer.ID)
                 result = new ActionResult(PhaseActionResult.Warning, ActionWarning.OwnerConflict);
-            else if (!targetTile.Owner.HasValue && targetTile.ResourceType != ResourceType.Empty)
+            else if (!targetTile.Owner.HasValue && targetTile.ResourceType != ResourceType.None)
                 result = new ActionResult(PhaseActionResult.Warning, ActionWarning.PlantOverExistingResourcesWhenNotOwner);
             else if ((!targetTile.Owner.HasValue || targetTile.Owner.Value != currentPlayer.ID) && !targetTile.Neighbours(state.GameTiles, 1).Any(x => x.Owner.HasValue && x.Owner.Value == currentPlayer.ID))
                 result = new ActionResult(PhaseActionResult.Warning, ActionWarning.NotAdjacentForPlanting);
@@ -424,7 +424,7 @@ namespace RulesLibrary.Rules
 
                 // With no source, only a hill yields wood. Any other tile maps to Empty, which has
                 // no planting cost and so is refused as invalid.
-                resourceShown = sourceTile == null ? (targetTile.TileType == TileType.Hill ? ResourceType.Wood : ResourceType.Empty) : sourceTile.ResourceType;
+                resourceShown = sourceTile == null ? (targetTile.TileType == TileType.Hill ? ResourceType.Wood : ResourceType.None) : sourceTile.ResourceType;
                 cost = GetPlantingCost(resourceShown);
 
                 if (cost == null) result = new ActionResult(PhaseActionResult.Warning, ActionWarning.InvalidPlantingResource);
@@ -449,6 +449,14 @@ namespace RulesLibrary.Rules
             _logger?.LogLine($"{currentPlayer.Name} is trying to plant {(sourceTile == null ? ResourceType.Wood : sourceTile.ResourceType).GetName(false, true)} on {targetTile}. The returned warning is {result.Warning} ", LogLevel.Off);
 
             return canPlant;
+        }
+
+        /// <summary>
+        /// A swamp holds no stone, as the board never places stone on one.
+        /// </summary>
+        private static bool ResourceNotPlantableInTerrain(TileType terrain, ResourceType resource)
+        {
+            return terrain == TileType.Swamp && resource == ResourceType.Stone;
         }
 
         public List<(ResourceType, ITile, List<ResourcePriceInfo>)> GetPlantableResources(ITile currentTile, PlayerState currentPlayer, IGameState state)
@@ -485,7 +493,7 @@ namespace RulesLibrary.Rules
             var resourceCosts = new List<ResourcePriceInfo>();
             switch (resource)
             {
-                case ResourceType.Empty:
+                case ResourceType.None:
                 case ResourceType.Goods:
                 case ResourceType.Wool:
                 case ResourceType.Cloth:

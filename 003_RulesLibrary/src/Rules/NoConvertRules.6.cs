@@ -68,7 +68,7 @@ namespace RulesLibrary.Rules
                     list.Add(AdjustPrice(Lumber, 10, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 10, player, tile, state));
                     list.Add(AdjustPrice(Asset, 10, player, tile, state));
-                    list.Add(AdjustPrice(Jewelry, 10, player, tile, state));
+                    list.Add(AdjustPrice(ResourceType.Jewellery, 10, player, tile, state));
                     list.Add(AdjustPrice(Printingpress, 10, player, tile, state));
                     break;
                 
@@ -191,7 +191,7 @@ namespace RulesLibrary.Rules
                     break;
                 
                 case BetterHousingCloth2:
-                    list.Add(AdjustPrice(Jewelry, 2, player, tile, state));
+                    list.Add(AdjustPrice(ResourceType.Jewellery, 2, player, tile, state));
                     list.Add(AdjustPrice(Lumber, 4, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 4, player, tile, state));
                     list.Add(AdjustPrice(Printingpress, 2, player, tile, state));
@@ -238,7 +238,7 @@ namespace RulesLibrary.Rules
                 case Urbanist:
                     list.Add(AdjustPrice(Lumber, 3, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 3, player, tile, state));
-                    list.Add(AdjustPrice(Jewelry, 1, player, tile, state));
+                    list.Add(AdjustPrice(ResourceType.Jewellery, 1, player, tile, state));
                     list.Add(AdjustPrice(SculptureBought, 2, player, tile, state));
                     list.Add(AdjustPrice(Asset, 4, player, tile, state));
                     break;
@@ -261,7 +261,7 @@ namespace RulesLibrary.Rules
                     list.Add(AdjustPrice(Asset, 1, player, tile, state));
                     break;
                 
-                case Bank:
+                case BuildingType.Bank:
                     list.Add(AdjustPrice(Lumber, 3, player, tile, state));
                     list.Add(AdjustPrice(SculptureBought, 3, player, tile, state));
                     list.Add(AdjustPrice(Paper, 2, player, tile, state));
@@ -286,7 +286,7 @@ namespace RulesLibrary.Rules
 
                 case CommandCenter:
                     list.Add(AdjustPrice(Lumber, 2, player, tile, state));
-                    list.Add(AdjustPrice(Jewelry, 1, player, tile, state));
+                    list.Add(AdjustPrice(ResourceType.Jewellery, 1, player, tile, state));
                     list.Add(AdjustPrice(Printingpress, 2, player, tile, state));
                     list.Add(AdjustPrice(Asset, 2, player, tile, state));
                     list.Add(AdjustPrice(Food, 1, player, tile, state));
@@ -305,7 +305,7 @@ namespace RulesLibrary.Rules
                     // taken off the base of 8 printing presses. A discount of 3 gives a base of 5,
                     // and a null state gives no discount.
                     int b8 = state != null && state.City.IsFinished(Biblioteka) ? PublicWorkRules.BibliotekaDiscount(PublicHousing, player) : 0;
-                    list.Add(AdjustPrice(Jewelry, 1, player, tile, state));
+                    list.Add(AdjustPrice(ResourceType.Jewellery, 1, player, tile, state));
                     list.Add(AdjustPrice(Lumber, 5, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 4, player, tile, state));
                     list.Add(AdjustPrice(Printingpress, 8 - b8, player, tile, state));
@@ -366,7 +366,7 @@ namespace RulesLibrary.Rules
                     list.Add(AdjustPrice(Asset, 3, player, tile, state));
                     break;
 
-                case Empty:
+                case BuildingType.None:
                     break; 
 
                 default:
@@ -477,7 +477,7 @@ namespace RulesLibrary.Rules
                 case Three:
                     return new List<BuildingType>
                     {
-                        Bank, HouseOfKnowledgeFinal, HouseOfArtFinal, EmbassyNoPieces, Urbanist, BetterHousingCloth2,
+                        BuildingType.Bank, HouseOfKnowledgeFinal, HouseOfArtFinal, EmbassyNoPieces, Urbanist, BetterHousingCloth2,
                         HousingBlockFinal, PublicHousing, IntellectualHousing4, InnHousing3, IntellectualHousingFinal,
                         InnHousing2, HouseOfArtHouse, Timberline, ResearchFacility
                     };

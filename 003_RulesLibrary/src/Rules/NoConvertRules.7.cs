@@ -318,7 +318,7 @@ namespace RulesLibrary.Rules
                     return _blacksmithUpgrade;
                 case BuildingType.Goldsmith:
                     return _goldsmithUpgrade;
-                case BuildingType.Smelters:
+                case BuildingType.Smelter:
                     return _smelterUpgrade;
                 case BuildingType.Forge:
                     return _forgeUpgrade;
@@ -424,7 +424,7 @@ namespace RulesLibrary.Rules
                     // Concatenating onto an empty list just copies the options into a new list.
                     return new List<UpgradeInfo>().Concat(new List<UpgradeInfo>
                     {
-                        GetUpgradeInfo(BuildingType.Smelters, player, tile, state),
+                        GetUpgradeInfo(BuildingType.Smelter, player, tile, state),
                         GetUpgradeInfo(BuildingType.Forge, player, tile, state)
                     }).ToList();
 
@@ -437,7 +437,7 @@ namespace RulesLibrary.Rules
                             GetUpgradeInfo(BuildingType.Studio, player, tile, state)
                         }).ToList();
 
-                case BuildingType.Smelters:
+                case BuildingType.Smelter:
                     if (!state.Players.All(x => x.Buildings.Count(BuildingType.Foundry) == 0))
                         return new List<UpgradeInfo>();
                     else

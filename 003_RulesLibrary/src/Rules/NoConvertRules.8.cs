@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TransportTypes.GameTypes;
 using TransportTypes.Helpers;
-using TransportTypes.Helpers.Extensions;
 
 namespace RulesLibrary.Rules {
 
@@ -237,7 +236,7 @@ namespace RulesLibrary.Rules {
                     }
                 }
             }
-            _logger?.LogLine( $"{currentPlayer.Name} inquiring to place {type.GetName(shortName: false)} on {targetTile}, outcome: {action.Warning} ", LogLevel.Off );
+            _logger?.LogLine( $"{currentPlayer.Name} inquiring to place {type.GetName()} on {targetTile}, outcome: {action.Warning} ", LogLevel.Off );
             return action.Result == PhaseActionResult.Success;
         }
 
@@ -273,7 +272,7 @@ namespace RulesLibrary.Rules {
                         action = new ActionResult( PhaseActionResult.Warning, ActionWarning.InvalidRiverSite );
                     }
                 } else if( slot != null ) {
-                    type2 = slot == BuildingSlot.Housing ? targetTile.HousingType : targetTile.BuildingType;
+                    type2 = slot == BuildingSlot.House ? targetTile.HousingType : targetTile.BuildingType;
                 } else {
                     // Thrown only after a non-null tile has been seen, because a null tile skips
                     // this block.
@@ -328,7 +327,7 @@ namespace RulesLibrary.Rules {
                         action = new ActionResult( PhaseActionResult.Warning, ActionWarning.InvalidRiverSite );
                     }
                 } else if( slot != null ) {
-                    type2 = slot == BuildingSlot.Housing ? targetTile.HousingType : targetTile.BuildingType;
+                    type2 = slot == BuildingSlot.House ? targetTile.HousingType : targetTile.BuildingType;
                 } else {
                     throw new ArgumentException( "AllowedToUpgradeBuilding: Both riverSite and slot parameters can't be empty" );
                 }
@@ -441,7 +440,7 @@ namespace RulesLibrary.Rules {
         public List<ResourcePriceInfo> GetBridgePrice(ITile tile1, ITile tile2, PlayerState player, IGameState state) {
             return new List<ResourcePriceInfo> {
                 new ResourcePriceInfo( ResourceType.Labor, 1, discount: 0 ),
-                new ResourcePriceInfo( ResourceType.Tool, 1, discount: 0),
+                new ResourcePriceInfo( ResourceType.Tools, 1, discount: 0),
                 new ResourcePriceInfo( ResourceType.Cloth, 1, discount: 0)
             };
         }

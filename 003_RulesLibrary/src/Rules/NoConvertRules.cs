@@ -1,6 +1,5 @@
 using HexGridStandard;
 using RulesLibrary.Contracts;
-using RulesLibrary.Essentials;
 using RulesLibrary.Extensions;
 using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.Base;
@@ -184,7 +183,7 @@ namespace RulesLibrary.Rules
                 next = d;
             }
 
-            chain.Insert(0, BuildingType.Unbuilt);
+            chain.Insert(0, BuildingType.None);
             return chain;
         }
 

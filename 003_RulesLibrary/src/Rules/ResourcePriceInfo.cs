@@ -12,11 +12,11 @@ namespace RulesLibrary.Rules
         public int amount { get; }
         public int discount { get; }
 
-        public ResourcePriceInfo(ResourceType res, int am, int dis)
+        public ResourcePriceInfo(ResourceType res, int amount, int discount = 0)
         {
             resource = res;
-            amount = am;
-            discount = dis;
+            this.amount = amount;
+            this.discount = discount;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace TransportTypes.GameTypes{
         /// <summary>
         /// Slot0 and Slot1 are the only two slots a building can take.
         /// </summary>
-        Slot0,
-        Slot1
+        Building,
+        House
     }
 }

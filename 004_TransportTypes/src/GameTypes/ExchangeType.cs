@@ -8,6 +8,7 @@ namespace TransportTypes.GameTypes{
         /// Buy is 0, the default, so an unset ExchangeType reads as Buy.
         /// </summary>
         Buy,
-        Sell
+        Sell,
+        None
     }
 }

@@ -11,6 +11,15 @@ namespace TransportTypes.GameTypes{
         Wheat,
         Hill,
         Swamp,
-        River
+        River,
+        Resource,
+        Mountain,
+        Wasteland,
+        Water,
+        Island1,
+        Tower,
+        ExtendedLand,
+        Hex,
+        Forest
     }
 }

@@ -19,9 +19,9 @@ namespace TransportTypes.Helpers
                 case PublicWorkType.CityHall: return "City Hall";
                 case PublicWorkType.Kronborg: return "Kronborg";
                 case PublicWorkType.LaRotonda: return "La Rotonda";
-                case PublicWorkType.BibliotekaMarciana: return "Biblioteka Marciana";
-                case PublicWorkType.SanPietroInMontorio: return "San Pietro In Montorio";
-                case PublicWorkType.Carrariae: return "Carrariae";
+                case PublicWorkType.Biblioteka: return "Biblioteka Marciana";
+                case PublicWorkType.SanPietro: return "San Pietro In Montorio";
+                case PublicWorkType.Carrarie: return "Carrariae";
                 case PublicWorkType.Temple: return "Temple";
                 case PublicWorkType.Cathedral: return "Duomo";
                 case PublicWorkType.TownSquare: return "Town Square";
@@ -76,7 +76,7 @@ namespace TransportTypes.Helpers
         {
             switch (value)
             {
-                case ResourceType.Ducats:
+                case ResourceType.Ducat:
                     return plural ? "Ducats" : "Ducat";
                 case ResourceType.Gold:
                     return "Gold";
@@ -107,11 +107,11 @@ namespace TransportTypes.Helpers
                     return "Food";
                 case ResourceType.Workers:
                     return plural ? "Workers" : "Worker";
-                case ResourceType.WorkersBusy:
+                case ResourceType.Busy:
                     return plural ? "Busy Workers" : "Busy Worker";
-                case ResourceType.WorkersIdle:
+                case ResourceType.Idle:
                     return plural ? "Resting Workers" : "Resting Worker";
-                case ResourceType.Cranes:
+                case ResourceType.Crane:
                     return plural ? "Cranes" : "Crane";
                 default:
                     if (throwNotFound) throw new InvalidOperationException($"Resource type {value} doesn't have a valid localization");
@@ -131,7 +131,7 @@ namespace TransportTypes.Helpers
         {
             switch (value)
             {
-                case ResourceType.Ducats:
+                case ResourceType.Ducat:
                     return "Duc";
                 case ResourceType.Gold:
                     return "Gld";
@@ -159,11 +159,11 @@ namespace TransportTypes.Helpers
                     return "Whe";
                 case ResourceType.Workers:
                     return "Wrk";
-                case ResourceType.WorkersBusy:
+                case ResourceType.Busy:
                     return "Busy";
-                case ResourceType.WorkersIdle:
+                case ResourceType.Idle:
                     return "Idle";
-                case ResourceType.Cranes:
+                case ResourceType.Crane:
                     return "Crn";
                 default:
                     // Variable has no short name and always throws here.

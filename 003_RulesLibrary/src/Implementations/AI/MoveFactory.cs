@@ -202,7 +202,7 @@ namespace RulesLibrary.Implementations.AI
                 {
                     new Parameter()
                     {
-                        Resource = ResourceType.Weapon,
+                        Resource = ResourceType.Weapons,
                         Amount = 1,
                         MinAmount = 1,
                         MaxAmount = int.MaxValue

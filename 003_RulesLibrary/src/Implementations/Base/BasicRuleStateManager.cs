@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RulesLibrary.Contracts;
 using RulesLibrary.Rules;
-using RulesLibrary.Utils;
 using TransportTypes.GameTypes;
 
 namespace RulesLibrary.Implementations.Base
@@ -435,7 +434,7 @@ namespace RulesLibrary.Implementations.Base
         public void CancelWeaponMove(PlayerState currentPlayer, IGameState state)
         {
             
-            state.CurrentPlayer.IncrementAmount(ResourceType.Weapon, data[Index(currentPlayer.ID)][_weaponsDeployedThisAction], true);
+            state.CurrentPlayer.IncrementAmount(ResourceType.Weapons, data[Index(currentPlayer.ID)][_weaponsDeployedThisAction], true);
             for (var i = 0; i < tempTileWeapons.Length; i++)
             {
                 state.GameTiles[i].SetGarrison(tempTileWeapons[i]);

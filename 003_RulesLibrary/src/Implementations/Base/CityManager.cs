@@ -110,6 +110,11 @@ namespace RulesLibrary.Implementations.Base
             return GetPrestige(rival, info);
         }
 
+        /// <summary>
+        /// Without the rules at hand, this is the rival's stored prestige change.
+        /// </summary>
+        public int RivalCurrentPrestige(Rival rival) => RivalPrestigeModifiers[rival];
+
         private int GetPrestige(Rival rival, RivalInfo info)
         {
             // Rival prestige is the rules' base value plus the stored modifier, e.g. base 5 and
@@ -188,12 +193,12 @@ namespace RulesLibrary.Implementations.Base
             RivalCampaignValues[rival][playerId] += amount;
         }
 
-        public List<(Guid, int)> GetAllPlayerCampaignValues(Rival rival, bool includeNeutral)
+        public List<(Guid PlayerGuid, int Value)> GetAllPlayerCampaignValues(Rival forTheRival, bool fairnessAdjust = true)
         {
             List<(Guid, int)> list = new List<(Guid, int)>();
-            foreach (var value in RivalCampaignValues[rival])
+            foreach (var value in RivalCampaignValues[forTheRival])
             {
-                if(includeNeutral || value.Key != Guid.Empty)
+                if(fairnessAdjust || value.Key != Guid.Empty)
                     list.Add((value.Key, value.Value));
             }
             return list;

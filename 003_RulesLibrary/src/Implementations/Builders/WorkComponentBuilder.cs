@@ -43,7 +43,7 @@ namespace RulesLibrary.Implementations.Builders
 		public WorkComponentBuilder AddCosts(int ducats = 0, int workers = 0)
 		{
 			// Ducats are always added, so calling AddCosts twice throws.
-			tempCosts.Add(ResourceType.Ducats, ducats);
+			tempCosts.Add(ResourceType.Ducat, ducats);
 			if (workers != 0) tempCosts.Add(ResourceType.Workers, workers);
 			return this;
 		}

@@ -2,6 +2,7 @@ using System;
 using RulesLibrary.Contracts;
 using TransportTypes.Helpers;
 using TransportTypes.GameTypes;
+using RulesLibrary.Extensions;
 
 
 namespace RulesLibrary.Implementations.Utilities
@@ -87,7 +88,7 @@ namespace RulesLibrary.Implementations.Utilities
 					return "weapon";
 				case ResourceType.Jewellery:
 					return "jewellery";
-				case ResourceType.Ducats:
+				case ResourceType.Ducat:
 					return "coin";
 				case ResourceType.Scaffolds:
 					return "scaffolds";
