@@ -31,6 +31,7 @@ namespace RulesLibrary.Implementations
         private int[] _absResourcesSoldToBankThisTurn = new int[ResourceTypeHelper.Count];
         private int[] _absResourcesBoughtFromBankThisTurn = new int[ResourceTypeHelper.Count];
         private int[] _sellRates = new int[ResourceTypeHelper.Count];
+        private Dictionary<ResourceType, int> _others = new Dictionary<ResourceType, int>();
         /// <summary>
         /// Ducat balance at the last end of turn. Ducat trades are not tracked in the arrays, so
         /// the net ducat change is measured against this value.
@@ -130,6 +131,7 @@ namespace RulesLibrary.Implementations
             output.Timber = Timber;
             output.Weapons = Weapons;
             output.Cranes = Cranes;
+            output._others = new Dictionary<ResourceType, int>(_others);
             output._lastTurnDucatCount = _lastTurnDucatCount;
             return output;
         }
@@ -454,7 +456,8 @@ namespace RulesLibrary.Implementations
         }
 
         /// <summary>
-        /// Used to reduce or increase the count of a certain resource. Throws an exception for resource types the bank doesn't hold.
+        /// Used to reduce or increase the count of a certain resource. Types without a property of
+        /// their own are counted in _others.
         /// </summary>
         /// <param name="myResourceType"></param>
         /// <param name="change"></param>
@@ -505,7 +508,8 @@ namespace RulesLibrary.Implementations
                     Cranes = Cranes;
                     return Cranes;
                 default:
-                    throw new InvalidOperationException("This resource type" + myResourceType.ToString() + " doesn't have a valid increment function");
+                    _others.TryGetValue(myResourceType, out var held);
+                    return _others[myResourceType] = held + change;
             }
         }
     }

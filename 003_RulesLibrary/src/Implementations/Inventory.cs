@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+using TransportTypes.GameTypes;
+
 namespace RulesLibrary.Implementations
 {
     /// <summary>
-    /// The counts a player holds, one per resource that PlayerState stores.
+    /// The counts a player holds; resources without a property of their own are kept in Others.
     /// </summary>
     public class Inventory
     {
@@ -19,7 +22,13 @@ namespace RulesLibrary.Implementations
         public int Sculpture { get; set; }
         public int Cranes { get; set; }
         public int Workers { get; set; }
+        public Dictionary<ResourceType, int> Others { get; private set; } = new Dictionary<ResourceType, int>();
 
-        public Inventory Copy() => (Inventory)MemberwiseClone();
+        public Inventory Copy()
+        {
+            var copy = (Inventory)MemberwiseClone();
+            copy.Others = new Dictionary<ResourceType, int>(Others);
+            return copy;
+        }
     }
 }

@@ -418,8 +418,8 @@ namespace RulesLibrary.Implementations
         }
 
         /// <summary>
-        /// Values are not bounded, so a resource can go negative. An unlisted type such as Busy or
-        /// Idle throws.
+        /// Values are not bounded, so a resource can go negative. A type without a property of its
+        /// own is counted in the inventory's Others.
         /// </summary>
         private int Increment(Inventory inventory, ResourceType myResourceType, int change)
 		{
@@ -467,8 +467,8 @@ namespace RulesLibrary.Implementations
 					inventory.Wheat += change;
 					return inventory.Wheat;
 				default:
-					throw new System.InvalidOperationException("IOE1: This resource type" + myResourceType.ToString() +
-						" doesn't have a valid increment function");
+					inventory.Others.TryGetValue(myResourceType, out var held);
+					return inventory.Others[myResourceType] = held + change;
 			}
 		}
 	}

@@ -65,6 +65,12 @@ namespace RulesLibrary.Rules
             WorkComponent masonsTempleArch = new WorkComponentBuilder(3).AddCosts(2, 2).AddFarmed(0, 3).AddGoods(0, 0, 0, 0, 1).Build();
             works.Add(PublicWorkType.TempleArch, new PublicWork(PublicWorkType.TempleArch, 1, 1, 0, 2, 4, chiefAssembliperTempleArch, masonsTempleArch, null));
 
+            // Cathedral: its stage count starts at the default and follows the population until
+            // it is started (UpdateCathedralStages).
+            WorkComponent chiefAssembliperCathedral = new WorkComponentBuilder(1).AddCosts(4, 3).AddMined(0, 0, 4).Build();
+            WorkComponent masonsCathedral = new WorkComponentBuilder(CathedralDefaultStages).AddCosts(2, 2).AddFarmed(0, 3).Build();
+            works.Add(PublicWorkType.Cathedral, new PublicWork(PublicWorkType.Cathedral, 1, 1, 0, 2, 4, chiefAssembliperCathedral, masonsCathedral, null));
+
             // StGrand Bank
             WorkComponent chiefAssembliperStGrandBank = new WorkComponentBuilder(1).AddCosts(4, 4).AddMined(1, 0, 3).AddGoods(0, 2, 0, 0, 1).Build();
             WorkComponent masonsStGrandBank = new WorkComponentBuilder(4).AddCosts(4, 2).AddMined(0, 0, 2).AddGoods(0, 0, 0, 0, 1).Build();

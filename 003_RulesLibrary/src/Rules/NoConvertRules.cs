@@ -156,8 +156,9 @@ namespace RulesLibrary.Rules
                     foreach(var up in u)
                     {
                         // When two buildings list the same upgrade, the first in enum order wins
-                        // as the recorded parent.
-                        if (!this.Downgrades.ContainsKey(up))
+                        // as the recorded parent. A building listed among its own upgrades is not
+                        // its own parent.
+                        if (up != t && !this.Downgrades.ContainsKey(up))
                             this.Downgrades.Add(up, t);
                     }
                 }

@@ -57,7 +57,7 @@ namespace TransportTypes.Helpers
             List<string> names = new List<string>();
             foreach (var item in Enum.GetValues(typeof(ResourceType)))
             {
-                // Variable has no case, so this throws through GetName's default.
+                // Members without a case, such as Variable, give their enum name.
                 names.Add(GetName((ResourceType) item));
             }
 
@@ -114,6 +114,8 @@ namespace TransportTypes.Helpers
                 case ResourceType.Crane:
                     return plural ? "Cranes" : "Crane";
                 default:
+                    // A member without a display name of its own shows its enum name.
+                    if (Enum.IsDefined(typeof(ResourceType), value)) return value.ToString();
                     if (throwNotFound) throw new InvalidOperationException($"Resource type {value} doesn't have a valid localization");
                     // Returns an empty string, not null, when throwing is off, so ToLower in
                     // GetEnumByName stays valid.
