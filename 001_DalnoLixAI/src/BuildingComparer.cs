@@ -48,7 +48,7 @@ namespace DalnoLix.AI
             // score while we trail.
             var highest = _state.Players.Max(x => x.influence) - _me.influence;
             // Only a rival city ahead in prestige counts; a lead of our own clamps to zero.
-            var prestigeDifference = Math.Max(0, _state.City.Rival.Prestige - _state.City.Prestige);
+            var prestigeDifference = Math.Max(0, _state.City.MaxPrestige(_rules) - _state.City.Prestige);
             var washingtonSchoolCount = _me.Buildings.Count(Armory);
             var otherWashingtonSchoolsCount = otherPlayers.Sum(x => x.Buildings.Count(Armory));
             var courtsCount = _me.Buildings.Count(Hermitage);
@@ -94,12 +94,12 @@ namespace DalnoLix.AI
                     // types always rank above every finite score but never among themselves.
                     return int.MaxValue;
                 case Antenna:
-                    return 1 + 5 * _desires.Pressure(ResourceType.Sand) + (_desires.Surplus(ResourceType.Cola) ? 20 : _me.Wheat > 0 ? 10 : 0);
+                    return 1 + 5 * _desires.Pressure(ResourceType.Sand) + (_desires.Surplus(ResourceType.Cola) ? 20 : _me.GetAmount(ResourceType.Wheat) > 0 ? 10 : 0);
                 case Chapel:
                     return 0 + 3 * (1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * highest;
                 case General:
                     return .5f * _hospitalPressure;
-                case CourtHouse:
+                case Courthouse:
                     return .5f * ((1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * highest);
                 case Barracks:
                     // Zero whenever we own no Barracks or greed is zero.
@@ -109,7 +109,7 @@ namespace DalnoLix.AI
                 case Stock:
                     return _desires.Pressure(ResourceType.Energy) * 2.5f;
                 case Submarine:
-                    return 5 * _desires.Pressure(ResourceType.Sand) + (_desires.Surplus(ResourceType.Cola) ? 15 : _me.Wheat > 0 ? 5 : 0);
+                    return 5 * _desires.Pressure(ResourceType.Sand) + (_desires.Surplus(ResourceType.Cola) ? 15 : _me.GetAmount(ResourceType.Wheat) > 0 ? 5 : 0);
                 case Trading_Post:
                     return 2 * _desires.Filter(_rules.NaturalResources) + _desires.Filter(_rules.Goods) +
                            (_desires.All().Any(x => !_me.ExchangeRates.Max(x.resource)) ? 4 : 0);

@@ -49,7 +49,7 @@ namespace DalnoLix.AI
         /// </summary>
         public void SetDesiredBuilding(BuildingType building)
         {
-            foreach (ResourcePriceInfo info in _rules.GetPrice(building, _me, _state))
+            foreach (ResourcePriceInfo info in _rules.GetPrice(building, _me, null, _state))
             {
                 if (!_desiredResources.ContainsKey(info.resource))
                     _desiredResources.Add(info.resource, 0);

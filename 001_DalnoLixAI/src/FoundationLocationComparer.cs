@@ -103,7 +103,7 @@ namespace DalnoLix.AI
 
                 case PublicWorkType.HangingGardens:
                     // 4 points per adjacent Normal tile owned by this player.
-                    score += _state.GameTiles[x.TargetTile].Neighbours(_state.GameTiles, 1).Count(t => t.Owner == _me.ID && t.TileType == TileType.Normal) * 4;
+                    score += _state.GameTiles[x.TargetTile].Neighbours(_state.GameTiles, 1).Count(t => t.Owner == _me.ID && t.TileType == TileType.Plain) * 4;
 
                     break;
             }

@@ -70,7 +70,7 @@ namespace DalnoLix.AI
         public override void SetupPhase()
         {
             // The bank value of held goods plus ducats is the base for the 60% tile-spending cap.
-            startingGoldForPhase = GetTotalValue() + _player.Ducats;
+            startingGoldForPhase = GetTotalValue() + _player.GetAmount(ResourceType.Ducat);
             tilesBought = 0;
             moneySpentOnTiles = 0;
             // Desires are reset each phase. The desired building is set again in CalculateDesires
@@ -91,8 +91,8 @@ namespace DalnoLix.AI
         public void EndTurnPostProcessing()
         {
             // While units are busy, pressure rises by 4 per busy unit; for example, a busyPool of
-            // 3 adds 12.
-            if (_player.busyPool == 0) { if (hospitalPressure != 0) hospitalPressure /= hospitalPressure; }
+            // 3 adds 12. With no unit busy, it halves.
+            if (_player.busyPool == 0) { if (hospitalPressure != 0) hospitalPressure /= 2; }
             else hospitalPressure += 4 * _player.busyPool;
             // greedFactor falls by 1/maxTurns each turn. With 20 max turns it drops 0.05 per turn,
             // going from 1 to 0 over a full game.
@@ -106,26 +106,26 @@ namespace DalnoLix.AI
                 var requiredMove = moves[index];
                 switch (requiredMove.Type)
                 {
-                    case MoveType.InfluenceToDucats:
+                    case MoveType.TradeInfluence:
                         Rules.SellInfluenceForGold(requiredMove.Parameters[0].Amount, _player, null);
                         break;
                     // The amount is passed as its absolute value. The sign of the rival's prestige
                     // change decides which counter to update, and a negative diff is subtracted so
                     // both counters only grow. A zero diff adds nothing.
-                    case MoveType.ExchangeWithRival:
-                        var old = GameState.City.Rival.Prestige;
+                    case MoveType.TradeWithRival:
+                        var old = GameState.City.MaxPrestige(Rules);
                         Rules.ExchangeResources(new List<(ResourceType, int)>()
                         {
                             (requiredMove.Parameters[0].Resource, Math.Abs(requiredMove.Parameters[0].Amount))
                         }, _player, null, GameState);
-                        var diff = GameState.City.Rival.Prestige - old;
+                        var diff = GameState.City.MaxPrestige(Rules) - old;
                         if (diff > 0)
                             prestigeGainedSellingToRival += diff;
                         else
                             prestigeLostBuyingFromRival -= diff;
                         break;
-                    case MoveType.ExchangeWithBank:
-                        GameState.Bank.Exchange(new List<ValueTuple<ResourceType, int>>() { (requiredMove.Parameters[0].Resource, requiredMove.Parameters[0].Amount) }, _player, null, false);
+                    case MoveType.TradeWithBank:
+                        GameState.City.RivalTraders[requiredMove.Rival].Exchange(new List<ValueTuple<ResourceType, int>>() { (requiredMove.Parameters[0].Resource, requiredMove.Parameters[0].Amount) }, _player, GameState, null, requiredMove.Rival, false);
                         break;
                 }
             }
@@ -139,10 +139,10 @@ namespace DalnoLix.AI
         /// </summary>
         private ResourceType GetMarketRateDesire()
         {
-            var sellValue = GameState.City.Rival.RivalSellItems.Keys.OrderByDescending(x => _player.ExchangeRates.Max(x) ? 0 : 1 + _desires.Pressure(x)).Select(y => new ValueTuple<ResourceType, int>(y, _desires.Pressure(y))).First();
+            var sellValue = _player.ExchangeRates.RivalRateTypes().OrderByDescending(x => _player.ExchangeRates.Max(x) ? 0 : 1 + _desires.Pressure(x)).Select(y => new ValueTuple<ResourceType, int>(y, _desires.Pressure(y))).First();
             if (sellValue.Item2 > 0)
                 return sellValue.Item1;
-            var buyValue = GameState.City.Rival.RivalBuysItems.Keys.OrderByDescending(x => _player.ExchangeRates.Max(x) ? 0 : 1 + _player.GetAmount(x))
+            var buyValue = _player.ExchangeRates.RivalRateTypes().OrderByDescending(x => _player.ExchangeRates.Max(x) ? 0 : 1 + _player.GetAmount(x))
                 .Select(y => new ValueTuple<ResourceType, int>(y, _player.GetAmount(y)))
                 .First();
             return buyValue.Item1;
@@ -153,13 +153,13 @@ namespace DalnoLix.AI
         /// </summary>
         private ExchangeType GetExchangeRateDesire()
         {
-            if (_player.ExchangeRates.Max(ExchangeType.Buying))
-                return ExchangeType.Selling;
-            else if (_player.ExchangeRates.Max(ExchangeType.Selling))
-                return ExchangeType.Buying;
+            if (_player.ExchangeRates.Max(ExchangeType.Buy))
+                return ExchangeType.Sell;
+            else if (_player.ExchangeRates.Max(ExchangeType.Sell))
+                return ExchangeType.Buy;
             if (prestigeGainedSellingToRival > prestigeLostBuyingFromRival)
-                return ExchangeType.Selling;
-            return ExchangeType.Buying;
+                return ExchangeType.Sell;
+            return ExchangeType.Buy;
         }
         /// <summary>
         /// Generates moves from a copy of the game state, so the live state can change while this
@@ -229,16 +229,16 @@ namespace DalnoLix.AI
                     case MoveType.BuyTile:
                         moneySpentOnTiles += m.Parameters[0].Amount;
                         tilesBought++;
-                        _manager.Actions.BuyTile(GameState.GameTiles[m.TargetTile.Value], _player);
+                        _manager.Actions.BuyTile(GameState.GameTiles[m.TargetTile.Value], _player, null);
                         return;
                     case MoveType.SellTiles:
                         var tilesToBeSold = m.Parameters.Where(x => x.Resource == ResourceType.TilesToBeSold).ToList();
-                        _manager.Actions.PassPhase(_player);
+                        _manager.Actions.PassPhase(_player, null, false, null);
                         return;
                     case MoveType.Pass:
-                        _manager.Actions.PassPhase(_player);
+                        _manager.Actions.PassPhase(_player, null, false, null);
                         return;
-                    case MoveType.BuildOnly:
+                    case MoveType.BuildBuilding:
 
                         // Build, then regenerate build moves from the live state and pick again.
                         // The loop stops on Pass or when no build moves remain.
@@ -247,32 +247,31 @@ namespace DalnoLix.AI
                             if (m.Parameters[0].RequiredMoves != null && m.Parameters[0].RequiredMoves.Count > 0)
                                 ExecuteRequiredMoves(m.Parameters[0].RequiredMoves);
                             var t = GameState.GameTiles[m.Parameters[0].TargetTile];
-                            _manager.Actions.BuildBuilding(t, _player, m.Building);
-                            // Placement is resolved right after building, using the current market
-                            // and exchange preferences.
-                            Rules.ResolveBuildingPlacement(_player, m.Building, GetMarketRateDesire(), GetExchangeRateDesire());
+                            // BuildBuilding resolves the placement; these rules ask no market or
+                            // exchange choice after it.
+                            _manager.Actions.BuildBuilding(t, _player, null, BuildingSlot.Building, m.Parameters[0].Cranes, m.Building);
                             moveList = GetBuildingMoves(_player, GameState);
                             var afterMove = new Dictionary<MoveType, List<Move>>()
                             {
-                               {MoveType.BuildOnly,  moveList}
+                               {MoveType.BuildBuilding,  moveList}
                             };
                             m = NextMove(AppendGlobalMoves(afterMove));
                             if (m.Type == MoveType.Pass)
                                 break;
                         } while (moveList.Count > 0);
                         break;
-                    case MoveType.UpgradeOnly:
+                    case MoveType.UpgradeBuilding:
                         do
                         {
                             if (m.Parameters[0].RequiredMoves != null && m.Parameters[0].RequiredMoves.Count > 0)
                                 ExecuteRequiredMoves(m.Parameters[0].RequiredMoves);
                             var t = GameState.GameTiles[m.Parameters[0].TargetTile];
-                            _manager.Actions.UpgradeBuilding(t, _player, m.Building);
-                            Rules.ResolveBuildingPlacement(_player, m.Building, GetMarketRateDesire(), GetExchangeRateDesire());
+                            // These rules ask no market or exchange choice after an upgrade.
+                            _manager.Actions.UpgradeBuilding(t, _player, null, BuildingSlot.Building, m.Parameters[0].Cranes, m.Building);
                             moveList = GetUpgradeMoves(_player, GameState);
                             var afterMove = new Dictionary<MoveType, List<Move>>()
                             {
-                                { MoveType.UpgradeOnly, moveList}
+                                { MoveType.UpgradeBuilding, moveList}
                             };
                             m = NextMove(AppendGlobalMoves(afterMove));
                             if (m.Type == MoveType.Pass)
@@ -287,7 +286,7 @@ namespace DalnoLix.AI
                         {
                             if (m.RequiredMoves != null && m.RequiredMoves.Count > 0)
                                 ExecuteRequiredMoves(m.RequiredMoves);
-                            _manager.Actions.PlantResource(GameState.GameTiles[m.TargetTile.Value], _player, m.Resource);
+                            _manager.Actions.PlantResource(GameState.GameTiles[m.TargetTile.Value], _player, GameState.GameTiles[m.OriginTiles[0]]);
                             moveList = GetPlantingMoves(_player, GameState);
                             var afterMove = new Dictionary<MoveType, List<Move>>()
                             {
@@ -298,7 +297,7 @@ namespace DalnoLix.AI
 
                         break;
                     case MoveType.GrantInfluence:
-                        _manager.Actions.PassPhase(_player);
+                        _manager.Actions.PassPhase(_player, null, false, null);
                         return;
                     case MoveType.Pillage:
                         {
@@ -350,8 +349,8 @@ namespace DalnoLix.AI
 
                             throw new NotImplementedException("we will need to figure out how to get the used attacks for AIs now. Shouldn't break anything, but eventually the AIs will need to learn");
                         }
-                    case MoveType.WonderCurrent:
-                    case MoveType.WonderFoundation:
+                    case MoveType.BuildStage:
+                    case MoveType.BuildFoundation:
 
                         do
                         {
@@ -359,13 +358,14 @@ namespace DalnoLix.AI
                             if (m.Parameters[0].RequiredMoves != null && m.Parameters[0].RequiredMoves.Count > 0)
                                 ExecuteRequiredMoves(m.Parameters[0].RequiredMoves);
                             _manager.Actions.BuildWonder(currentTile, _player, GameState.PublicWorks[m.PublicWorkType],
-                                m.Type == MoveType.WonderCurrent);
-                            // Foundation and stage moves are both filed under WonderCurrent,
-                            // because the phase-three ranking only reads that key.
-                            moveList = GetFoundationMoves(_player, GameState).Concat(GetStageMoves(_player, GameState)).ToList();
+                                m.Parameters[0].Cranes, null, m.Type == MoveType.BuildFoundation);
+                            var foundationMoves = GetFoundationMoves(_player, GameState);
+                            var stageMoves = GetStageMoves(_player, GameState);
+                            moveList = foundationMoves.Concat(stageMoves).ToList();
                             var afterMove = new Dictionary<MoveType, List<Move>>()
                             {
-                                { MoveType.WonderCurrent, moveList}
+                                { MoveType.BuildFoundation, foundationMoves},
+                                { MoveType.BuildStage, stageMoves}
                             };
                             m = NextMove(AppendGlobalMoves(afterMove));
                             if (m.Type == MoveType.Pass)
@@ -377,7 +377,7 @@ namespace DalnoLix.AI
                 }
                 // Reached only by the looping cases; BuyTile, Pass, SellTiles and GrantInfluence
                 // return before it, and Pillage throws.
-                _manager.Actions.EndAction(_player);
+                _manager.Actions.EndAction(_player, null);
             }
         }
 
@@ -403,7 +403,7 @@ namespace DalnoLix.AI
         /// </summary>
         private void CalculateDesires()
         {
-            var targets = Rules.UniqueBuildings(BuildingLevel.Hero)
+            var targets = Rules.UniqueBuildings(BuildingLevel.Three)
                 .Where(x => !GameState.Players.Any(y => y.Buildings.Count((x)) > 0))
                 .Select(x => new Move
                 {
@@ -424,7 +424,7 @@ namespace DalnoLix.AI
             {
                 var amt = _player.GetAmount(item);
                 if (amt <= 0) continue;
-                v += Math.Abs(GameState.Bank.GetRate(item, amt));
+                v += Math.Abs(GameState.City.RivalTraders[GameState.City.Rivals[0]].GetRate(item, _player, GameState, amt));
             }
             return v;
         }
@@ -453,24 +453,24 @@ namespace DalnoLix.AI
         /// </summary>
         private Move RankPhaseTwoMoves(Dictionary<MoveType, List<Move>> moves)
         {
-            var uniqueBestMove = moves.ContainsKey(MoveType.UpgradeOnly) ? BestBuildingMove(moves[MoveType.UpgradeOnly].Where(x => Rules.UniqueBuildings(BuildingLevel.Hero).Contains(x.Building)).ToList()) : null;
+            var uniqueBestMove = moves.ContainsKey(MoveType.UpgradeBuilding) ? BestBuildingMove(moves[MoveType.UpgradeBuilding].Where(x => Rules.UniqueBuildings(BuildingLevel.Three).Contains(x.Building)).ToList()) : null;
             if (uniqueBestMove != null) return uniqueBestMove;
 
-            var unitPlaces = moves.ContainsKey(MoveType.UpgradeOnly)
-                ? BestBuildingMove(moves[MoveType.UpgradeOnly]
+            var unitPlaces = moves.ContainsKey(MoveType.UpgradeBuilding)
+                ? BestBuildingMove(moves[MoveType.UpgradeBuilding]
                     .Where(x => x.Building == BuildingType.AndorTemple || x.Building == BuildingType.Barracks || x.Building == BuildingType.Embassy).ToList())
                 : null;
 
             if (unitPlaces != null) return unitPlaces;
-            var craftyPlaces = moves.ContainsKey(MoveType.UpgradeOnly)
-                ? BestBuildingMove(moves[MoveType.UpgradeOnly].Where(x => Rules.Buildings(BuildingLevel.Basic).Contains(x.Building)).ToList())
+            var craftyPlaces = moves.ContainsKey(MoveType.UpgradeBuilding)
+                ? BestBuildingMove(moves[MoveType.UpgradeBuilding].Where(x => Rules.Buildings(BuildingLevel.Two).Contains(x.Building)).ToList())
                 : null;
 
             if (craftyPlaces != null) return craftyPlaces;
 
-            var simplePlaces = moves.ContainsKey(MoveType.BuildOnly)
-                ? BestBuildingMove(moves[MoveType.BuildOnly]
-                    .Where(x => Rules.Buildings(BuildingLevel.Simple).Contains(x.Building)).ToList())
+            var simplePlaces = moves.ContainsKey(MoveType.BuildBuilding)
+                ? BestBuildingMove(moves[MoveType.BuildBuilding]
+                    .Where(x => Rules.Buildings(BuildingLevel.One).Contains(x.Building)).ToList())
                 : null;
 
             if (simplePlaces != null) return simplePlaces;
@@ -482,9 +482,11 @@ namespace DalnoLix.AI
 
         private Move RankPhaseThreeMoves(Dictionary<MoveType, List<Move>> moves)
         {
-            if (moves.ContainsKey(MoveType.WonderCurrent) && moves[MoveType.WonderCurrent].Count > 0)
+            // Foundation and stage moves are ranked together.
+            var wonderMoves = new[] { MoveType.BuildFoundation, MoveType.BuildStage }.Where(moves.ContainsKey).SelectMany(x => moves[x]).ToList();
+            if (wonderMoves.Count > 0)
             {
-                var bestMove = moves[MoveType.WonderCurrent]
+                var bestMove = wonderMoves
                     .OrderByDescending(x => x, new StageBuildingComparer(_desires, GameState, _player)).First();
                 return bestMove;
             }

@@ -79,7 +79,7 @@ namespace DalnoLix.AI
                         score += 4;
                         break;
                     case PublicWorkType.HangingGardens:
-                        score += tileX.Neighbours(_state.GameTiles, 1).Count(x => x.Owner == _player.ID && x.TileType == TileType.Normal) * 4;
+                        score += tileX.Neighbours(_state.GameTiles, 1).Count(x => x.Owner == _player.ID && x.TileType == TileType.Plain) * 4;
                         break;
                 }
 
@@ -120,7 +120,7 @@ namespace DalnoLix.AI
 
         public int GetFactor(Move m)
         {
-            return m.Type == MoveType.CreateFoundation ? GetFactorFoundation(m) : GetFactorStage(m);
+            return m.Type == MoveType.BuildFoundation ? GetFactorFoundation(m) : GetFactorStage(m);
         }
     }
 }

@@ -104,10 +104,4 @@ namespace DalnoLix.AI.AltAI
                 _factory);
         }
     }
-    
-    public class SimData<TR>
-    {
-        public int Generation { get; set; }
-        public List<TR> FitnessResults { get; set; }
-    }
 }

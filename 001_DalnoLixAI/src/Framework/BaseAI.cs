@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalnoLix.AI.Strategies;
 using HexGridStandard;
-using RulesLibrary.Base;
 using RulesLibrary.Contracts;
 using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.AI;
 using RulesLibrary.Implementations.Base;
-using RulesLibrary.Implementations.Transport;
 using RulesLibrary.Rules;
 using TransportTypes.GameTypes;
 
@@ -53,12 +50,15 @@ namespace DalnoLix.AI.Framework
         /// </summary>
         public bool EvaluateTrade(PlayerState partner, List<(ResourceType, int)> fromPartner, List<(ResourceType, int)> toPartner)
         {
-			Func<(ResourceType, int), int> getValue = x => x.Item1 == ResourceType.Ducat ? x.Item2 : Math.Abs(Rules.GetBankRate(x.Item1, false, Rules.BankInitialSellRate(x.Item1))) * x.Item2;
+			Func<(ResourceType, int), int> getValue = x => x.Item1 == ResourceType.Ducat ? x.Item2 : Math.Abs(Rules.GetBankRate(x.Item1, _player, GameState, false, Rules.BankInitialSellRate(x.Item1), 0)) * x.Item2;
 			return fromPartner.Sum(x => getValue(x)) >= toPartner.Sum(x => getValue(x));
         }
 
         public abstract void TakeAction();
         public abstract void SetupPhase();
+        // The game manager advances phases and players; nothing asks the AI to, so these do nothing.
+        public virtual void AdvancePhase() { }
+        public virtual void SwitchPlayer(int whereToStart) { }
 
         public Dictionary<MoveType, List<Move>> PossibleMoves(PlayerState player, IGameState state)
         {
@@ -88,20 +88,20 @@ namespace DalnoLix.AI.Framework
         {
             // Phase one only offers tile purchases, and Pass is added only once the player owns a
             // tile.
-            IEnumerable<ITile> purchasable = state.GameTiles.All().Where(x => Rules.CanPurchaseTile(x, player,true,state,out _));
+            IEnumerable<ITile> purchasable = state.GameTiles.All().Where(x => Rules.CanPurchaseTile(x, player,true,state,out _, out _));
 	        List<Move> buyableMoves = purchasable.Select(x => MoveFactory.CreateBuyTileMove(x.coordinate, Rules.GetPurchasePrice(x, player))).ToList();
 
 	        if (player.OwnedTiles.Count > 0)
 	        {
 				return AppendGlobalMoves(new Dictionary<MoveType, List<Move>>
 				{
-					{ MoveType.Buy, buyableMoves }
+					{ MoveType.BuyTile, buyableMoves }
 				});
 	        }
 
 	        return new Dictionary<MoveType, List<Move>>
 	        {
-		        {MoveType.Buy, buyableMoves},
+		        {MoveType.BuyTile, buyableMoves},
 	        };
 		}
 
@@ -110,12 +110,12 @@ namespace DalnoLix.AI.Framework
         {
 	        var moves = new Dictionary<MoveType, List<Move>>
 	        {
-	            {MoveType.Garrison,  GetGarrisonMoves(player,state)},
-	            {MoveType.Convert, GetConvertMoves(player, state)},
-	            {MoveType.Buildings, GetBuildingMoves(player,state)},
-	            {MoveType.Upgrades,GetUpgradeMoves(player,state)},
-	            {MoveType.Planting, GetPlantingMoves(player,state)},
-	            {MoveType.InfluceTrade, GetInfluenceTradeMoves(player, state)}
+	            {MoveType.GarrisonTile,  GetGarrisonMoves(player,state)},
+	            {MoveType.ConvertResources, GetConvertMoves(player, state)},
+	            {MoveType.BuildBuilding, GetBuildingMoves(player,state)},
+	            {MoveType.UpgradeBuilding,GetUpgradeMoves(player,state)},
+	            {MoveType.PlantResource, GetPlantingMoves(player,state)},
+	            {MoveType.TradeInfluence, GetInfluenceTradeMoves(player, state)}
 	        };
 	        return AppendGlobalMoves(moves);
         }
@@ -126,8 +126,8 @@ namespace DalnoLix.AI.Framework
 	        Dictionary<MoveType, List<Move>> moves = new Dictionary<MoveType, List<Move>>
 	        {
 	            {MoveType.End, new List<Move> {new Move { Type = MoveType.End}}},
-	            {MoveType.FoundationCompletionNow, GetFoundationMoves(player, state).ToList()},
-	            {MoveType.StageWork,  GetStageMoves(player,state)},
+	            {MoveType.BuildFoundation, GetFoundationMoves(player, state).ToList()},
+	            {MoveType.BuildStage,  GetStageMoves(player,state)},
 	            {MoveType.Pillage, GetPillageMoves(player,state)}
 	        };
 	        return AppendGlobalMoves(moves);
@@ -149,11 +149,11 @@ namespace DalnoLix.AI.Framework
 		        {
 			        PublicWorkType = activePublicWork.Key,
 			        Parameters = new List<Parameter>(),
-			        Type = MoveType.StageWork
+			        Type = MoveType.BuildStage
 		        };
 		        foreach (ITile tile in state.GameTiles.All())
 		        {
-			        List<ResourcePriceInfo> prices = activePublicWork.Value.GetPrice(Rules, player, state);
+			        List<ResourcePriceInfo> prices = activePublicWork.Value.GetPrice(Rules, player, tile, state);
 			        // A null RequiredMoves means the player can pay directly, with no trade first.
 			        List<Move> requiredMoves = null;
 			        if (!player.CanAfford(prices))
@@ -185,12 +185,12 @@ namespace DalnoLix.AI.Framework
 	        {
 		        Move buildMove = new Move{
                     PublicWorkType = publicWorkToStartFoundation.Key,
-			        Type = MoveType.FoundationCompletionNow,
+			        Type = MoveType.BuildFoundation,
 			        Parameters = new List<Parameter>()
 		        };
 		        foreach (ITile tile in state.GameTiles.All())
                 {
-					List<ResourcePriceInfo> prices = publicWorkToStartFoundation.Value.GetPrice(Rules, player, state);
+					List<ResourcePriceInfo> prices = publicWorkToStartFoundation.Value.GetPrice(Rules, player, tile, state);
 					List<Move> requiredMoves = null;
 					if (!player.CanAfford(prices))
 					{
@@ -224,7 +224,7 @@ namespace DalnoLix.AI.Framework
             }
             // With no existing garrison on any eligible tile and no weapons, no garrison move is
             // offered at all.
-            if (numberOfFortifications == 0 && player.Weapons == 0) return new List<Move>();
+            if (numberOfFortifications == 0 && player.GetAmount(ResourceType.Weapons) == 0) return new List<Move>();
             return moves;
         }
 
@@ -266,13 +266,13 @@ namespace DalnoLix.AI.Framework
         /// </summary>
         private (bool? UseBank, int CostPerOne) UseBankOrRivalToSell(PlayerState player, IGameState state, ResourceType resource)
         {
-	        var rivalCost = state.City.Rival.RivalBuysItems.ContainsKey(resource) ? player.ExchangeRates.Rate(resource) : (1,int.MinValue);
+	        var rivalCost = player.ExchangeRates.RivalRateTypes().Contains(resource) ? player.ExchangeRates.Rate(resource) : (1,int.MinValue);
 	        // A rival sale needs at least one full lot of the resource, so holding less than Item1
 	        // removes the rival offer.
 	        if (player.GetAmount(resource) < rivalCost.Item1) rivalCost = (1, int.MinValue);
-	        int bankCost = state.Bank.GetRate(resource, rivalCost.Item1);
-	        bool hasEnoughMoney = state.Bank.Ducats >= bankCost;
-	        bool rivalHasRemainingActions = player.ExchangeRates.ActionCount(resource) < Rules.GetRivalLimit(state.City.Rival, resource, player);
+	        int bankCost = state.City.RivalTraders[state.City.Rivals[0]].GetRate(resource, player, state, rivalCost.Item1);
+	        bool hasEnoughMoney = state.City.RivalTraders[state.City.Rivals[0]].Ducats >= bankCost;
+	        bool rivalHasRemainingActions = player.ExchangeRates.ActionCount(resource) < Rules.GetRivalLimit(state.City.Rivals[0], resource, player);
 	        bool? useBank = false;
 	        if (hasEnoughMoney)
 	        {
@@ -302,17 +302,17 @@ namespace DalnoLix.AI.Framework
 	        foreach (BuildingType buildingType in Rules.Buildings(BuildingLevel.One)){
                 // Type 0 and InnovationGuild are never offered as level-one builds.
                 if (buildingType == 0 || buildingType == BuildingType.InnovationGuild) continue;
-                List<ValueTuple<Vector3, List<Move>>> positions = new List<ValueTuple<Vector3, List<Move>>>();
+                List<ValueTuple<Vector3, List<Move>, int>> positions = new List<ValueTuple<Vector3, List<Move>, int>>();
                 foreach (ITile tile in state.GameTiles.All())
                 {
-                    bool allowed =   Rules.AllowedToPlaceBuilding(buildingType, tile, player, state, out ActionResult canPlaceBuilding, out List<ResourcePriceInfo> cost);
+                    bool allowed =   Rules.AllowedToPlaceBuilding(buildingType, tile, player, state, null, BuildingSlot.Building, 0, out ActionResult canPlaceBuilding, out List<ResourcePriceInfo> cost);
                     // Null means the build is affordable now. A list holds the trade needed first.
                     // Tiles refused for any reason other than resources are skipped.
-                    if (allowed) positions.Add((tile.coordinate,null));
-	                else if (canPlaceBuilding.Result == PhaseActionResult.NotEnoughResources)
+                    if (allowed) positions.Add((tile.coordinate,null,0));
+	                else if (canPlaceBuilding.Warning == ActionWarning.NoResources)
 	                {
 						List<Move> requiredMoves = CanAffordWithGlobalMoves(player, state, cost);
-		                if (requiredMoves != null) positions.Add((tile.coordinate, requiredMoves));
+		                if (requiredMoves != null) positions.Add((tile.coordinate, requiredMoves, 0));
 	                }
                 }
                 if (positions.Count > 0) moves.Add(MoveFactory.CreateBuildingMove(buildingType, positions));
@@ -326,16 +326,16 @@ namespace DalnoLix.AI.Framework
 		    foreach (var buildingType in Rules.Buildings(BuildingLevel.Two).Concat(Rules.Buildings(BuildingLevel.Three)))
 		    {
 				if (buildingType == BuildingType.None) continue;
-				List<ValueTuple<Vector3,List<Move>>> positions = new List<ValueTuple<Vector3, List<Move>>>();
+				List<ValueTuple<Vector3,List<Move>, int>> positions = new List<ValueTuple<Vector3, List<Move>, int>>();
 				// Only unbuilt-free tiles the player owns are candidates for upgrade.
 				foreach (ITile tile in state.GameTiles.All().Where(x => x.BuildingType != BuildingType.None && x.Owner == player.ID))
 				{
-					bool allowed = Rules.AllowedToUpgradeBuilding(buildingType,tile,player, state,out ActionResult canPlaceBuilding, out List<ResourcePriceInfo> cost);
-					if (allowed) positions.Add((tile.coordinate,null));
-					else if (canPlaceBuilding.Result == PhaseActionResult.NotEnoughResources)
+					bool allowed = Rules.AllowedToUpgradeBuilding(buildingType,tile,BuildingSlot.Building,player, state,null,0,out ActionResult canPlaceBuilding, out List<ResourcePriceInfo> cost);
+					if (allowed) positions.Add((tile.coordinate,null,0));
+					else if (canPlaceBuilding.Warning == ActionWarning.NoResources)
 					{
 						List<Move> requiredMoves = CanAffordWithGlobalMoves(player, state, cost);
-						if (requiredMoves != null) positions.Add((tile.coordinate, requiredMoves));
+						if (requiredMoves != null) positions.Add((tile.coordinate, requiredMoves, 0));
 					}
                 }
 				if (positions.Count > 0) moves.Add(MoveFactory.CreateUpgradeMove(buildingType, positions));
@@ -352,11 +352,11 @@ namespace DalnoLix.AI.Framework
 				// Offers selling 1 through all held influence tokens for ducats.
 				for (int i = 0; i < player.influence; i++)
 				{
-					moves.Add(new Move {Type = MoveType.InfluceTrade, Parameters = new List<Parameter>{new Parameter{Amount = i + 1, Output = ResourceType.Ducat}}});
+					moves.Add(new Move {Type = MoveType.TradeInfluence, Parameters = new List<Parameter>{new Parameter{Amount = i + 1, Output = ResourceType.Ducat}}});
 				}
 			}
 
-			if (player.Ducats >= Rules.DucatsToBuyOneInflunce)
+			if (player.GetAmount(ResourceType.Ducat) >= Rules.DucatsToBuyOneInflunce)
 			{
 				int total = player.GetAmount(ResourceType.Ducat);
 				// Offers buying quantity q of influence for q × DucatsToBuyOneInflunce ducats,
@@ -364,7 +364,7 @@ namespace DalnoLix.AI.Framework
 				// ducats, this offers 1, 2 and 3.
 				for (int i = Rules.DucatsToBuyOneInflunce, quantity = 1; i <= total; i += Rules.DucatsToBuyOneInflunce, quantity++)
 				{
-					moves.Add(new Move{Type = MoveType.InfluceTrade, Resource = ResourceType.Ducat, Parameters = new List<Parameter>{new Parameter{Amount = quantity, Output = ResourceType.InfluenceToken}}});
+					moves.Add(new Move{Type = MoveType.TradeInfluence, Resource = ResourceType.Ducat, Parameters = new List<Parameter>{new Parameter{Amount = quantity, Output = ResourceType.InfluenceToken}}});
 				}
 			}
 
@@ -385,8 +385,8 @@ namespace DalnoLix.AI.Framework
 				    // planted is the neighbour's resource.
 				    if (!grid.OnRing(neighbour.coordinate, 1, tile.coordinate)) continue;
 
-				    if (Rules.CanPlantResource(tile, player, neighbour.ResourceType, true, state, out _, out _))
-					    moves.Add(MoveFactory.CreatePlantingMove(neighbour.ResourceType, tile.coordinate));
+				    if (Rules.CanPlantResource(tile, player, neighbour, true, state, out _, out _))
+					    moves.Add(MoveFactory.CreatePlantingMove(neighbour.ResourceType, tile.coordinate, neighbour.coordinate));
 			    }
 		    }
 			return moves;
@@ -482,7 +482,7 @@ namespace DalnoLix.AI.Framework
 				    if (surplus.Item2 <= 0) continue;
 				    for (int amount = 1; amount <= surplus.Item2; amount++)
 				    {
-					    int revenue = state.Bank.GetRate(surplus.Item1, amount);
+					    int revenue = System.Math.Abs(state.City.RivalTraders[state.City.Rivals[0]].GetRate(surplus.Item1, player, state, amount));
 					    if (revenue >= missingDucats && amount < amountToSell)
 					    {
 						    resourceToSell = surplus.Item1;
@@ -494,14 +494,14 @@ namespace DalnoLix.AI.Framework
 			    // default(ResourceType) means no surplus resource was found that can cover the
 			    // gap.
 			    if (resourceToSell != default(ResourceType))
-				    return new List<Move> {MoveFactory.CreateBankMove(resourceToSell, amountToSell)};
+				    return new List<Move> {MoveFactory.CreateBankMove(resourceToSell, amountToSell, state.City.Rivals[0])};
 			    return null;
 		    }
 		    else
 		    {
 			    int cost1;
 			    var (rivalAmount,rivalCost) = (0,0);
-			    var rivalHasThisResource = state.City.Rival.RivalSellItems.ContainsKey(shortage.resource);
+			    var rivalHasThisResource = player.ExchangeRates.RivalRateTypes().Contains(shortage.resource);
 				if (rivalHasThisResource)
 				{
 					var rivalExchangeRate = player.ExchangeRates.Rate(shortage.resource);
@@ -516,7 +516,7 @@ namespace DalnoLix.AI.Framework
 					rivalHasThisResource = rivalCost <= ducat.amount;
 				}
 				
-				cost1 = System.Math.Abs(state.Bank.GetRate(shortage.resource, shortage.amount));
+				cost1 = System.Math.Abs(state.City.RivalTraders[state.City.Rivals[0]].GetRate(shortage.resource, player, state, shortage.amount));
 	            bool hasEnoughDucatsForBank = cost1 <= ducat.amount;
 
 	            // When both trades are affordable, the rival is used only if strictly cheaper, so
@@ -530,11 +530,11 @@ namespace DalnoLix.AI.Framework
 		            else
 		            {
 			            // The bank move receives the shortfall as the negative diff.
-			            return new List<Move> {MoveFactory.CreateBankMove(shortage.resource, shortage.amount)};
+			            return new List<Move> {MoveFactory.CreateBankMove(shortage.resource, shortage.amount, state.City.Rivals[0])};
 		            }
 	            }
 	            else if (hasEnoughDucatsForBank)
-		            return new List<Move> {MoveFactory.CreateBankMove(shortage.resource, shortage.amount)};
+		            return new List<Move> {MoveFactory.CreateBankMove(shortage.resource, shortage.amount, state.City.Rivals[0])};
 	            else if (rivalHasThisResource)
 		            return new List<Move> {MoveFactory.CreateRivalTradeMove(shortage.resource, rivalAmount)};
 			    return null;
@@ -546,20 +546,20 @@ namespace DalnoLix.AI.Framework
 	    /// </summary>
 	    private PlayerState Inventory(PlayerState player, IRules rules)
 	    {
-		    PlayerState copy = player.Copy();
-		    copy.IncrementAmount(ResourceType.Ducat, player.Ducats, false);
-		    copy.IncrementAmount(ResourceType.Gold, player.Gold, false);
-		    copy.IncrementAmount(ResourceType.Iron, player.Iron, false);
-		    copy.IncrementAmount(ResourceType.Jewellery, player.Jewellery, false);
-		    copy.IncrementAmount(ResourceType.Planks, player.Planks, false);
-		    copy.IncrementAmount(ResourceType.Scaffolds, player.Scaffolds, false);
-		    copy.IncrementAmount(ResourceType.Sculpture, player.Sculpture, false);
-		    copy.IncrementAmount(ResourceType.Stone, player.Stone, false);
-		    copy.IncrementAmount(ResourceType.Tools, player.Tools, false);
-		    copy.IncrementAmount(ResourceType.Timber, player.Timber, false);
-		    copy.IncrementAmount(ResourceType.Weapons, player.Weapons, false);
-		    copy.IncrementAmount(ResourceType.Wheat, player.Wheat, false);
-			copy.AdjustWorkers(WorkerPoolType.ReadyPool, player.readyPool);
+		    PlayerState copy = player.Copy(null);
+		    copy.IncrementAmount(ResourceType.Ducat, player.GetAmount(ResourceType.Ducat), false);
+		    copy.IncrementAmount(ResourceType.Gold, player.GetAmount(ResourceType.Gold), false);
+		    copy.IncrementAmount(ResourceType.Iron, player.GetAmount(ResourceType.Iron), false);
+		    copy.IncrementAmount(ResourceType.Jewellery, player.GetAmount(ResourceType.Jewellery), false);
+		    copy.IncrementAmount(ResourceType.Planks, player.GetAmount(ResourceType.Planks), false);
+		    copy.IncrementAmount(ResourceType.Scaffolds, player.GetAmount(ResourceType.Scaffolds), false);
+		    copy.IncrementAmount(ResourceType.Sculpture, player.GetAmount(ResourceType.Sculpture), false);
+		    copy.IncrementAmount(ResourceType.Stone, player.GetAmount(ResourceType.Stone), false);
+		    copy.IncrementAmount(ResourceType.Tools, player.GetAmount(ResourceType.Tools), false);
+		    copy.IncrementAmount(ResourceType.Timber, player.GetAmount(ResourceType.Timber), false);
+		    copy.IncrementAmount(ResourceType.Weapons, player.GetAmount(ResourceType.Weapons), false);
+		    copy.IncrementAmount(ResourceType.Wheat, player.GetAmount(ResourceType.Wheat), false);
+			copy.AdjustWorkers(WorkerPoolType.Ready, player.GetAmount(ResourceType.Workers));
 		    copy.AdjustInfluence(player.influence);
 			
 		    return copy;

@@ -22,7 +22,7 @@ namespace DalnoLix.AI.Genetics
         /// A node becomes a terminator as soon as _value is set, even if it still holds an
         /// operator.
         /// </summary>
-        public SequenceType SequenceType => _value == null ? SequenceType.Operation : SequenceType.Terminator;
+        public SequenceType SequenceType => _value == null ? SequenceType.Intermediate : SequenceType.Terminator;
 
         private Terminator<T, TF> _value;
         private Operator<T, TF> _operation;

@@ -1,4 +1,3 @@
-using DalnoLix.AI.Files;
 using DalnoLix.AI.Genetics.Contracts;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using DalnoLix.AI.AltAI;
 using DalnoLix.AI.Genetics.Contracts;
 using RulesLibrary.Contracts;
-using RulesLibrary.Functional;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -525,7 +524,7 @@ namespace DalnoLix.AI.Genetics
             overseer.MutationChance = MutationProbability;
             overseer.CrossoverChance = CrossoverProbability;
             overseer.AddOperator(_geneProvider.GetOperators().ToArray());
-            overseer.AddTerminator(_geneProvider.GetTerminators(_simulationFactory.Create()).ToArray());
+            overseer.AddTerminator(_geneProvider.GetTerminators(_simulationFactory.Create(overseer)).ToArray());
             overseer.GenerateRandom(DepthGenerator(), 1);
             return overseer;
         }
@@ -536,7 +535,7 @@ namespace DalnoLix.AI.Genetics
             overseer.MutationChance = MutationProbability;
             overseer.CrossoverChance = CrossoverProbability;
             overseer.AddOperator(_geneProvider.GetOperators().ToArray());
-            overseer.AddTerminator(_geneProvider.GetTerminators(_simulationFactory.Create()).ToArray());
+            overseer.AddTerminator(_geneProvider.GetTerminators(_simulationFactory.Create(overseer)).ToArray());
 
             string[] seqOperations = algorithm.Split(';');
 

@@ -14,8 +14,10 @@ namespace RulesLibrary.Contracts
 
 		Warning,
 
-		Informational,
+		INFORMATION,
 
-		Verbose
+		Verbose,
+
+		Normal
 	}
 }

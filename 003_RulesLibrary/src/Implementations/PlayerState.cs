@@ -46,6 +46,10 @@ namespace RulesLibrary.Implementations
 		public IBuildingManager Buildings { get; protected set; }
 		public event EventHandler<PrestigeArgs> InfluenceChanged;
 		public List<ITile> OwnedTiles { get; protected set; }
+		/// <summary>
+		/// The player's own rival rates; NoConvertRules trades through the rival banks and adds none.
+		/// </summary>
+		public ExchangeRateManager ExchangeRates { get; } = new ExchangeRateManager();
 
 		/// <summary>
 		/// Builds a detached copy for simulation. Tiles are re-resolved from the given store by

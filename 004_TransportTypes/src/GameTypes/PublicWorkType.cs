@@ -49,6 +49,9 @@ namespace TransportTypes.GameTypes{
         SanRoccOratorio,
         TempleDuomo,
         Palazzo,
-        Fortifications
+        Fortifications,
+        Forum,
+        GiantStatue,
+        HangingGardens
     }
 }

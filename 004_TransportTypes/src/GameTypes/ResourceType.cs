@@ -75,6 +75,17 @@ namespace TransportTypes.GameTypes{
         Paper,
         Lumber,
         SculptureBought,
-        Porcelain
+        Porcelain,
+        InfluenceToken,
+        TilesToBeSold,
+        Cotton,
+        Energy,
+        Corruption,
+        Premium,
+        Personality,
+        Sand,
+        Cola,
+        Toxins,
+        Voters
     }
 }

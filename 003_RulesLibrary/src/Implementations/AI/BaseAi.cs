@@ -42,7 +42,13 @@ namespace RulesLibrary.Implementations.AI
 
 		TradeWithRival,
 
-		TradeWithBank
+		TradeWithBank,
+
+		End,
+
+		SellTiles,
+
+		GrantInfluence
 	}
 
 	public interface IBaseAI

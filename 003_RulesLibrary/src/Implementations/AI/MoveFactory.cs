@@ -39,6 +39,21 @@ namespace RulesLibrary.Implementations.AI
             return move;
         }
 
+        public static Move CreateRivalTradeMove(ResourceType resource, int amount)
+        {
+            var move = new Move();
+            move.Type = MoveType.TradeWithRival;
+            move.Resource = resource;
+            move.Parameters = new List<Parameter>()
+                {
+                    new Parameter()
+                    {
+                       Amount = amount, Resource = resource
+                    }
+                };
+            return move;
+        }
+
         public static Move CreateEmptyBankMove(Rival rival)
         {
             var move = new Move();
