@@ -5,7 +5,6 @@ using HexGridStandard;
 using RulesLibrary.Contracts;
 using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.Base;
-using RulesLibrary.Implementations.Base.Strategies;
 using TransportTypes.GameTypes;
 using UnityEngine;
 using UnityEngine.UI;
@@ -294,7 +293,7 @@ public class ActionManager
             // the canBuyTile branch.
             var cost = GameManager.Info.Manager.Rules.GetPurchasePrice(parameters.Tile, parameters.Player);
             var canBuyTile = GameManager.Info.Manager.Rules.CanPurchaseTile(parameters.Tile, parameters.Player, true,
-                parameters.GameState, out var result);
+                parameters.GameState, out _, out var result);
             // Info about this tile
             var statusText = GameObject.Find("BuyTileOwnerStatus").GetComponentInChildren<TMPro.TextMeshProUGUI>();
             statusText.text = parameters.Tile.Owner == null
@@ -308,7 +307,7 @@ public class ActionManager
                 {
                     // First throws if the cost has no Currency entry, so a purchasable tile must
                     // always be priced in currency.
-                    var price = cost.First(x => x.resource == ResourceType.Currency).amount;
+                    var price = cost.First(x => x.resource == ResourceType.Ducat).amount;
                     // For example, 1 shows "1 ducat", while 0 or 3 show "0 ducats" and "3 ducats".
                     priceText.text = $"{price} ducat{(price == 1 ? "" : "s")}";
                     buttonObject.GetComponent<BuyButtonLogic>().CurrentAction = BuyAction.Buy;
@@ -320,7 +319,7 @@ public class ActionManager
                         case ActionWarning.CurseTilePurchaseLimitReached:
                             priceText.text = "Can't buy - too many tiles.";
                             break;
-                        case ActionWarning.CurseRiverTileGeneric:
+                        case ActionWarning.CantBuyRivers:
                             priceText.text = "Can't buy river tiles.";
                             break;
                         default:

@@ -2,6 +2,7 @@ using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Table;
 using RulesLibrary.Contracts;
 using System.Collections.Generic;
+using LogLevel = RulesLibrary.Contracts.LogLevel;
 
 public class AzureLogEntity : TableEntity
 {

@@ -16,7 +16,7 @@ public class BuyButtonLogic : MonoBehaviour, IPointerUpHandler
     {
         if (CurrentAction == BuyAction.Buy)
         {
-            GameManager.Info.Manager.Actions.BuyTile(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer);
+            GameManager.Info.Manager.Actions.BuyTile(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, null);
         }
         else
         {

@@ -142,12 +142,17 @@ public class CopyTile : ITile
         // Always accepted. A call with no arguments clears the owner and sets KeepRuins.
         Owner = player;
         HousingType = building;
-        return new ActionResult(PhaseActionResult.Accepted, ActionWarning.None);
+        return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
     }
 
     public override string ToString()
     {
         return $"{Name}({coordinate.X}, {coordinate.Y})";
+    }
+
+    public void SetOwner(Guid player)
+    {
+        Owner = player;
     }
 
     public void PlacePublicWork(PublicWorkType type)

@@ -18,8 +18,8 @@ public class ExchangeModalLogic : MonoBehaviour
     private readonly List<ExchangeItemEntry> _bankResourcesList = new List<ExchangeItemEntry>();
     private readonly List<CircleList<ExchangeItemEntry>> _resourcesList = new List<CircleList<ExchangeItemEntry>>();
     private readonly List<GameObject> _resourceControls = new List<GameObject>();
-    private readonly Vector3 _start = new Vector3(-178, 125, 0);
-    private readonly Vector3 _offset = new Vector3(0, -65, 0);
+    private readonly UnityEngine.Vector3 _start = new UnityEngine.Vector3(-178, 125, 0);
+    private readonly UnityEngine.Vector3 _offset = new UnityEngine.Vector3(0, -65, 0);
     private GameManager _manager;
     private int _currentTradeRivalIndex = 0;
     private int _currentCityRivalIndex = 0;
@@ -209,7 +209,7 @@ public class ExchangeModalLogic : MonoBehaviour
         var t = Instantiate(Resources.Load("Prefabs/ExchangeItem"), _manager.UiMap.ExchangeModal.ExchangeColumn.transform) as GameObject;
         t.transform.localPosition = _start + (_resourceControls.Count * _offset);
         t.transform.localRotation = Quaternion.identity;
-        t.transform.localScale = Vector3.one;
+        t.transform.localScale = UnityEngine.Vector3.one;
 
         var rectTransform = t.GetComponent<RectTransform>();
 
@@ -271,9 +271,9 @@ public class ExchangeModalLogic : MonoBehaviour
         // ToggleLeft moves the Amount up, toward selling. The player must hold one more than the
         // current count, unless the row is still a buy, where the step only shrinks the purchase.
         // ToggleRight mirrors this against the trader's stock.
-        left.interactable = allowedToTrade && bank.CanTradeResource(exchangeItem.Resource, exchangeItem.Amount + 1, currPlayer, GameManager.Info.Manager.GameState, trader) &&
+        left.interactable = allowedToTrade && bank.CanTradeResource(exchangeItem.Resource, exchangeItem.Amount + 1, currPlayer, GameManager.Info.Manager.GameState, trader, out _) &&
                             (Math.Abs(exchangeItem.Amount) + 1 <= currPlayer.GetAmount(exchangeItem.Resource) || exchangeItem.Amount < 0);
-        right.interactable = allowedToTrade && bank.CanTradeResource(exchangeItem.Resource, exchangeItem.Amount - 1, currPlayer, GameManager.Info.Manager.GameState, trader) &&
+        right.interactable = allowedToTrade && bank.CanTradeResource(exchangeItem.Resource, exchangeItem.Amount - 1, currPlayer, GameManager.Info.Manager.GameState, trader, out _) &&
                              (Math.Abs(exchangeItem.Amount) + 1 <= bank.GetAmount(exchangeItem.Resource) || exchangeItem.Amount > 0);
 
         // The same ExchangeItemEntry instance is already in _bankResourcesList, so changing it
@@ -284,7 +284,7 @@ public class ExchangeModalLogic : MonoBehaviour
 
             if (exchangeItem.Resource == ResourceType.Crane)
             {
-                var allowed = GameManager.Info.Manager.Rules.CanBuildCranes(Math.Abs(entry.Amount), currPlayer, GameManager.Info.Manager.GameState);
+                var allowed = GameManager.Info.Manager.Rules.CanBuildCranes(Math.Abs(entry.Amount), currPlayer, GameManager.Info.Manager.GameState, out _);
                 Debug.Log($"Building {entry.Amount} cranes, and we're allowed? {allowed}");
             }
 
@@ -300,9 +300,9 @@ public class ExchangeModalLogic : MonoBehaviour
 
             // Unlike the initial setup above, these recomputed states do not include
             // allowedToTrade. Only CanTradeResource and the stock checks decide them here.
-            left.interactable = bank.CanTradeResource(entry.Resource, entry.Amount + 1, currPlayer, GameManager.Info.Manager.GameState, trader) &&
+            left.interactable = bank.CanTradeResource(entry.Resource, entry.Amount + 1, currPlayer, GameManager.Info.Manager.GameState, trader, out _) &&
                                 (Math.Abs(entry.Amount) + 1 <= GameManager.Info.Manager.GameState.CurrentPlayer.GetAmount(entry.Resource) || entry.Amount < 0);
-            right.interactable = bank.CanTradeResource(entry.Resource, entry.Amount - 1, currPlayer, GameManager.Info.Manager.GameState, trader) &&
+            right.interactable = bank.CanTradeResource(entry.Resource, entry.Amount - 1, currPlayer, GameManager.Info.Manager.GameState, trader, out _) &&
                                  (Math.Abs(entry.Amount) + 1 <= bank.GetAmount(entry.Resource) || entry.Amount > 0);
             
             var totalText = _manager.UiMap.ExchangeModal.TradePage.FindDescendant("Total").GetComponent<TextMeshProUGUI>();
@@ -336,7 +336,7 @@ public class ExchangeModalLogic : MonoBehaviour
         // trader's coins are checked. When it is positive the player pays, so the player's coins
         // are checked. For example, selling rows worth -12 and buying rows worth 5 give -7, which
         // needs the trader to hold at least 7 coins.
-        var enoughDucats = total < 0 ? (bank.Ducats >= Math.Abs(total)) : (GameManager.Info.Manager.GameState.CurrentPlayer.Ducats >= total);
+        var enoughDucats = total < 0 ? (bank.Ducats >= Math.Abs(total)) : (GameManager.Info.Manager.GameState.CurrentPlayer.GetAmount(ResourceType.Ducat) >= total);
         
         // Trading is only enabled when at least one row is non-zero. A page left with every row at
         // 0 can never be finished, even though every other check passes.
@@ -382,7 +382,7 @@ public class ExchangeModalLogic : MonoBehaviour
         var gameState = GameManager.Info.Manager.GameState;
         var rival = gameState.City.Rivals[_currentCityRivalIndex];
 
-        var rivalRules = GameManager.Info.Manager.Rules.RuleText.GetCityInfo(rival, gameState);
+        var rivalRules = GameManager.Info.Manager.Rules.RuleText.GetCityInfo(rival, rules, gameState);
         _manager.UiMap.ExchangeModal.CityName.GetComponent<TextMeshProUGUI>().text = rival.Name;
         _manager.UiMap.ExchangeModal.FavourRequirements.GetComponent<TextMeshProUGUI>().text = string.Join("; ", rivalRules.FavourConditions);
 

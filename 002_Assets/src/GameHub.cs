@@ -3,12 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Assets.UtilFunctions;
 using Microsoft.AspNetCore.SignalR.Client;
-using RulesLibrary.ExtensionMethods;
 using RulesLibrary.Implementations;
-using RulesLibrary.Implementations.BuildingActions;
 using TransportTypes;
+using GameTypes = TransportTypes.GameTypes;
 using UnityEngine;
 
 public class GameHub : MonoBehaviour

@@ -36,13 +36,13 @@ public class GameLogger : IGameLogicLogger
             // Alt files also contain "GameLog_", so they add to this count.
             var namesCount = gameNames.Where(x => x.Contains("GameLog_")).Count();
             // FileMode.Create overwrites any file that already has this name.
-            _fileHandler.Init(string.Format("{0}\\GameLog_{1}.txt", location, namesCount + 1), FileMode.Create);
+            _fileHandler.Init(Path.Combine(location, string.Format("GameLog_{0}.txt", namesCount + 1)), FileMode.Create);
         }
         catch
         {
             // Reached only if the first Init throws. Alt names are numbered from alt files alone.
             var namesCount = gameNames.Where(x => x.Contains("GameLog_alt__")).Count();
-            _fileHandler.Init(string.Format("{0}\\GameLog_alt__{1}.txt", location, namesCount + 1), FileMode.Create);
+            _fileHandler.Init(Path.Combine(location, string.Format("GameLog_alt__{0}.txt", namesCount + 1)), FileMode.Create);
         }
 
         // Every log starts with a header line followed by the creation date.

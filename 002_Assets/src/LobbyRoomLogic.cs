@@ -1,9 +1,7 @@
-using Assets.GameInfo;
 using Assets.SetupScene;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using RulesLibrary.Contracts;
-using RulesLibrary.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

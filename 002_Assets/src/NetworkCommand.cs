@@ -1,5 +1,5 @@
 using System;
-using TransportTypes;
+using GameTypes = TransportTypes.GameTypes;
 
 public class NetworkCommand
 {

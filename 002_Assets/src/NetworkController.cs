@@ -1,5 +1,8 @@
+using HexGridStandard;
 using RulesLibrary.Contracts;
+using RulesLibrary.Implementations;
 using System;
+using TransportTypes.GameTypes;
 
 public class NetworkController : INetworkController
 {
@@ -17,5 +20,25 @@ public class NetworkController : INetworkController
         IsNetworked = isnetworked;
         NetworkRoom = roomName;
         Key = roomKey;
+    }
+
+    /// <summary>
+    /// This client sends its network messages from the scripts that act (PhaseActions and
+    /// GameManager.SendNetworkTrigger, through GameHub), so these calls send nothing.
+    /// </summary>
+    public void BuyTileNetworkCall(ITile tile, PlayerState player)
+    {
+    }
+
+    public void UpgradeBuildingNetworkCall(ITile targetTile, PlayerState currentPlayer, BuildingType type, HexDirections? riverSite, BuildingSlot? slot, int cranesUsed)
+    {
+    }
+
+    public void DowngradeBuildingNetworkCall(ITile targetTile, PlayerState currentPlayer, BuildingType type, HexDirections? riverSite, BuildingSlot? slot, int cranesUsed)
+    {
+    }
+
+    public void PassPhaseCall()
+    {
     }
 }

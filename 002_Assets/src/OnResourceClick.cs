@@ -1,6 +1,4 @@
 using UnityEngine;
-using Assets.MainScene.InGame;
-using Assets.UserInterface.Scripts;
 using TransportTypes.GameTypes;
 
 /// <summary>

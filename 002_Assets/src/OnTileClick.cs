@@ -1,4 +1,3 @@
-using Assets.MainScene.InGame;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -12,7 +11,7 @@ public class OnTileClick : MonoBehaviour
         {
             // Hover is only sent while some action is active; with no action there is nothing to
             // preview.
-            if (GameManager.Info.Manager.CurrentAction.Active != RulesLibrary.Implementations.Base.ActionStateValue.None)
+            if (GameManager.Info.Manager.CurrentAction.Active != RulesLibrary.Implementations.Base.ActionStateValue.Inactive)
             {
                 // The collider may sit on a child object, so the Tile is looked up in the parents.
                 Tile t = transform.GetComponentInParent<Tile>();

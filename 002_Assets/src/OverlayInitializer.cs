@@ -1,4 +1,3 @@
-using Assets.UtilFunctions;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI.ProceduralImage;

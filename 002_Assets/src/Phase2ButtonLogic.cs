@@ -2,6 +2,7 @@ using DalnoLix.AI;
 using Assets.Extensions;
 using RulesLibrary;
 using RulesLibrary.Contracts;
+using RulesLibrary.Extensions;
 using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.Base;
 using RulesLibrary.Rules;
@@ -22,8 +23,9 @@ using UnityEngine.UI;
 public class Phase2ButtonLogic : MonoBehaviour
 {
     public static int PlantScreenIndex = 0;
-    public static List<(ResourceType, List<ResourcePriceInfo>)> LastCalculatedPlants = new List<(ResourceType, List<ResourcePriceInfo>)>();
+    public static List<(ResourceType, ITile, List<ResourcePriceInfo>)> LastCalculatedPlants = new List<(ResourceType, ITile, List<ResourcePriceInfo>)>();
     public static ResourceType PlantingResource = ResourceType.None;
+    public static ITile PlantingSource;
     private static Dictionary<ResourceType, int> selectedForConversion = new Dictionary<ResourceType, int>();
     private static Dictionary<ResourceType, List<(GameObject, ConversionInfo<int>)>> byType = new Dictionary<ResourceType, List<(GameObject, ConversionInfo<int>)>>();
 
@@ -147,7 +149,7 @@ public class Phase2ButtonLogic : MonoBehaviour
         UpdatePlantUi();
     }
 
-    private static void RefreshPlantPrice(List<(ResourceType resourceType, List<ResourcePriceInfo>)> plantableResources)
+    private static void RefreshPlantPrice(List<(ResourceType resourceType, ITile, List<ResourcePriceInfo>)> plantableResources)
     {
         // An empty list shows a message and returns before indexing, so PlantingResource keeps its
         // previous value.
@@ -162,9 +164,10 @@ public class Phase2ButtonLogic : MonoBehaviour
         // The price renders as "amount name" pairs joined by commas, with the name pluralised when
         // the amount is above 1. For example, 2 of one resource and 1 of another gives "2
         // <plural>,1 <singular>".
-        Manager.UiMap.PlantTilePriceStatus.GetComponentInChildren<TextMeshProUGUI>().text = "Plant " + target.Item1.GetName(false, true) + " for " + string.Join(",", target.Item2.Select(x => string.Format("{0} {1}", x.amount, x.resource.GetName(x.amount > 1, true)))) + " ";
+        Manager.UiMap.PlantTilePriceStatus.GetComponentInChildren<TextMeshProUGUI>().text = "Plant " + target.Item1.GetName(false, true) + " for " + string.Join(",", target.Item3.Select(x => string.Format("{0} {1}", x.amount, x.resource.GetName(x.amount > 1, true)))) + " ";
 
         PlantingResource = target.Item1;
+        PlantingSource = target.Item2;
     }
 
     private static void UpdatePlantUi()
@@ -181,7 +184,7 @@ public class Phase2ButtonLogic : MonoBehaviour
 
         // The Count check comes first, so the rules are not asked about a resource that no longer
         // matches the recalculated list.
-        bool isValid = LastCalculatedPlants.Count > 0 && GameManager.Info.Manager.Rules.CanPlantResource(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, PlantingResource,
+        bool isValid = LastCalculatedPlants.Count > 0 && GameManager.Info.Manager.Rules.CanPlantResource(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, PlantingSource,
             true,
             GameManager.Info.Manager.GameState, out ActionResult result, out List<ResourcePriceInfo> _);
 
@@ -430,7 +433,7 @@ public class Phase2ButtonLogic : MonoBehaviour
         // at or past UpgradeHousingIndex is a housing upgrade. For example, with 2 building
         // upgrades and 1 housing upgrade, index 2 is housing.
         bool upgradeHousing = UpgradeIndex >= UpgradeHousingIndex;
-        if (GameManager.Info.Manager.Actions.UpgradeBuilding(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, ConvertUpgradeIndex(), upgradeHousing, CranesUsed, Upgrades[UpgradeIndex].Item1).Result == PhaseActionResult.Success)
+        if (GameManager.Info.Manager.Actions.UpgradeBuilding(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, ConvertUpgradeIndex(), upgradeHousing ? BuildingSlot.House : BuildingSlot.Building, CranesUsed, Upgrades[UpgradeIndex].Item1).Result == PhaseActionResult.Success)
         {
             // After a successful upgrade the list is rebuilt, because the tile's building, and so
             // its next upgrades, has changed.
@@ -545,7 +548,7 @@ public class Phase2ButtonLogic : MonoBehaviour
             {
                 // Permission here is checked with 0 cranes. SetupUpgrade rechecks it with the
                 // current crane count.
-                var allowed = GameManager.Info.Manager.Rules.AllowedToUpgradeBuilding(x.BuildingType, GameManager.CurrentTile, false, GameManager.Info.Manager.GameState.CurrentPlayer, GameManager.Info.Manager.GameState, riverSite, 0,
+                var allowed = GameManager.Info.Manager.Rules.AllowedToUpgradeBuilding(x.BuildingType, GameManager.CurrentTile, BuildingSlot.Building, GameManager.Info.Manager.GameState.CurrentPlayer, GameManager.Info.Manager.GameState, riverSite, 0,
                 out ActionResult status, out List<ResourcePriceInfo> prices);
                 return (x.BuildingType, allowed, x.Price);
             }).ToList());
@@ -554,7 +557,7 @@ public class Phase2ButtonLogic : MonoBehaviour
             UpgradeHousingIndex = Upgrades.Count;
             Upgrades.AddRange(upgradedHouse.Select(x =>
             {
-                var allowed = GameManager.Info.Manager.Rules.AllowedToUpgradeBuilding(x.BuildingType, GameManager.CurrentTile, true, GameManager.Info.Manager.GameState.CurrentPlayer, GameManager.Info.Manager.GameState, riverSite, 0,
+                var allowed = GameManager.Info.Manager.Rules.AllowedToUpgradeBuilding(x.BuildingType, GameManager.CurrentTile, BuildingSlot.House, GameManager.Info.Manager.GameState.CurrentPlayer, GameManager.Info.Manager.GameState, riverSite, 0,
                 out ActionResult status, out List<ResourcePriceInfo> prices);
                 return (x.BuildingType, allowed, x.Price);
             }).ToList());
@@ -597,7 +600,7 @@ public class Phase2ButtonLogic : MonoBehaviour
             UpdateCraneControl(Phase2PanelType.Upgrade, upgrade.Item1, CranesUsed);
             // upgrade is a copy of the value tuple, so this result drives only the button below
             // and is not written back into Upgrades.
-            upgrade.Item2 = api.Rules.AllowedToUpgradeBuilding(upgrade.Item1, GameManager.CurrentTile, UpgradeIndex >= UpgradeHousingIndex, api.GameState.CurrentPlayer, api.GameState, riverSite, CranesUsed, out ActionResult status, out List<ResourcePriceInfo> prices);
+            upgrade.Item2 = api.Rules.AllowedToUpgradeBuilding(upgrade.Item1, GameManager.CurrentTile, UpgradeIndex >= UpgradeHousingIndex ? BuildingSlot.House : BuildingSlot.Building, api.GameState.CurrentPlayer, api.GameState, riverSite, CranesUsed, out ActionResult status, out List<ResourcePriceInfo> prices);
 
             Manager.UiMap.UpgradeSubMenu.Rules.Show(upgrade.Item1);
             Manager.UiMap.UpgradeSubMenu.WarningMessage.GetComponent<TextMeshProUGUI>().text = string.Empty;
@@ -651,7 +654,7 @@ public class Phase2ButtonLogic : MonoBehaviour
         else
         {
             // A null site asks for buildings on the main site, matching the slot selected below.
-            Buildings = api.Rules.CanPlaceBuildings(GameManager.CurrentTile, null, api.GameState.CurrentPlayer, api.GameState, out var hasRuleChanges);
+            Buildings = api.Rules.CanPlaceBuildings(GameManager.CurrentTile, null, BuildingSlot.Building, api.GameState.CurrentPlayer, api.GameState, out var hasRuleChanges);
         }
         CranesUsed = 0;
         bool showButtons = Buildings.Count > 1;
@@ -721,7 +724,7 @@ public class Phase2ButtonLogic : MonoBehaviour
             var player = api.GameState.CurrentPlayer;
             // Adding cranes is capped both by the cranes the player owns and by the rule maximum
             // for this building and tile.
-            current.ToggleRight.GetComponentInChildren<Button>().interactable = amountToSet < player.Cranes && amountToSet < api.Rules.MaxAllowedCranes(building, GameManager.CurrentTile, player, api.GameState);
+            current.ToggleRight.GetComponentInChildren<Button>().interactable = amountToSet < player.GetAmount(ResourceType.Crane) && amountToSet < api.Rules.MaxAllowedCranes(building, GameManager.CurrentTile, player, api.GameState);
         }
     }
 
@@ -754,7 +757,7 @@ public class Phase2ButtonLogic : MonoBehaviour
 
         // The site passed in comes from the currently selected slot's name, so the slot names must
         // match what UiMapHelper expects.
-        var result = GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(building.Item1, GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, GameManager.Info.Manager.GameState, UiMapHelper.RiverSiteDirectionByName(BuildingSlots.Current().name), CranesUsed,
+        var result = GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(building.Item1, GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, GameManager.Info.Manager.GameState, UiMapHelper.RiverSiteDirectionByName(BuildingSlots.Current().name), BuildingSlot.Building, CranesUsed,
             out ActionResult status, out List<ResourcePriceInfo> prices);
         // building is a copy of the value tuple, so this result affects only the place button
         // below.
@@ -793,7 +796,7 @@ public class Phase2ButtonLogic : MonoBehaviour
             newItem.transform.GetChild(0).gameObject.SetActive(true);
 
             HexDirections? item = UiMapHelper.RiverSiteDirectionByName(newItem.name);
-            Buildings = api.Rules.CanPlaceBuildings(GameManager.CurrentTile, item, api.GameState.CurrentPlayer, api.GameState, out bool hasRuleChange);
+            Buildings = api.Rules.CanPlaceBuildings(GameManager.CurrentTile, item, null, api.GameState.CurrentPlayer, api.GameState, out bool hasRuleChange);
             CranesUsed = 0;
             UpdateBuildingUiForSelection();
         }, direction);
@@ -806,7 +809,7 @@ public class Phase2ButtonLogic : MonoBehaviour
 
     public void PlantPlaceButton()
     {
-        GameManager.Info.Manager.Actions.PlantResource(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, PlantingResource);
+        GameManager.Info.Manager.Actions.PlantResource(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer, PlantingSource);
         Debug.Log("trying to place a plant");
 
         // In networked games no local reselect is made here. Offline, the tile is reselected so
@@ -867,7 +870,7 @@ public class Phase2ButtonLogic : MonoBehaviour
 
     public void GarrisonFinishButton()
     {
-        GameManager.Info.Manager.GameLogger.LogLine($"{GameManager.Info.Manager.GameState.CurrentPlayer.Name} finishing garrison action", RulesLibrary.Contracts.LogLevel.INFO);
+        GameManager.Info.Manager.GameLogger.LogLine($"{GameManager.Info.Manager.GameState.CurrentPlayer.Name} finishing garrison action", RulesLibrary.Contracts.LogLevel.INFORMATION);
 
         // Payment is made once for the whole action, not per adjustment.
         GameManager.Info.Manager.Rules.PayForGarrisonAction(GameManager.Info.Manager.GameState.CurrentPlayer, false);
@@ -922,13 +925,13 @@ public class Phase2ButtonLogic : MonoBehaviour
         Manager.UiMap.GarrisonMenu.Warning.SetActive(!allowed);
         if (allowed)
         {
-            Manager.UiMap.GarrisonMenu.SupplyCount.GetComponent<TextMeshProUGUI>().text = GameManager.Info.Manager.GameState.CurrentPlayer.Weapons.ToString();
+            Manager.UiMap.GarrisonMenu.SupplyCount.GetComponent<TextMeshProUGUI>().text = GameManager.Info.Manager.GameState.CurrentPlayer.GetAmount(ResourceType.Weapons).ToString();
             int current = GameManager.CurrentTile.GetDefensiveness().Garrison;
             Manager.UiMap.GarrisonMenu.TileCount.GetComponent<TextMeshProUGUI>().text = current.ToString();
             // Weapons can be removed only if the tile has some, and added only if the player holds
             // some.
             Manager.UiMap.GarrisonMenu.TileDecrease.GetComponent<Button>().interactable = current > 0;
-            Manager.UiMap.GarrisonMenu.TileIncrease.GetComponent<Button>().interactable = GameManager.Info.Manager.GameState.CurrentPlayer.Weapons > 0;
+            Manager.UiMap.GarrisonMenu.TileIncrease.GetComponent<Button>().interactable = GameManager.Info.Manager.GameState.CurrentPlayer.GetAmount(ResourceType.Weapons) > 0;
 
             Manager.UiMap.GarrisonMenu.StrengthCount.GetComponent<TextMeshProUGUI>().text = GameManager.CurrentTile.GetDefensiveness().Score.ToString();
         }
@@ -954,13 +957,13 @@ public class Phase2ButtonLogic : MonoBehaviour
     {
         switch (warning)
         {
-            case ActionWarning.NoTileSelected:
+            case ActionWarning.TileNull:
                 return "Please select a tile";
-            case ActionWarning.NotYourTile:
+            case ActionWarning.OwnerConflict:
                 return "You don't own this tile";
-            case ActionWarning.CantBuiltOnSwamp:
+            case ActionWarning.SwampBuildingError:
                 return "Can't build this on a swamp.";
-            case ActionWarning.CantUpgradeOnSwamp:
+            case ActionWarning.SwampUpgradeError:
                 return "Can't upgrade house on swamp";
             default:
                 return warning.ToString();
@@ -987,7 +990,7 @@ public class Phase2ButtonLogic : MonoBehaviour
     public void BuildPlaceButton()
     {
         if (GameManager.Info.Manager.Actions.BuildBuilding(GameManager.CurrentTile, GameManager.Info.Manager.GameState.CurrentPlayer,
-            UiMapHelper.RiverSiteDirectionByName(BuildingSlots.Current().name), CranesUsed, Buildings[BuildIndex].Item1).Result == PhaseActionResult.Success)
+            UiMapHelper.RiverSiteDirectionByName(BuildingSlots.Current().name), BuildingSlot.Building, CranesUsed, Buildings[BuildIndex].Item1).Result == PhaseActionResult.Success)
         {
             // The broadcast and bookkeeping happen only after the local build succeeds.
             BuildBuilding();

@@ -1,5 +1,5 @@
 using RulesLibrary.Contracts;
-using RulesLibrary.Helpers;
+using RulesLibrary.Extensions;
 using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.Base;
 using RulesLibrary.Rules;
@@ -11,16 +11,14 @@ using TransportTypes.GameTypes;
 using TransportTypes.Helpers;
 using UnityEngine;
 using UnityEngine.UI;
-using GameManager = Assets.Extensions.GameManager;
 using LocalHexDirection = Assets.Extensions.LocalHexDirection;
 using Vector3 = HexGridStandard.Vector3;
 using TMPro;
 using Assets.MainScene.UIActions;
 using HexGridStandard;
-using static Assets.MainScene.Overlay.Maps;
+using Assets.MainScene.Overlay.Maps;
 using Newtonsoft.Json;
-using static Assets.MainScene.ColliderScripts.GameBoardColliderDetector;
-using static Assets.MainScene.GameSetup.GameSetupLogic;
+using Assets.MainScene.ColliderScripts;
 using DalnoLix.AI;
 
 public class Phase3ButtonLogic : MonoBehaviour
@@ -95,6 +93,7 @@ public class Phase3ButtonLogic : MonoBehaviour
             GameManager.Info.Manager.GameState.CurrentPlayer, 
             GameManager.Info.Manager.GameState.PublicWorks[_publicWorks.Current().WorkType], 
             CranesUsed, 
+            null,
             GameManager.PublicWorkSubAction == PublicWorksSubMenu.AddFoundation
         );
 
@@ -105,7 +104,7 @@ public class Phase3ButtonLogic : MonoBehaviour
             GameManager.SelectTile(GameManager.CurrentTile, true);
 
         // Other players are only told about a build that the rules permitted.
-        if (GameManager.Info.NetworkController.IsNetworked && result.Result == PhaseActionResult.ActionPermitted)
+        if (GameManager.Info.NetworkController.IsNetworked && result.Result == PhaseActionResult.Success)
         {
             GameManager.SendNetworkTrigger("BuiltWonder", tilename, GameManager.Info.Manager.GameState.CurrentPlayer.ID, (int)_publicWorks.Current().WorkType, GameManager.PublicWorkSubAction == PublicWorksSubMenu.AddFoundation, CranesUsed, false);
         }
@@ -138,7 +137,7 @@ public class Phase3ButtonLogic : MonoBehaviour
             var player = rules.GameState.CurrentPlayer;
             // Adding a crane is allowed only while the count is below both the player's cranes and
             // the rules' limit for this work and tile. An empty work list disables it.
-            manager.CraneControl.ToggleRight.GetComponentInChildren<Button>().interactable = _publicWorks.Count != 0 && amountToSet < player.Cranes && amountToSet < rules.Rules.MaxAllowedCranes(_publicWorks.Current(), GameManager.CurrentTile, player, rules.GameState);
+            manager.CraneControl.ToggleRight.GetComponentInChildren<Button>().interactable = _publicWorks.Count != 0 && amountToSet < player.GetAmount(ResourceType.Crane) && amountToSet < rules.Rules.MaxAllowedCranes(_publicWorks.Current(), GameManager.CurrentTile, player, rules.GameState);
         }
     }
 
@@ -186,7 +185,7 @@ public class Phase3ButtonLogic : MonoBehaviour
             case PublicWorksSubMenu.AddStage:
                 
                 // The detail rows are shown only when the selected tile has a known work type.
-                bool rowIsVisible = type != null && type != PublicWorkType.Unknown;
+                bool rowIsVisible = type != null && type != PublicWorkType.None;
                 Manager.UiMap.PublicWorksMap.ListLeft.SetActive(false);
                 Manager.UiMap.PublicWorksMap.ListRight.SetActive(false);
                 Manager.UiMap.PublicWorksMap.SubMenuRow1.SetActive(rowIsVisible);
@@ -234,7 +233,7 @@ public class Phase3ButtonLogic : MonoBehaviour
         }
         else
         {
-            Manager.UiMap.PublicWorksMap.RuleText.Show(PublicWorkType.Unknown);
+            Manager.UiMap.PublicWorksMap.RuleText.Show(PublicWorkType.None);
             Manager.UiMap.PublicWorksMap.CostLeft.GetComponent<TextMeshProUGUI>().text = string.Empty;
             Manager.UiMap.PublicWorksMap.Name.GetComponent<TextMeshProUGUI>().text = string.Empty;
             Manager.UiMap.PublicWorksMap.Finish.GetComponent<Button>().interactable = false;
@@ -544,16 +543,16 @@ public class Phase3ButtonLogic : MonoBehaviour
             {
                 Manager.UiMap.RaidSubMenu.Warning.GetComponent<TextMeshProUGUI>().text = "Can't select from tile you don't own";
             }
-            else if(result.Warning == ActionWarning.NotEnoughWeaponsToSelect)
+            else if(result.Warning == ActionWarning.NotEnoughWeapons)
             {
                 Manager.UiMap.RaidSubMenu.Warning.GetComponent<TextMeshProUGUI>().text = "Not enough garrisoned weapons to select from.";
             }
-            else if(result.Result == PhaseActionResult.ActionPermitted)
+            else if(result.Result == PhaseActionResult.Success)
             {
                 Manager.UiMap.RaidSubMenu.Warning.GetComponent<TextMeshProUGUI>().text = "Select troops to send on campaign.";
             }
             // The detail rows appear only for a permitted tile. The warning text shows otherwise.
-            container = result.Result == PhaseActionResult.ActionPermitted;
+            container = result.Result == PhaseActionResult.Success;
         }
 
         Manager.UiMap.RaidSubMenu.InfoRow.SetActive(container);
@@ -790,7 +789,7 @@ public class Phase3ButtonLogic : MonoBehaviour
     {
         // The loot page is shown only when the defending owner has something to take. Otherwise
         // the pillage finishes straight away.
-        if (GameManager.GetPlayer(GameManager.CurrentTile.Owner).GetTradingAmounts(GameManager.Info.Manager.Rules).Sum(x => x.Amount) > 0)
+        if (GameManager.GetPlayer(GameManager.CurrentTile.Owner).GetTradingAmounts(GameManager.Info.Manager.Rules).Sum(x => x.Item2) > 0)
         {
             SetupLootPage();
             return;
@@ -926,7 +925,7 @@ public class Phase3ButtonLogic : MonoBehaviour
         {
             // Every row's Add button is refreshed, because a single pick can use up the shared
             // pool for all resources.
-            other.Add.interactable = GetLoot(other.Resource, 0) < GameManager.GetPlayer(GameManager.CurrentTile.Owner).IncrementAmount(other.Resource) && LeftToLoot > 0;
+            other.Add.interactable = GetLoot(other.Resource, 0) < GameManager.GetPlayer(GameManager.CurrentTile.Owner).IncrementAmount(other.Resource, 0, false) && LeftToLoot > 0;
         }
 
         if (addHandlers)

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Extensions;
 using DalnoLix.AI;
-using GameBase.Contracts;
 using HexGridStandard;
 using Microsoft.AspNetCore.SignalR.Client;
 using NLog;
 using RulesLibrary.Contracts;
 using RulesLibrary.Extensions;
 using RulesLibrary.Implementations;
+using RulesLibrary.Implementations.Base;
 using RulesLibrary.Rules;
 using TransportTypes.GameTypes;
 using TransportTypes.Helpers;
@@ -43,7 +43,7 @@ public class PhaseActions : IActionExecution {
 		int cost;
 		GameManager.Info.Manager.Rules.FarmResource(tileToFarm, currentPlayer, false, GameManager.Info.Manager.GameState, out cost);
 		tileToFarm.gameObject.GetComponentInChildren<Resource>().FarmResource();
-		return new ActionResult(PhaseActionResult.Success, ActionWarning.None);
+		return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
 	}
 
 	/// <summary>
@@ -65,13 +65,13 @@ public class PhaseActions : IActionExecution {
     /// The history line is added even when the rules refuse the planting, since the result is not
     /// checked first.
     /// </summary>
-    public ActionResult PlantResource(ITile targetTile, PlayerState currentPlayer, ResourceType targetResource = ResourceType.Invalid)
+    public ActionResult PlantResource(ITile targetTile, PlayerState currentPlayer, ITile sourceTile)
     {
         ActionResult result;
         List<ResourcePriceInfo> price;
 
-        GameManager.Info.Manager.Rules.CanPlantResource(targetTile, currentPlayer, targetResource, false, GameManager.Info.Manager.GameState, out result, out price);
-		GameManager.Info.Manager.GameState.History.Add(new HistoryItem(currentPlayer.ID,$"{currentPlayer.Name} planted {targetResource.GetName()} on tile {targetTile}", DateTime.Now));
+        GameManager.Info.Manager.Rules.CanPlantResource(targetTile, currentPlayer, sourceTile, false, GameManager.Info.Manager.GameState, out result, out price);
+		GameManager.Info.Manager.GameState.History.Add(new HistoryItem(currentPlayer.ID,$"{currentPlayer.Name} planted {(sourceTile == null ? ResourceType.Forest : sourceTile.ResourceType).GetName()} on tile {targetTile}", DateTime.Now));
 		return result;
     }
 
@@ -79,9 +79,9 @@ public class PhaseActions : IActionExecution {
 	/// Logs and records the purchase whatever the rules returned. Offline the phase advances at
 	/// once; online the UI is put on hold instead.
 	/// </summary>
-	public ActionResult BuyTile(ITile tileToBuy, PlayerState currentPlayer) {
+	public ActionResult BuyTile(ITile tileToBuy, PlayerState currentPlayer, Action<bool, int, PlayerState> advancePhaseHook) {
 		ActionResult result;
-		GameManager.Info.Manager.Rules.CanPurchaseTile(tileToBuy, currentPlayer, false, GameManager.Info.Manager.GameState, out result);
+		GameManager.Info.Manager.Rules.CanPurchaseTile(tileToBuy, currentPlayer, false, GameManager.Info.Manager.GameState, out _, out result);
 		GameManager.Info.Manager.GameState.History.Add(new HistoryItem(currentPlayer.ID, $"{currentPlayer.Name} bought tile {tileToBuy}", DateTime.Now));
 		GameManager.Info.Manager.GameLogger?.LogLine($"{currentPlayer.Name} bought tile {tileToBuy}");
 		if (_network != null && _network.IsNetworked) {
@@ -102,7 +102,7 @@ public class PhaseActions : IActionExecution {
 		return result;
 	}
 
-	public void EndAction(PlayerState player) {
+	public void EndAction(PlayerState player, Action<bool, int, PlayerState> advancePhaseHook) {
 		GameManager.Info.Manager.GameState.History.Add(new HistoryItem(player.ID, $"{player.Name} ended action", DateTime.Now));
 		_manager.EndAction();
 	}
@@ -111,11 +111,11 @@ public class PhaseActions : IActionExecution {
 	/// The four checks run in order and the first failure is returned; nothing is changed on a
 	/// rejected pillage.
 	/// </summary>
-	public ActionResult Pillage(ITile tileToPillage, PlayerState owner, PlayerState currentPlayer, int attackers, List<(ITile, int, int)> casualties, List<ResourcePriceInfo> resources) {
-		if (tileToPillage.Owner == null) return new ActionResult(PhaseActionResult.Invalid, ActionWarning.TileNotOwned);
-		if (tileToPillage.Owner == currentPlayer.ID) return new ActionResult(PhaseActionResult.Invalid, ActionWarning.YouAreCurrentOwner);
-		if (tileToPillage.ResourceType == ResourceType.Invalid) return new ActionResult(PhaseActionResult.Invalid, ActionWarning.TileIsEmpty);
-		if (tileToPillage.Pillaged) return new ActionResult(PhaseActionResult.Invalid, ActionWarning.TileAlreadyPillaged);
+	public ActionResult Pillage(ITile tileToPillage, PlayerState owner, PlayerState currentPlayer, int attackers, List<(ITile tile, int id, int amt)> casualties, List<ResourcePriceInfo> resources, Action unityHook) {
+		if (tileToPillage.Owner == null) return new ActionResult(PhaseActionResult.Warning, ActionWarning.PillageNoOwner);
+		if (tileToPillage.Owner == currentPlayer.ID) return new ActionResult(PhaseActionResult.Warning, ActionWarning.PillageSelf);
+		if (tileToPillage.ResourceType == ResourceType.Nothing) return new ActionResult(PhaseActionResult.Warning, ActionWarning.PillageNoResources);
+		if (tileToPillage.Pillaged) return new ActionResult(PhaseActionResult.Warning, ActionWarning.PillagePillagedTile);
 
 		var attackValues = GameManager.Info.Manager.Rules.GetAttackValues(currentPlayer, tileToPillage, GameManager.Info.Manager.GameState);
 		var defendValues = GameManager.Info.Manager.Rules.GetDefendValues(owner, tileToPillage, GameManager.Info.Manager.GameState);
@@ -133,17 +133,17 @@ public class PhaseActions : IActionExecution {
 		{
 
 			UnityEngine.Object.FindObjectOfType<GuiReferences>().WarningPanel.Show(WarningPanelType.PillageResults);
-			return new ActionResult(PhaseActionResult.Incomplete, ActionWarning.None);
+			return new ActionResult(PhaseActionResult.Busy, ActionWarning.NoWarning);
 		}
 
-		return new ActionResult(PhaseActionResult.Finished, ActionWarning.None);
+		return new ActionResult(PhaseActionResult.Continue, ActionWarning.NoWarning);
 	}
 
 	/// <summary>
 	/// Crane use is applied to the price before paying, and nothing changes if the player cannot
 	/// afford it.
 	/// </summary>
-	public ActionResult BuildWonder(ITile tileToBuy, PlayerState currentPlayer, PublicWork work, int cranesUsed, bool buildFoundation = false) {
+	public ActionResult BuildWonder(ITile tileToBuy, PlayerState currentPlayer, PublicWork work, int cranesUsed, Action<ITile, ITile> unityHook, bool buildFoundation = false) {
 		if (tileToBuy == null) throw new ArgumentNullException(nameof(tileToBuy), "We can't have this be null");
 		if (work == null) throw new ArgumentNullException(nameof(work), "We can't have this be null");
 
@@ -171,24 +171,24 @@ public class PhaseActions : IActionExecution {
 			}
 
 			GameManager.Info.Manager.GameState.History.Add(new HistoryItem(currentPlayer.ID, $"{currentPlayer.Name} built {(buildFoundation ? "the foundation" : "a stage of")} {work.WorkType} on tile {tileToBuy}", DateTime.Now));
-			return new ActionResult(PhaseActionResult.Success, ActionWarning.None);
+			return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
 		}
 
-		return new ActionResult(PhaseActionResult.Invalid, ActionWarning.CannotAfford);
+		return new ActionResult(PhaseActionResult.Warning, ActionWarning.CannotAfford);
 	}
 
 	/// <summary>
 	/// targetTile is cast to Tile and passed on without a null check, so a non-Tile reaches the
 	/// tail end as null.
 	/// </summary>
-	public ActionResult BuildBuilding(ITile targetTile, PlayerState currentPlayer, HexDirections? riverSite, int cranesUsed, BuildingType type = BuildingType.Invalid) {
+	public ActionResult BuildBuilding(ITile targetTile, PlayerState currentPlayer, HexDirections? riverSite, BuildingSlot? slot, int cranesUsed, BuildingType type = BuildingType.None) {
 		var tile = targetTile as Tile;
 
 		// With no type chosen, the buildings panel opens and the action waits for the player's
 		// pick.
-		if (type == BuildingType.Invalid) {
+		if (type == BuildingType.None) {
 			UnityEngine.Object.FindObjectOfType<GuiReferences>().BuildingsPanel.Show(WarningPanelType.BuildBuilding);
-			return new ActionResult(PhaseActionResult.Incomplete, ActionWarning.None);
+			return new ActionResult(PhaseActionResult.Busy, ActionWarning.NoWarning);
 		}
 
 		// The fort's defence bonuses are set before the placement check, so they stay even when
@@ -203,7 +203,7 @@ public class PhaseActions : IActionExecution {
 			targetTile.GetDefensiveness().Building = 1;
 		}
 
-		if (GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, GameManager.Info.Manager.GameState, riverSite, cranesUsed, out var result, out var price)) {
+		if (GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, GameManager.Info.Manager.GameState, riverSite, slot, cranesUsed, out var result, out var price)) {
 			return PlaceBuildingTailEnd(tile, currentPlayer, type, riverSite, price);
 		}
 		return result;
@@ -221,26 +221,26 @@ public class PhaseActions : IActionExecution {
 
 		targetTile.PlaceBuilding(type, riverSite);
 		currentPlayer.Buildings.Build(type);
-		GameManager.Info.Manager.Rules.ResolveBuildingPlacement(currentPlayer, GameManager.Info.Manager.GameState, targetTile, type, ResourceType.Invalid, ExchangeType.Invalid);
+		GameManager.Info.Manager.Rules.ResolveBuildingPlacement(currentPlayer, GameManager.Info.Manager.GameState, targetTile, type, BuildingType.None, ResourceType.None, ExchangeType.None);
 		GameManager.Info.Manager.Rules.ResolveGoldsmithLine(GameManager.Info.Manager.GameState, currentPlayer, price);
 
 		GameManager.Info.Manager.GameState.History.Add(new HistoryItem(currentPlayer.ID, $"{currentPlayer.Name} built {type.GetName()} on tile {targetTile}", DateTime.Now));
-		return new ActionResult(PhaseActionResult.Success, ActionWarning.None);
+		return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
 	}
 
-	public ActionResult UpgradeBuilding(ITile targetTile, PlayerState currentPlayer, HexDirections? riverSite, bool isHouseSlot, int cranesUsed, BuildingType type = BuildingType.Invalid)
+	public ActionResult UpgradeBuilding(ITile targetTile, PlayerState currentPlayer, HexDirections? riverSite, BuildingSlot? slot, int cranesUsed, BuildingType type = BuildingType.None)
     {
-        if (type == BuildingType.Invalid)
+        if (type == BuildingType.None)
         {
             UnityEngine.Object.FindObjectOfType<GuiReferences>().BuildingsPanel.Show(WarningPanelType.BuildBuilding);
-            return new ActionResult(PhaseActionResult.Incomplete, ActionWarning.None);
+            return new ActionResult(PhaseActionResult.Busy, ActionWarning.NoWarning);
         }
 
 		GameManager.Info.Manager.GameLogger.LogLine($"{currentPlayer.Name} tried upgrading to {type} on {targetTile} ");
 		
 		if (GameManager.Info.Manager.Rules
-			.AllowedToUpgradeBuilding(type, targetTile, isHouseSlot, currentPlayer, GameManager.Info.Manager.GameState, riverSite, cranesUsed, out var result, out var price)) {
-			return UpgradeBuildingTailEnd(targetTile as Tile, riverSite, currentPlayer, type, isHouseSlot, cranesUsed, price);
+			.AllowedToUpgradeBuilding(type, targetTile, slot, currentPlayer, GameManager.Info.Manager.GameState, riverSite, cranesUsed, out var result, out var price)) {
+			return UpgradeBuildingTailEnd(targetTile as Tile, riverSite, currentPlayer, type, slot == BuildingSlot.House, cranesUsed, price);
 		}
 
 		return result;
@@ -252,7 +252,7 @@ public class PhaseActions : IActionExecution {
     /// </summary>
     internal ActionResult UpgradeBuildingTailEnd(Tile targetTile, HexDirections? riverSite, PlayerState currentPlayer, BuildingType type, bool updateHousing, int cranesUsed, List<ResourcePriceInfo> price)
 	{
-        var oldType = BuildingType.Invalid;
+        var oldType = BuildingType.None;
 
         currentPlayer.Pay(price, false);
         GameManager.Info.Manager.Rules.ResolveGoldsmithLine(GameManager.Info.Manager.GameState, currentPlayer, price);
@@ -263,7 +263,7 @@ public class PhaseActions : IActionExecution {
         {
             oldType = targetTile.HousingType;
             currentPlayer.Buildings.Upgrade(targetTile.HousingType, type);
-            GameManager.Info.Manager.Rules.UpgradeHousing(currentPlayer, type);
+            GameManager.Info.Manager.Rules.UpgradeHousing(currentPlayer, GameManager.Info.Manager.GameState, type, oldType);
             targetTile.PlaceHouse(currentPlayer.ID, type);
         }
         else
@@ -296,14 +296,14 @@ public class PhaseActions : IActionExecution {
 			GameManager.SendNetworkTrigger("UpgradedBuilding", targetTile.name, currentPlayer.ID, (int)type, riverSite.Convert(), updateHousing, cranesUsed);
 		}
 
-        return new ActionResult(PhaseActionResult.Success, ActionWarning.None);
+        return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
     }
 
-	public ActionResult PassPhase(PlayerState player) {
+	public ActionResult PassPhase(PlayerState player, Action<bool, int, PlayerState> advancePhaseHook, bool earlyExit, Action<EndTurnArgs> unityHook) {
 		GameManager.Info.Manager.GameState.History.Add(new HistoryItem(player.ID, $"{player.Name} passed the phase", DateTime.Now));
 		_manager.PassPhase();
 
-		return new ActionResult(PhaseActionResult.Success, ActionWarning.None);
+		return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
 	}
 
     /// <summary>
@@ -320,6 +320,11 @@ public class PhaseActions : IActionExecution {
     }
 
     public ActionResult ExchangeInfluenceAndGold(PlayerState currentPlayer, int amount, bool isInfluence)
+    {
+        throw new NotSupportedException();
+    }
+
+    public ActionResult DowngradeBuilding(ITile targetTile, PlayerState currentPlayer, HexDirections? riverSite, BuildingSlot? slot, int cranesUsed, BuildingType type = BuildingType.None)
     {
         throw new NotSupportedException();
     }

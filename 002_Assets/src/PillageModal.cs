@@ -2,7 +2,6 @@ using TransportTypes;
 using UnityEngine;
 using UnityEngine.UI;
 using RulesLibrary.Contracts;
-using RulesLibrary.Implementation;
 using RulesLibrary;
 using UnityEngine.SceneManagement;
 

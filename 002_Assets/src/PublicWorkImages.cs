@@ -44,7 +44,7 @@ public class PublicWorkImages : MonoBehaviour
             ImageMap.Add(PublicWorkType.LaRotonda, new PublicWorkImageContainer(
                 laRotondaUnselected, laRotondaSelected
                 ));
-            ImageMap.Add(PublicWorkType.Biblio, new PublicWorkImageContainer(
+            ImageMap.Add(PublicWorkType.Biblioteka, new PublicWorkImageContainer(
                 biblioUnselected, biblioSelected
                 ));
         }

@@ -1,4 +1,3 @@
-using Assets.MainScene.InGame;
 using TransportTypes.GameTypes;
 using UnityEngine;
 using UnityEngine.UI;

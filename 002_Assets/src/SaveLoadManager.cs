@@ -1,11 +1,9 @@
 using Assets.GameBase;
 using Assets.SetupScene;
-using HexLib;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using NLog;
-using RulesLibrary.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,7 +126,7 @@ public class SaveLoadManager : MonoBehaviour
         FindAzureTableObject();
         // Builds a snapshot of the running game; the JSON returned is what gets written locally
         // and to the cloud.
-        var result = new GameManagerFactory().Build();
+        var result = new GameManagerFactory().Build(GameManager);
 
         var jsonSaveObject = JsonConvert.SerializeObject(result, Formatting.Indented);
         if (!inMemory)

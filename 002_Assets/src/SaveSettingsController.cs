@@ -1,3 +1,4 @@
+using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.Base;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Assets.Scripts;
 using System;
 using Object = UnityEngine.Object;
 using TMPro;

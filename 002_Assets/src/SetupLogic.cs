@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Assets.Scripts;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using TMPro;
@@ -63,7 +62,7 @@ public class SetupLogic : MonoBehaviour
         }
         else
         {
-            GameObject.FindObjectOfType<Account>().Open();
+            GameObject.FindObjectOfType<Account>().Open(false);
         } 
     }
     public async Task CheckUser(string user, string pin)

@@ -1,11 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using AssetPackage;
 using TMPro;
 using UnityEngine.Video;
-using static AssetPackage.SpecificDecorationOptions;
-using static AssetPackage.SpriteContainer;
-using static AssetPackage.SpriteNameHelp;
 using TransportTypes.GameTypes;
 
 public class SpriteHelpReferences : MonoBehaviour
@@ -84,7 +80,7 @@ public class SpriteHelpReferences : MonoBehaviour
                 return StoneSprite;
             case ResourceType.Timber:
                 return TimberSprite;
-            case ResourceType.Corn:
+            case ResourceType.Wheat:
                 return WheatSprite;
             case ResourceType.Weapons:
                 return WeaponsSprite;

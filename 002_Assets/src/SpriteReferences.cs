@@ -135,11 +135,11 @@ public class SpriteReferences : MonoBehaviour
                 return GrandBazaarSprite;
             // Forager, GatherHut and HerbHarvester read fields whose names differ from the enum
             // members, so searching by member name will not find them.
-            case BuildingType.Forager:
+            case BuildingType.ForagingHut:
                 return ForagingHutSprite;
-            case BuildingType.GatherHut:
+            case BuildingType.GatheringHut:
                 return GatheringHutSprite;
-            case BuildingType.HerbHarvester:
+            case BuildingType.HarvestingPlant:
                 return HarvestingPlantSprite;
             case BuildingType.Fort:
                 return FortSprite;

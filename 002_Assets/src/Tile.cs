@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalnoLix.Events;
-using DalnoLix.UI;
 using HexGridStandard;
 using Newtonsoft.Json.Linq;
 using RulesLibrary.Contracts;
@@ -69,7 +67,7 @@ public class Tile : MonoBehaviour, ITile
     {
         // A null argument means this tile's own type, so the recursion runs one level deep only.
         if (type == null) return GetTileSprite(myTileType);
-        if (type == TileType.Hills) return HillSprite;
+        if (type == TileType.Hill) return HillSprite;
         if (type == TileType.Plain) return PlainSprite;
         if (type == TileType.River) return RiverSprite;
         if (type == TileType.Swamp) return SwampSprite;
@@ -499,7 +497,7 @@ public class Tile : MonoBehaviour, ITile
         {
             // Dictionary.Add throws on a duplicate direction, so each site can be created only
             // once per tile.
-            RiverSites.Add(validSite, BuildingType.Unknown);
+            RiverSites.Add(validSite, BuildingType.None);
         }
     }
 
@@ -531,6 +529,11 @@ public class Tile : MonoBehaviour, ITile
         var stageLabel = transform.Find("PublicWorkStage").gameObject;
         stageLabel.SetActive(true);
         stageLabel.GetComponentInChildren<TextMesh>().text = work.MainPhase.StagesCompleted.ToString();
+    }
+
+    public void SetOwner(Guid player)
+    {
+        Owner = player;
     }
 
     public void PlacePublicWork(PublicWorkType type)

@@ -2,10 +2,10 @@ using Assets.MainScene.UIActions;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using RulesLibrary.Contracts;
+using RulesLibrary.Extensions;
 using RulesLibrary.Implementations;
 using RulesLibrary.Implementations.AI;
 using RulesLibrary.Implementations.Base;
-using RulesLibrary.Logging;
 using RulesLibrary.Rules;
 using System;
 using System.Collections.Generic;
@@ -358,7 +358,7 @@ public class TradeModalLogic : TradeModalLogicBase
                 needToUpdateResources = true;
                 // A first edit is stored under the new resource type. For a fresh row, old and new
                 // are the same.
-                _resourceUpdating.Add(newResource, new NetworkCommand(newResource, newAmount, commandTime));
+                _resourceUpdating.Add(newResource, new NetworkCommand(newResource, newAmount, commandTime, true));
             }
         }
         catch (Exception)

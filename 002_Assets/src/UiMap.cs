@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.CommonComponents.Console;
+using Assets.MainScene.ColliderScripts;
 using Assets.MainScene.Overlay.Maps;
 using Assets.MainScene.UIActions;
 using RulesLibrary.Contracts;
@@ -26,6 +27,9 @@ public class UiMap : InterfaceMapBase
 
     public GameObject Phase2Buttons;
     public GameObject Phase2SubActions;
+
+    public GameObject ComboPhase;
+    public GameObject ComboPhaseSubActions;
 
     public GameObject Phase3Buttons;
     public GameObject Phase3SubActions;
@@ -215,6 +219,9 @@ public class UiMap : InterfaceMapBase
 
         Phase2SubActions = SafeInit("Phase2SubActions");
         Phase2Buttons = SafeInit("Phase2");
+
+        ComboPhaseSubActions = SafeInit("ComboPhaseSubActions");
+        ComboPhase = SafeInit("ComboPhase");
 
         AnnouncementModal = SafeInit("AnnouncementModal");
 

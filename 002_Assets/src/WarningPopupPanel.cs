@@ -168,7 +168,7 @@ public class WarningPopupPanel : MonoBehaviour
                 // target tile is supplied when the phase action runs.
                 ChangePhaseAction(this, new ActionArgs()
                 {
-                    PhaseAction = (rules,tile,player) => Info.Manager.Actions.PlantResource(tile as Tile, player, inner),
+                    PhaseAction = (rules,tile,player) => Info.Manager.Actions.PlantResource(tile as Tile, player, rules.GetPlantableResources(tile, player, Info.Manager.GameState).Find(x => x.Item1 == inner).Item2),
                     ExecuteImmediately = false
                 });
                 Hide(false);

@@ -42,6 +42,10 @@ namespace RulesLibrary.Contracts
 		/// <summary>
 		/// Highest code; new warnings should take the next free number rather than reuse one.
 		/// </summary>
-		IllegalEmptyAction = 33
+		IllegalEmptyAction = 33,
+		CurseTilePurchaseLimitReached = 34,
+		CantSelectOpponentTile = 35,
+		CantBuildRoadOverRiver = 36,
+		CannotAfford = 37
 	}
 }

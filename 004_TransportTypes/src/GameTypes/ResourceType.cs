@@ -86,6 +86,11 @@ namespace TransportTypes.GameTypes{
         Sand,
         Cola,
         Toxins,
-        Voters
+        Voters,
+        Sheep,
+        Horses,
+        Artifact,
+        PlayerHumanCount,
+        PlayerAiCount
     }
 }

@@ -32,6 +32,8 @@ namespace TransportTypes.GameTypes
         Safety = 21,
         Mercenaries = 22,
         Royalty = 23,
-        Raider = 24
+        Raider = 24,
+        Captain = 25,
+        Healer = 26
     }
 }

@@ -38,7 +38,7 @@ namespace Assets.Extensions
         /// <summary>
         /// The inverse of ConvertHexDirections: null becomes -1.
         /// </summary>
-        public static int Convert(HexDirections? direction)
+        public static int Convert(this HexDirections? direction)
         {
                 return direction.HasValue ? (int)direction : -1;
         }
@@ -51,17 +51,17 @@ namespace Assets.Extensions
             switch (direction)
             {
                 case LocalHexDirection.Top:
-                    return HexDirections.RiverLocalEdgeTop;
+                    return HexDirections.TopRight;
                 case LocalHexDirection.TopLeft:
-                    return HexDirections.RiverLocalEdgeTopLeft;
+                    return HexDirections.TopLeft;
                 case LocalHexDirection.BottomLeft:
-                    return HexDirections.RiverLocalEdgeBottomLeft;
+                    return HexDirections.Left;
                 case LocalHexDirection.Bottom:
-                    return HexDirections.RiverLocalEdgeBottom;
+                    return HexDirections.BottomLeft;
                 case LocalHexDirection.BottomRight:
-                    return HexDirections.RiverLocalEdgeBottomRight;
+                    return HexDirections.BottomRight;
                 case LocalHexDirection.TopRight:
-                    return HexDirections.RiverLocalEdgeTopRight;
+                    return HexDirections.Right;
                 default:
                     throw new Exception("How did you get a 7th direction");
             }

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Extensions;
 using RulesLibrary.Contracts;
 using RulesLibrary.Implementations;
-using Transport;
 using TransportTypes;
 
 namespace Assets.GameBase

@@ -48,23 +48,23 @@ namespace Assets.GameBase
             // the stored total ends up equal to the saved one.
             s.AdjustInfluence(d.influence - s.influence, false);
             s.AdjustWorkers(WorkerPoolType.Busy, d.busyPool);
-            s.AdjustWorkers(WorkerPoolType.Resting, d.restingPool);
+            s.AdjustWorkers(WorkerPoolType.Idle, d.restingPool);
             s.AdjustWorkers(WorkerPoolType.Ready, d.readyPool);
-            s.IncrementAmount(ResourceType.Ducat, d.Ducats - s.Ducats, false);
-            s.IncrementAmount(ResourceType.Gold, d.Gold - s.Gold, false);
-            s.IncrementAmount(ResourceType.Iron, d.Iron - s.Iron, false);
-            s.IncrementAmount(ResourceType.Jewellery, d.Jewellery - s.Jewellery, false);
-            s.IncrementAmount(ResourceType.Planks, d.Planks - s.Planks, false);
-            s.IncrementAmount(ResourceType.Stone, d.Stone - s.Stone, false);
-            s.IncrementAmount(ResourceType.Timber, d.Timber - s.Timber, false);
-            s.IncrementAmount(ResourceType.Weapons, d.Weapons - s.Weapons, false);
-            s.IncrementAmount(ResourceType.Wheat, d.Wheat - s.Wheat, false);
+            s.IncrementAmount(ResourceType.Ducat, d.Ducats - s.GetAmount(ResourceType.Ducat), false);
+            s.IncrementAmount(ResourceType.Gold, d.Gold - s.GetAmount(ResourceType.Gold), false);
+            s.IncrementAmount(ResourceType.Iron, d.Iron - s.GetAmount(ResourceType.Iron), false);
+            s.IncrementAmount(ResourceType.Jewellery, d.Jewellery - s.GetAmount(ResourceType.Jewellery), false);
+            s.IncrementAmount(ResourceType.Planks, d.Planks - s.GetAmount(ResourceType.Planks), false);
+            s.IncrementAmount(ResourceType.Stone, d.Stone - s.GetAmount(ResourceType.Stone), false);
+            s.IncrementAmount(ResourceType.Timber, d.Timber - s.GetAmount(ResourceType.Timber), false);
+            s.IncrementAmount(ResourceType.Weapons, d.Weapons - s.GetAmount(ResourceType.Weapons), false);
+            s.IncrementAmount(ResourceType.Wheat, d.Wheat - s.GetAmount(ResourceType.Wheat), false);
             // Sculpture is read back here but Build never writes it, so a saved record carries it
             // only if it was set elsewhere.
-            s.IncrementAmount(ResourceType.Scaffolds, d.Scaffolds - s.Scaffolds, false);
-            s.IncrementAmount(ResourceType.Tools, d.Tools - s.Tools, false);
-            s.IncrementAmount(ResourceType.Sculpture, d.Sculpture - s.Sculpture, false);
-            s.IncrementAmount(ResourceType.Crane, d.Cranes - s.Cranes, false);
+            s.IncrementAmount(ResourceType.Scaffolds, d.Scaffolds - s.GetAmount(ResourceType.Scaffolds), false);
+            s.IncrementAmount(ResourceType.Tools, d.Tools - s.GetAmount(ResourceType.Tools), false);
+            s.IncrementAmount(ResourceType.Sculpture, d.Sculpture - s.GetAmount(ResourceType.Sculpture), false);
+            s.IncrementAmount(ResourceType.Crane, d.Cranes - s.GetAmount(ResourceType.Crane), false);
             s.RaidTokens = d.RaidTokens;
             s.Buildings.Import(d.buildings);
 
@@ -98,7 +98,7 @@ namespace Assets.GameBase
                 RaidTokens = player.RaidTokens,
                 busyPool = player.busyPool,
                 restingPool = player.restingPool,
-                readyPool = player.readyPool,
+                readyPool = player.GetAmount(ResourceType.Workers),
                 useAi = player.AI != null,
             };
 
@@ -109,19 +109,19 @@ namespace Assets.GameBase
                 toReturn.greedyAI = (player.AI as GreedyAI).Export();
             }
 
-            toReturn.Ducats = player.Ducats;
-            toReturn.Gold = player.Gold;
-            toReturn.Iron = player.Iron;
-            toReturn.Jewellery = player.Jewellery;
-            toReturn.Planks = player.Planks;
-            toReturn.Sculpture = player.Sculpture;
-            toReturn.Stone = player.Stone;
-            toReturn.Timber = player.Timber;
-            toReturn.Weapons = player.Weapons;
-            toReturn.Cranes = player.Cranes;
-            toReturn.Wheat = player.Wheat;
-            toReturn.Tools = player.Tools;
-            toReturn.Scaffolds = player.Scaffolds;
+            toReturn.Ducats = player.GetAmount(ResourceType.Ducat);
+            toReturn.Gold = player.GetAmount(ResourceType.Gold);
+            toReturn.Iron = player.GetAmount(ResourceType.Iron);
+            toReturn.Jewellery = player.GetAmount(ResourceType.Jewellery);
+            toReturn.Planks = player.GetAmount(ResourceType.Planks);
+            toReturn.Sculpture = player.GetAmount(ResourceType.Sculpture);
+            toReturn.Stone = player.GetAmount(ResourceType.Stone);
+            toReturn.Timber = player.GetAmount(ResourceType.Timber);
+            toReturn.Weapons = player.GetAmount(ResourceType.Weapons);
+            toReturn.Cranes = player.GetAmount(ResourceType.Crane);
+            toReturn.Wheat = player.GetAmount(ResourceType.Wheat);
+            toReturn.Tools = player.GetAmount(ResourceType.Tools);
+            toReturn.Scaffolds = player.GetAmount(ResourceType.Scaffolds);
             toReturn.traits = new HashSet<TraitType>(player.traits);
             toReturn.OwnedTiles = player.OwnedTiles.Select(x => (x as Tile).name).ToList();
             toReturn.buildings = player.Buildings.Export();

@@ -28,7 +28,7 @@ namespace Assets.GameBase
             {
                 if (destroy)
                 {
-                    s.Advance(state.City);
+                    s.Advance(state.City, null);
                 }
                 else
                 {

@@ -5,8 +5,6 @@ using TransportTypes;
 using TransportTypes.GameTypes;
 using System.Collections.Generic;
 using RulesLibrary.Implementations;
-using Transport;
-
 namespace Assets.GameBase
 {
     public class RuleStateManagerFactory : ISaveable<IRuleStateManager, GameRulesStruct>
@@ -40,7 +38,7 @@ namespace Assets.GameBase
                 // The saved count records no wonder type, so every part is replayed with the
                 // default type.
                 for (int i = 0; i < input.WonderPartsBuiltThisAction[player.ID.ToString()]; i++)
-                    s.BuildWonderComponent(player, default(PublicWorkType));
+                    s.BuildWonderComponent(player, default(PublicWorkType), state);
 
                 s.MoveWeapon(player,input.WeaponsMovedThisAction[player.ID.ToString()]);
 

@@ -48,7 +48,7 @@ public partial class TempGameManager : IGameManager
 
     public ActionState IdleAction { get; } = new ActionState
     {
-        Active = ActionStateValue.NoAction,
+        Active = ActionStateValue.Inactive,
         Parameters = new ActionArgs
         {
             Info = new ActionInfo
@@ -177,11 +177,11 @@ public partial class TempGameManager : IGameManager
         var beforeResolve = GetPlayerStates();
         // Skips resolution while an action is still active; the player states above are captured
         // either way.
-        if (CurrentAction.Active != ActionStateValue.NoAction)
+        if (CurrentAction.Active != ActionStateValue.Inactive)
         {
             return;
         }
-        var postTriggersState = Rules.EndTurn(GameState);
+        (IGameState finalGamestate, IGameState postTriggersGamestate, IGameState postRaidState, IGameState postFavourState) postTriggersState = Rules.EndTurn(GameState, true);
         var afterResolve = GetPlayerStates(); 
         // Copies the state after Rules.EndTurn has run, so listeners receive the old states, the
         // new states, every stage of the end-of-turn state and a final copy.

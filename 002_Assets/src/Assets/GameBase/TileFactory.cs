@@ -135,7 +135,7 @@ namespace Assets.GameBase
 
             foreach (var site in s.GetRiverSites())
             {
-                toReturn.RiverSites[site.hexDirection.RiverSiteIndexByDirection()] = site.buildingType;
+                toReturn.RiverSites[UiMapHelper.RiverSiteIndexByDirection(site.Item1)] = site.Item2;
             }
 
             return toReturn;

@@ -84,6 +84,15 @@ namespace Assets.MainScene
         }
 
         /// <summary>
+        /// Boards from given terrain and resources are made by the simulations' own factories, not
+        /// on this client, so this always throws.
+        /// </summary>
+        public (int, HexStore<HexGridStandard.Vector3, ITile>) SetupBoard(Dictionary<HexGridStandard.Vector3, TileType> terrain, Dictionary<HexGridStandard.Vector3, ResourceType> resources)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Excluded indices trim the 7x7 grid into a smaller board; fewer players trim more
         /// corners. One player keeps 19 slots, two or three keep 37, four or more keep 45.
         /// </summary>
@@ -257,12 +266,12 @@ namespace Assets.MainScene
                     // The slot number for each direction must match the "Building (n)" children of
                     // the prefab. With create false, only the visuals are restored; no new river
                     // sites are created for the loaded state.
-                    ActivateRiverTile(board, restoredTile, HexDirections.East, 4, false);
-                    ActivateRiverTile(board, restoredTile, HexDirections.NorthEast, 3, false);
-                    ActivateRiverTile(board, restoredTile, HexDirections.NorthWest, 2, false);
-                    ActivateRiverTile(board, restoredTile, HexDirections.West, 1, false);
-                    ActivateRiverTile(board, restoredTile, HexDirections.SouthWest, 6, false);
-                    ActivateRiverTile(board, restoredTile, HexDirections.SouthEast, 5, false);
+                    ActivateRiverTile(board, restoredTile, HexDirections.Right, 4, false);
+                    ActivateRiverTile(board, restoredTile, HexDirections.TopRight, 3, false);
+                    ActivateRiverTile(board, restoredTile, HexDirections.TopLeft, 2, false);
+                    ActivateRiverTile(board, restoredTile, HexDirections.Left, 1, false);
+                    ActivateRiverTile(board, restoredTile, HexDirections.BottomLeft, 6, false);
+                    ActivateRiverTile(board, restoredTile, HexDirections.BottomRight, 5, false);
                 }
 
                 // Roads are re-enabled only after every tile exists, because board[roadConnection]
@@ -536,9 +545,9 @@ namespace Assets.MainScene
                             var resourceExists = counter == requiredResources.Item2 || counter == requiredResources.Item1 || counter == requiredResources.Item3;
                             myTileType = isHill ? TileType.Hill :
                                        isSwamp ? TileType.Swamp :
-                                       TileType.Plains;
+                                       TileType.Plain;
 
-                            if (resourceExists && myTileType == TileType.Plains)
+                            if (resourceExists && myTileType == TileType.Plain)
                             {
                                 // A required resource on plain land is turned into hill or swamp,
                                 // alternating between them, so it has matching terrain. The stone
@@ -596,12 +605,12 @@ namespace Assets.MainScene
                 if (tile.TileType != TileType.Water)
                 {
                     Tile defensiveTile = tile as Tile;
-                    ActivateRiverTile(board, defensiveTile, HexDirections.East, 4);
-                    ActivateRiverTile(board, defensiveTile, HexDirections.NorthEast, 3);
-                    ActivateRiverTile(board, defensiveTile, HexDirections.NorthWest, 2);
-                    ActivateRiverTile(board, defensiveTile, HexDirections.West, 1);
-                    ActivateRiverTile(board, defensiveTile, HexDirections.SouthWest, 6);
-                    ActivateRiverTile(board, defensiveTile, HexDirections.SouthEast, 5);
+                    ActivateRiverTile(board, defensiveTile, HexDirections.Right, 4);
+                    ActivateRiverTile(board, defensiveTile, HexDirections.TopRight, 3);
+                    ActivateRiverTile(board, defensiveTile, HexDirections.TopLeft, 2);
+                    ActivateRiverTile(board, defensiveTile, HexDirections.Left, 1);
+                    ActivateRiverTile(board, defensiveTile, HexDirections.BottomLeft, 6);
+                    ActivateRiverTile(board, defensiveTile, HexDirections.BottomRight, 5);
                 }
             }
 

@@ -1,7 +1,4 @@
 using RulesEngine;
-using RulesEngine.Contracts;
-using RulesEngine.Logging;
-using RulesEngine.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -9,6 +9,8 @@ namespace RulesLibrary.Implementations.Base
 
 		Active,
 
-		Inactive
+		Inactive,
+
+		ActionTaken
 	}
 }

@@ -1,3 +1,4 @@
+using RulesLibrary.Extensions;
 using TMPro;
 using TransportTypes;
 using TransportTypes.GameTypes;

@@ -1,0 +1,8 @@
+/// <summary>
+/// The phase 2 panel a crane control belongs to: the build menu or the upgrade menu.
+/// </summary>
+public enum Phase2PanelType
+{
+    Build,
+    Upgrade
+}

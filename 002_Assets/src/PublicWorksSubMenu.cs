@@ -1,0 +1,11 @@
+/// <summary>
+/// The step of the public works menu the player is in; None when the menu is closed.
+/// </summary>
+public enum PublicWorksSubMenu
+{
+    None,
+    WorkType,
+    AddFoundation,
+    AddStage,
+    RemoveStage
+}
