@@ -883,7 +883,7 @@ public class Phase3ButtonLogic : MonoBehaviour
                 lootCounts.Add(entry.Value);
             }
 
-            GameManager.SendNetworkTrigger("PillageFinished", tilenames, attackersInvolved, defendersLost, lootIndexes, lootCounts, Pillage.RaidScore, GameManager.Info.Manager.GameState.CurrentPlayer.ID, false);
+            GameManager.SendNetworkTrigger("PillageFinished", x, y, z, attackersInvolved, defendersLost, lootIndexes, lootCounts, Pillage.RaidScore, GameManager.Info.Manager.GameState.CurrentPlayer.ID, false);
         }
 
         Manager.UiMap.PillageCasualties.Container.SetActive(false);

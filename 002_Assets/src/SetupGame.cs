@@ -51,16 +51,14 @@ public class SetupGame : MonoBehaviour {
         playerDetails.Add(4, loaded != null && loaded.ContainsKey(4) ? loaded[4] : new PlayerDetails("Player 5", "Knight") { Colour = new ColourStruct() { r = 1, g = 0, b = 1, a = 1 } });
 
         PlayerCountSlider = GameObject.Find("PlayerCountSlider").GetComponent<Slider>();
-        // The count from the file is overwritten just below, so the slider always starts at 1 or
-        // 2.
-        if (loaded != null)
-        {
-            PlayerCountSlider.value = loaded.Count;
-        }
-
+        // A single-player game has one player; otherwise the count comes from the file, or is 2.
         if (SinglePlayer)
         {
             PlayerCountSlider.value = 1;
+        }
+        else if (loaded != null)
+        {
+            PlayerCountSlider.value = loaded.Count;
         }
         else
         {

@@ -343,9 +343,9 @@ public class Tile : MonoBehaviour, ITile
             case PublicWorkType.TownSquare:
                 return pwScript.TownSquare;
             default:
-                // Adding a public work type needs a sprite field on TilePublicWork and a case
-                // here.
-                throw new NotImplementedException("Public Work type doesn't have a sprite getter");
+                // A public work type without a sprite field on TilePublicWork has no art of its
+                // own and is drawn blank.
+                return null;
         }
     }
 
@@ -433,9 +433,9 @@ public class Tile : MonoBehaviour, ITile
                 return GetComponentInChildren<Building>(true).QuaySprite;
             case BuildingType.Wharf:
                 return GetComponentInChildren<Building>(true).WharfSprite;
-            // Adding a building type needs a sprite field on Building and a case here, otherwise
-            // placement throws.
-            default: throw new NotImplementedException("Building type doesn't have a sprite getter");
+            // A building type without a sprite field on Building has no art of its own and is
+            // drawn blank.
+            default: return null;
         }
     }
 

@@ -651,6 +651,16 @@ public class UiMap : InterfaceMapBase
         }
 
         /// <summary>
+        /// The rule text directly inside the given container.
+        /// </summary>
+        public HelpBuildingRuleText(GameObject container) : base(container)
+        {
+            RuleText = SafeInit(Container, "BuildingRules");
+            RuleTextContainer = SafeInit(RuleText, "Text (TMP)");
+            RuleTextScroll = RuleText.GetComponentInChildren<Scrollbar>();
+        }
+
+        /// <summary>
         /// The field is static, so one cached manager is shared by all instances.
         /// </summary>
         static GameManager Manager;
@@ -1567,6 +1577,11 @@ public class UiMap : InterfaceMapBase
         internal InterfaceComponent(GameObject parent, string myContainer)
         {
             Container = SafeInit(parent, myContainer);
+        }
+
+        internal InterfaceComponent(GameObject container)
+        {
+            Container = container;
         }
     }
 }

@@ -131,7 +131,8 @@ namespace UnityEngine
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool copy = type.Assembly == engine
-                        || (f.IsPublic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType));
+                        || (f.IsPublic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+                            && !(f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Dictionary<,>)));
                     if (copy) f.SetValue(dst, CopyValue(f.GetValue(src), map));
                 }
         }
@@ -258,14 +259,16 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
+            // Like Unity, the object itself is searched even when inactive; its children only
+            // when active, unless includeInactive.
             var found = new List<T>();
-            if (includeInactive || activeInHierarchy) Collect(this, includeInactive, found);
+            Collect(this, includeInactive, found, true);
             return found.ToArray();
         }
 
-        static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
+        static void Collect<T>(GameObject go, bool includeInactive, List<T> found, bool self = false)
         {
-            if (!includeInactive && !go._activeSelf) return;
+            if (!self && !includeInactive && !go._activeSelf) return;
             foreach (var c in go.AllComponents()) if (c is T t) found.Add(t);
             foreach (var child in go._transform._children) Collect(child._go, includeInactive, found);
         }

@@ -81,12 +81,13 @@ namespace Assets.SetupScene
                 var player = new Player(null, manager, new BuildingManager());
                 fact.Recreate(player, ps, manager.Rules, manager.GameState, manager);
                 manager.GameState.Players.Add(player);
-                player.AI?.SetupPhase();
             }
             RuleStateManagerFactory ruleStateManagerFactory = new RuleStateManagerFactory();
             // The tile count handed to the rule state manager is the number of saved tiles, so
             // savedTiles must be set before this line.
             manager.GameState.RuleStateManager = ruleStateManagerFactory.AdjustFromSave(new BasicRuleStateManager(manager.GameState, save.GameState.RuleStateManager.FirstPlayer, ret.savedTiles.Count), save.GameState.RuleStateManager, manager.GameState);
+            // The AI players read the rule state, so they are readied after it.
+            manager.SetupPhase();
 
             
             // CurrentPlayer is read from the restored players and index, so the save must hold at
@@ -111,7 +112,7 @@ namespace Assets.SetupScene
             if (!networked)
             {
                 var serializedData = Newtonsoft.Json.JsonConvert.SerializeObject(playerDataTransition, Newtonsoft.Json.Formatting.Indented);
-                File.WriteAllText(Path.GetDirectoryName(typeof(GameInfo).Assembly.Location) + "\\settings.json", serializedData);
+                File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), serializedData);
             }
 
             logger?.LogLine($"Seed: {boardSeed}", LogLevel.Normal);
@@ -147,11 +148,8 @@ namespace Assets.SetupScene
             }
             // Max turns depend on the player count, so this runs after all players are added.
             manager.GameState.MaxTurns = manager.Rules.GetMaxTurns(manager.GameState.Players.Count); 
-            // AI setup runs in a separate loop, after every player exists.
-            foreach (var player in manager.GameState.Players)
-            {
-                player.AI?.SetupPhase();
-            }
+            // The AI players read the rule state, which GameManager makes with the board, so they
+            // are readied there.
             // CurrentPlayer needs at least one player, so an empty settings dictionary fails here.
             manager.AiTurn = manager.GameState.CurrentPlayer.AI != null;
             manager.GameState.PublicWorks = manager.Rules.ResetPublicWorks();

@@ -1,0 +1,297 @@
+// Stand-in for the Unity player. No scene files exist, so a scene is the set of root objects its
+// scripts look up, built here by name: the scene named first on the command line, then whatever
+// SceneManager.LoadScene asks for. Each frame the live scripts get Awake, Start and Update (private
+// methods, by reflection). Each line of standard input is passed on: a key name (KeyCode) presses
+// that key for one frame; any other line is a message "Method [argument]" (or "Type.Method
+// [argument]") to the scene's scripts, as a button wired in a scene calls a script's public method.
+// It stops when the game is over, when a script quits, or when the input has ended and no AI player
+// is still playing.
+//
+// Settings: --azure=CONNECTION (or $AZURE_STORAGE_CONNECTION_STRING; default the local storage
+// emulator) is the AzureTableObject's connection string; --frame-ms=N is the pause between frames.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Assets.MainScene.ColliderScripts;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+internal static class Program
+{
+    static readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+    static volatile bool _inputEnded;
+    static readonly HashSet<MonoBehaviour> Awoken = new HashSet<MonoBehaviour>(ReferenceEqualityComparer.Instance);
+    static readonly HashSet<MonoBehaviour> Started = new HashSet<MonoBehaviour>(ReferenceEqualityComparer.Instance);
+    static readonly Dictionary<(Type, string), MethodInfo> Messages = new Dictionary<(Type, string), MethodInfo>();
+    static string _azureConnection;
+
+    static int Main(string[] args)
+    {
+        var scene = args.FirstOrDefault(x => !x.StartsWith("--")) ?? "setup2";
+        _azureConnection = Option(args, "--azure") ?? Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING") ?? "UseDevelopmentStorage=true";
+        var frameMs = int.TryParse(Option(args, "--frame-ms"), out var ms) ? ms : 16;
+
+        new Thread(ReadInput) { IsBackground = true }.Start();
+        LoadScene(scene);
+
+        var gameOverFrames = 0;
+        var framesInScene = 0;
+        while (!Application.QuitRequested)
+        {
+            // Input reaches a scene once its scripts have started; lines after a scene change wait
+            // for the new scene.
+            while (framesInScene > 0 && SceneManager.PendingScene == null && Lines.TryDequeue(out var line)) Handle(line);
+            RunFrame();
+            Input.EndFrame();
+            framesInScene++;
+            if (SceneManager.PendingScene != null)
+            {
+                LoadScene(SceneManager.PendingScene);
+                framesInScene = 0;
+            }
+
+            // One more frame after the game ends lets the board scene show its end.
+            if (GameOver() && ++gameOverFrames > 1) break;
+            if (_inputEnded && Lines.IsEmpty && SceneManager.PendingScene == null && !AiPlaying()) break;
+            Thread.Sleep(frameMs);
+        }
+
+        foreach (var script in Object.FindObjectsOfType<MonoBehaviour>()) Call(script, "OnApplicationQuit");
+        return 0;
+    }
+
+    static string Option(string[] args, string name) =>
+        args.Where(x => x.StartsWith(name + "=")).Select(x => x.Substring(name.Length + 1)).FirstOrDefault();
+
+    static void ReadInput()
+    {
+        string line;
+        while ((line = Console.In.ReadLine()) != null) Lines.Enqueue(line);
+        _inputEnded = true;
+    }
+
+    static bool GameOver() =>
+        SceneManager.ActiveSceneName == "maingame" && GameManager.Info?.Manager?.GameState != null && GameManager.Info.Manager.GameOver;
+
+    static bool AiPlaying() =>
+        SceneManager.ActiveSceneName == "maingame" && GameManager.Info?.Manager?.GameState != null && GameManager.Info.Manager.AiTurn;
+
+    #region Frames and messages
+
+    /// <summary>
+    /// Awake once for every active script, Start before its first Update, then Update; scripts
+    /// created during the frame join the next one.
+    /// </summary>
+    static void RunFrame()
+    {
+        var scripts = Object.FindObjectsOfType<MonoBehaviour>();
+        foreach (var script in scripts) if (script != null && Awoken.Add(script)) Call(script, "Awake");
+        foreach (var script in scripts) if (Runs(script) && Started.Add(script)) Call(script, "Start");
+        foreach (var script in scripts) if (Runs(script) && Started.Contains(script)) Call(script, "Update");
+    }
+
+    static bool Runs(MonoBehaviour script) => script != null && script.enabled && script.gameObject.activeInHierarchy;
+
+    /// <summary>
+    /// Calls a parameterless lifecycle method, private or public; as in Unity, the most derived
+    /// declaration is the one called, and an exception is reported without stopping the frame.
+    /// </summary>
+    static void Call(MonoBehaviour script, string name)
+    {
+        var type = script.GetType();
+        if (!Messages.TryGetValue((type, name), out var method))
+        {
+            for (var t = type; method == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                method = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+            Messages[(type, name)] = method;
+        }
+        if (method == null) return;
+        try { method.Invoke(script, null); }
+        catch (TargetInvocationException e) { Report(e.InnerException); }
+    }
+
+    static void Report(Exception e) => Console.Error.WriteLine($"[player] {e}");
+
+    static void Handle(string line)
+    {
+        line = line.Trim();
+        if (line.Length == 0) return;
+
+        if (!char.IsDigit(line[0]) && Enum.TryParse<KeyCode>(line, true, out var key))
+        {
+            Input.SetKeyDown(key);
+            Input.SetKeyUp(key);
+            return;
+        }
+
+        var parts = line.Split(' ', 2);
+        var argument = parts.Length > 1 ? parts[1].Trim() : null;
+        var dot = parts[0].LastIndexOf('.');
+        var typeName = dot > 0 ? parts[0].Substring(0, dot) : null;
+        var methodName = parts[0].Substring(dot + 1);
+
+        var sent = 0;
+        foreach (var script in Object.FindObjectsOfType<MonoBehaviour>())
+        {
+            if (script == null || (typeName != null && script.GetType().Name != typeName)) continue;
+            foreach (var method in script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (method.Name != methodName || method.IsGenericMethodDefinition) continue;
+                var parameters = method.GetParameters();
+                object[] values;
+                if (argument == null && parameters.All(x => x.IsOptional)) values = parameters.Select(x => x.DefaultValue).ToArray();
+                else if (parameters.Length == 1 && argument != null && TryConvert(argument, parameters[0].ParameterType, out var value)) values = new[] { value };
+                else continue;
+
+                try { method.Invoke(script, values); }
+                catch (TargetInvocationException e) { Report(e.InnerException); }
+                sent++;
+                break;
+            }
+        }
+        if (sent == 0) Console.Error.WriteLine($"[player] no script in scene '{SceneManager.ActiveSceneName}' takes '{line}'");
+    }
+
+    static bool TryConvert(string text, Type type, out object value)
+    {
+        value = null;
+        try
+        {
+            if (type == typeof(string)) value = text;
+            else if (type.IsEnum) value = Enum.Parse(type, text, true);
+            else value = Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+            return true;
+        }
+        catch (Exception) { return false; }
+    }
+
+    #endregion
+
+    #region Scenes
+
+    /// <summary>
+    /// Unloads the current scene's objects and builds the named scene's root objects.
+    /// </summary>
+    static void LoadScene(string name)
+    {
+        SceneManager.PendingScene = null;
+        foreach (var go in GameObject.AllLive.ToArray())
+            if (go != null && go.transform.parent == null) Object.Destroy(go);
+        Awoken.Clear();
+        Started.Clear();
+        SceneManager.ActiveSceneName = name;
+
+        switch (name)
+        {
+            case "setup2": BuildSetup(); break;
+            case "maingame": BuildMainGame(); break;
+            default: Console.Error.WriteLine($"[player] scene '{name}' has no objects in this stand-in"); break;
+        }
+        Console.WriteLine($"[player] scene {name}");
+    }
+
+    /// <summary>
+    /// The local setup scene: SetupGame and the controls it finds by name, and the storage settings
+    /// StartGame reads.
+    /// </summary>
+    static void BuildSetup()
+    {
+        new GameObject("SetupGame").AddComponent<SetupGame>();
+        new GameObject("PlayerCountSlider").AddComponent<Slider>();
+        new GameObject("LoadedGameName").AddComponent<TextMeshProUGUI>();
+        new GameObject("SeedInput").AddComponent<TMP_InputField>();
+        new GameObject("UseSeedToggle").AddComponent<Toggle>();
+
+        var azure = new GameObject("AzureTableObject").AddComponent<AzureTableObject>();
+        azure.ConnectionString = _azureConnection;
+        azure.Table = "savegames";
+        azure.Blob = "savegames";
+    }
+
+    /// <summary>
+    /// The board scene without its overlay: the GameManager (with the game hub connection a
+    /// networked game uses) and the game board holding the one template tile that the board
+    /// factory clones.
+    /// </summary>
+    static void BuildMainGame()
+    {
+        var instance = new GameObject("GameInstance");
+        instance.AddComponent<GameHub>();
+        instance.AddComponent<GameManager>();
+
+        var board = new GameObject("GameBoard");
+        board.AddComponent<GameBoardColliderDetector>();
+        TemplateTile().transform.SetParent(board.transform);
+    }
+
+    /// <summary>
+    /// A tile with the named children Tile and the board factory look up; art is left blank.
+    /// Counters carry their TextMesh themselves, since Tile reads them while they are hidden.
+    /// </summary>
+    static GameObject TemplateTile()
+    {
+        var tile = new GameObject("Tile");
+        tile.AddComponent<SpriteRenderer>();
+        tile.AddComponent<Tile>();
+
+        Child(tile, "TileLabel").AddComponent<TextMeshProUGUI>();
+        Child(tile, "border", false);
+        Child(tile, "pwBorder", false);
+
+        var resource = Child(tile, "Resource", false);
+        resource.AddComponent<SpriteRenderer>();
+        resource.AddComponent<Resource>();
+
+        var building = Child(tile, "Building", false);
+        building.AddComponent<SpriteRenderer>();
+        building.AddComponent<Building>();
+        Child(building, "borderB", false);
+
+        var house = Child(tile, "House", false);
+        house.AddComponent<SpriteRenderer>();
+        Child(house, "borderH", false);
+
+        var publicWork = Child(tile, "PublicWork", false);
+        publicWork.AddComponent<SpriteRenderer>();
+        publicWork.AddComponent<TilePublicWork>();
+
+        foreach (var name in new[] { "PublicWorkStage", "PublicWorkCounter" })
+        {
+            var counter = Child(tile, name, false);
+            counter.AddComponent<SpriteRenderer>();
+            counter.AddComponent<TextMesh>();
+            Child(counter, "StageLabel").AddComponent<MeshRenderer>();
+        }
+        foreach (var name in new[] { "Weapons", "UsedWeapons", "CampaignWeapons" })
+            Child(tile, name).AddComponent<TextMesh>();
+        Child(tile, "Pillage", false);
+
+        var riverSlots = Child(tile, "River Slots");
+        var roads = Child(tile, "Roads");
+        for (var i = 1; i <= 6; i++)
+        {
+            var slot = Child(riverSlots, $"Building ({i})", false);
+            slot.AddComponent<SpriteRenderer>();
+            slot.AddComponent<Building>();
+            Child(roads, $"Road _{i}", false).AddComponent<SpriteRenderer>();
+        }
+        return tile;
+    }
+
+    static GameObject Child(GameObject parent, string name, bool active = true)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        child.SetActive(active);
+        return child;
+    }
+
+    #endregion
+}
