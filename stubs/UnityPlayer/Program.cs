@@ -30,12 +30,12 @@ internal static class Program
     static readonly HashSet<MonoBehaviour> Awoken = new HashSet<MonoBehaviour>(ReferenceEqualityComparer.Instance);
     static readonly HashSet<MonoBehaviour> Started = new HashSet<MonoBehaviour>(ReferenceEqualityComparer.Instance);
     static readonly Dictionary<(Type, string), MethodInfo> Messages = new Dictionary<(Type, string), MethodInfo>();
-    static string _azureConnection;
+    static string _azureConnection = Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING") ?? "UseDevelopmentStorage=true";
 
     static int Main(string[] args)
     {
         var scene = args.FirstOrDefault(x => !x.StartsWith("--")) ?? "setup2";
-        _azureConnection = Option(args, "--azure") ?? Environment.GetEnvironmentVariable("AZURE_STORAGE_CONNECTION_STRING") ?? "UseDevelopmentStorage=true";
+        _azureConnection = Option(args, "--azure") ?? _azureConnection;
         var frameMs = int.TryParse(Option(args, "--frame-ms"), out var ms) ? ms : 16;
 
         new Thread(ReadInput) { IsBackground = true }.Start();
@@ -89,7 +89,7 @@ internal static class Program
     /// Awake once for every active script, Start before its first Update, then Update; scripts
     /// created during the frame join the next one.
     /// </summary>
-    static void RunFrame()
+    internal static void RunFrame()
     {
         var scripts = Object.FindObjectsOfType<MonoBehaviour>();
         foreach (var script in scripts) if (script != null && Awoken.Add(script)) Call(script, "Awake");
@@ -179,7 +179,7 @@ internal static class Program
     /// <summary>
     /// Unloads the current scene's objects and builds the named scene's root objects.
     /// </summary>
-    static void LoadScene(string name)
+    internal static void LoadScene(string name)
     {
         SceneManager.PendingScene = null;
         foreach (var go in GameObject.AllLive.ToArray())
