@@ -61,7 +61,6 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> _keysDown = new HashSet<KeyCode>(), _keysUp = new HashSet<KeyCode>();
-        static readonly HashSet<int> _buttonsDown = new HashSet<int>(), _buttonsUp = new HashSet<int>();
 
         /// <summary>Screen pixels (the setter is a player helper).</summary>
         public static Vector3 mousePosition { get; set; }
@@ -70,19 +69,18 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => _keysUp.Contains(key);
-        public static bool GetMouseButtonDown(int button) => _buttonsDown.Contains(button);
-        public static bool GetMouseButtonUp(int button) => _buttonsUp.Contains(button);
+        /// <summary>The console player has no mouse: no button is ever pressed.</summary>
+        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButtonUp(int button) => false;
 
-        /// <summary>Player helpers: mark a key or mouse button as pressed/released this frame.</summary>
+        /// <summary>Player helpers: mark a key as pressed/released this frame.</summary>
         public static void SetKeyDown(KeyCode key) => _keysDown.Add(key);
         public static void SetKeyUp(KeyCode key) => _keysUp.Add(key);
-        public static void SetMouseButtonDown(int button) => _buttonsDown.Add(button);
-        public static void SetMouseButtonUp(int button) => _buttonsUp.Add(button);
 
-        /// <summary>Player helper: clears the per-frame state (keys and buttons down/up, scroll delta).</summary>
+        /// <summary>Player helper: clears the per-frame state (keys down/up, scroll delta).</summary>
         public static void EndFrame()
         {
-            _keysDown.Clear(); _keysUp.Clear(); _buttonsDown.Clear(); _buttonsUp.Clear();
+            _keysDown.Clear(); _keysUp.Clear();
             mouseScrollDelta = Vector2.zero;
         }
     }
@@ -155,13 +153,9 @@ namespace UnityEngine.SceneManagement
         /// <summary>Player helper: the last scene asked for by LoadScene/LoadSceneAsync, until the player clears it.</summary>
         public static string PendingScene { get; set; }
 
-        /// <summary>Player helper: raised with the scene name on every LoadScene/LoadSceneAsync.</summary>
-        public static event Action<string> sceneRequested;
-
         public static void LoadScene(string sceneName)
         {
             PendingScene = sceneName;
-            sceneRequested?.Invoke(sceneName);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)

@@ -150,10 +150,7 @@ public partial class TempGameManager : IGameManager
  
         GameState.CurrentPhase++;
 
-        foreach (var player in GameState.Players)
-        {
-            player.AI?.SetupPhase();
-        }
+        SetupPhase();
 
         var index = GameState.CurrentPlayerIndex;
         if (playerToStartNextPhase.HasValue)
