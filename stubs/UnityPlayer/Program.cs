@@ -3,9 +3,11 @@
 // SceneManager.LoadScene asks for. Each frame the live scripts get Awake, Start and Update (private
 // methods, by reflection). Each line of standard input is passed on: a key name (KeyCode) presses
 // that key for one frame; any other line is a message "Method [argument]" (or "Type.Method
-// [argument]") to the scene's scripts, as a button wired in a scene calls a script's public method.
-// It stops when the game is over, when a script quits, or when the input has ended and no AI player
-// is still playing.
+// [argument]") to the scene's scripts, as a button wired in a scene calls a script's public method;
+// "type NAME TEXT", "toggle NAME on|off" and "click NAME" fill a named input field, set a named
+// toggle and click a named button, as a user does. Continuations after an await run on the main
+// thread between frames (MainThread). It stops when the game is over, when a script quits, or when
+// the input has ended and no AI player is still playing and no hub connection is open.
 //
 // Settings: --azure=CONNECTION (or $AZURE_STORAGE_CONNECTION_STRING; default the local storage
 // emulator) is the AzureTableObject's connection string; --frame-ms=N is the pause between frames.
@@ -17,6 +19,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Assets.MainScene.ColliderScripts;
+using Microsoft.AspNetCore.SignalR.Client;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -59,7 +62,7 @@ internal static class Program
 
             // One more frame after the game ends lets the board scene show its end.
             if (GameOver() && ++gameOverFrames > 1) break;
-            if (_inputEnded && Lines.IsEmpty && SceneManager.PendingScene == null && !AiPlaying()) break;
+            if (_inputEnded && Lines.IsEmpty && SceneManager.PendingScene == null && !AiPlaying() && !Connected()) break;
             Thread.Sleep(frameMs);
         }
 
@@ -83,6 +86,10 @@ internal static class Program
     static bool AiPlaying() =>
         SceneManager.ActiveSceneName == "maingame" && GameManager.Info?.Manager?.GameState != null && GameManager.Info.Manager.AiTurn;
 
+    static bool Connected() =>
+        SetupLogic.Connection?.State == HubConnectionState.Connected ||
+        Object.FindObjectOfType<GameHub>()?.Connection?.State == HubConnectionState.Connected;
+
     #region Frames and messages
 
     /// <summary>
@@ -91,6 +98,7 @@ internal static class Program
     /// </summary>
     internal static void RunFrame()
     {
+        MainThread.Context.Run();
         var scripts = Object.FindObjectsOfType<MonoBehaviour>();
         foreach (var script in scripts) if (script != null && Awoken.Add(script)) Call(script, "Awake");
         foreach (var script in scripts) if (Runs(script) && Started.Add(script)) Call(script, "Start");
@@ -132,6 +140,7 @@ internal static class Program
         }
 
         var parts = line.Split(' ', 2);
+        if (parts.Length > 1 && UserAction(parts[0], parts[1].Trim())) return;
         var argument = parts.Length > 1 ? parts[1].Trim() : null;
         var dot = parts[0].LastIndexOf('.');
         var typeName = dot > 0 ? parts[0].Substring(0, dot) : null;
@@ -157,6 +166,29 @@ internal static class Program
             }
         }
         if (sent == 0) Console.Error.WriteLine($"[player] no script in scene '{SceneManager.ActiveSceneName}' takes '{line}'");
+    }
+
+    /// <summary>
+    /// What a user does to a named object: types into an input field, sets a toggle, clicks a
+    /// button. False when the line is not one of these.
+    /// </summary>
+    static bool UserAction(string verb, string rest)
+    {
+        if (verb != "type" && verb != "toggle" && verb != "click") return false;
+        var words = rest.Split(' ', 2);
+        var target = GameObject.Find(words[0]);
+        var value = words.Length > 1 ? words[1] : "";
+        try
+        {
+            if (target == null) Console.Error.WriteLine($"[player] no active object named '{words[0]}'");
+            else if (verb == "type" && target.GetComponent<TMP_InputField>() is TMP_InputField tmp) tmp.text = value;
+            else if (verb == "type" && target.GetComponent<InputField>() is InputField field) field.text = value;
+            else if (verb == "toggle" && target.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = value == "on";
+            else if (verb == "click" && target.GetComponent<Button>() is Button button && button.interactable) button.onClick.Invoke();
+            else Console.Error.WriteLine($"[player] '{words[0]}' does not take '{verb}'");
+        }
+        catch (Exception e) { Report(e); }
+        return true;
     }
 
     static bool TryConvert(string text, Type type, out object value)
