@@ -34,7 +34,8 @@ public class Account : MonoBehaviour
    {
       get
       {
-         return "https://game-host.example";
+         // GAME_SERVER_ADDRESS points the client at another server (the stand-in on this machine).
+         return System.Environment.GetEnvironmentVariable("GAME_SERVER_ADDRESS") ?? "https://game-host.example";
       }
    }
 

@@ -143,7 +143,13 @@ namespace UnityEngine
             {
                 case null: return null;
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;
-                case Events.UnityEventBase e: return Activator.CreateInstance(e.GetType(), true); // runtime listeners are not cloned
+                case Events.UnityEventBase e:
+                    // Listeners wired to the copied hierarchy's own scripts (as a prefab wires them)
+                    // follow to the copies; others keep their target.
+                    var ev = (Events.UnityEventBase)Activator.CreateInstance(e.GetType(), true);
+                    foreach (var d in e._listeners)
+                        ev._listeners.Add(d.Target is Object t && map.TryGetValue(t, out var n) ? Delegate.CreateDelegate(d.GetType(), n, d.Method) : d);
+                    return ev;
                 case Array a:
                     var arr = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++) arr.SetValue(CopyValue(a.GetValue(i), map), i);

@@ -5,7 +5,8 @@
 // that key for one frame; any other line is a message "Method [argument]" (or "Type.Method
 // [argument]") to the scene's scripts, as a button wired in a scene calls a script's public method;
 // "type NAME TEXT", "toggle NAME on|off" and "click NAME" fill a named input field, set a named
-// toggle and click a named button, as a user does. Continuations after an await run on the main
+// toggle and click a named button (or the button showing that text), as a user does; "look NAME"
+// prints what a named object and its active children show. Continuations after an await run on the main
 // thread between frames (MainThread). It stops when the game is over, when a script quits, or when
 // the input has ended and no AI player is still playing and no hub connection is open.
 //
@@ -26,7 +27,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-internal static class Program
+internal static partial class Program
 {
     static readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
     static volatile bool _inputEnded;
@@ -37,7 +38,7 @@ internal static class Program
 
     static int Main(string[] args)
     {
-        var scene = args.FirstOrDefault(x => !x.StartsWith("--")) ?? "setup2";
+        var scene = args.FirstOrDefault(x => !x.StartsWith("--")) ?? "multiplayer";
         _azureConnection = Option(args, "--azure") ?? _azureConnection;
         var frameMs = int.TryParse(Option(args, "--frame-ms"), out var ms) ? ms : 16;
 
@@ -87,8 +88,8 @@ internal static class Program
         SceneManager.ActiveSceneName == "maingame" && GameManager.Info?.Manager?.GameState != null && GameManager.Info.Manager.AiTurn;
 
     static bool Connected() =>
-        SetupLogic.Connection?.State == HubConnectionState.Connected ||
-        Object.FindObjectOfType<GameHub>()?.Connection?.State == HubConnectionState.Connected;
+        (SetupLogic.Connection?.State ?? HubConnectionState.Disconnected) != HubConnectionState.Disconnected ||
+        (Object.FindObjectOfType<GameHub>()?.Connection?.State ?? HubConnectionState.Disconnected) != HubConnectionState.Disconnected;
 
     #region Frames and messages
 
@@ -127,7 +128,7 @@ internal static class Program
 
     static void Report(Exception e) => Console.Error.WriteLine($"[player] {e}");
 
-    static void Handle(string line)
+    internal static void Handle(string line)
     {
         line = line.Trim();
         if (line.Length == 0) return;
@@ -174,13 +175,16 @@ internal static class Program
     /// </summary>
     static bool UserAction(string verb, string rest)
     {
-        if (verb != "type" && verb != "toggle" && verb != "click") return false;
-        var words = rest.Split(' ', 2);
-        var target = GameObject.Find(words[0]);
+        if (verb != "type" && verb != "toggle" && verb != "click" && verb != "look") return false;
+        var words = verb == "click" || verb == "look" ? new[] { rest } : rest.Split(' ', 2);
+        // A button is found by its name or, as a user sees it, by the text it shows.
+        var target = GameObject.Find(words[0]) ?? Object.FindObjectsOfType<Button>()
+            .FirstOrDefault(x => x.gameObject.activeInHierarchy && (x.GetComponentInChildren<TMP_Text>()?.text ?? x.GetComponentInChildren<Text>()?.text) == words[0])?.gameObject;
         var value = words.Length > 1 ? words[1] : "";
         try
         {
             if (target == null) Console.Error.WriteLine($"[player] no active object named '{words[0]}'");
+            else if (verb == "look") Console.WriteLine($"[player] {words[0]}: {Shown(target)}");
             else if (verb == "type" && target.GetComponent<TMP_InputField>() is TMP_InputField tmp) tmp.text = value;
             else if (verb == "type" && target.GetComponent<InputField>() is InputField field) field.text = value;
             else if (verb == "toggle" && target.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = value == "on";
@@ -190,6 +194,12 @@ internal static class Program
         catch (Exception e) { Report(e); }
         return true;
     }
+
+    /// <summary>The texts an object and its active children show, as a user reads them.</summary>
+    static string Shown(GameObject target) => string.Join(" | ", target.GetComponentsInChildren<Component>()
+        .Where(x => x.gameObject.activeInHierarchy)
+        .Select(x => x switch { TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text, InputField f => f.text, Toggle t => t.isOn ? "[x]" : "[ ]", _ => null })
+        .Where(x => !string.IsNullOrEmpty(x)));
 
     static bool TryConvert(string text, Type type, out object value)
     {
@@ -222,6 +232,7 @@ internal static class Program
 
         switch (name)
         {
+            case "multiplayer": BuildMultiplayer(); break;
             case "setup2": BuildSetup(); break;
             case "maingame": BuildMainGame(); break;
             default: Console.Error.WriteLine($"[player] scene '{name}' has no objects in this stand-in"); break;
@@ -241,6 +252,11 @@ internal static class Program
         new GameObject("SeedInput").AddComponent<TMP_InputField>();
         new GameObject("UseSeedToggle").AddComponent<Toggle>();
 
+        AzureTableObject();
+    }
+
+    static void AzureTableObject()
+    {
         var azure = new GameObject("AzureTableObject").AddComponent<AzureTableObject>();
         azure.ConnectionString = _azureConnection;
         azure.Table = "savegames";
