@@ -177,9 +177,10 @@ public class ActionManager
         // opens only for a legal target.
         if (parameters.Tile != null && Phase3ButtonLogic.ValidPillageTargets.Contains(parameters.Tile.Coordinate.Position))
         {
+            // select the tile without triggering a game event, because this method is called from MapAction within the handler for tile selection
             if (selectTile)
             {
-                GameManager.SelectTile(parameters.Tile, true);
+                GameManager.SelectTile(parameters.Tile, false);
             }
             Phase3ButtonLogic.SetupPillageStep2();
         }
@@ -230,7 +231,7 @@ public class ActionManager
     {
         // parameters.Tile is dereferenced without a check, so callers must pass a tile.
         // RefreshActions guarantees this through its earlier return.
-        if (GameManager.PublicWorkSubAction == PublicWorksSubMenu.WorkType)
+        if (GameManager.PublicWorkSubAction == PublicWorksSubMenu.AddFoundation)
         {
             if (GameManager.Info.Manager.Rules
                 .ValidPublicWorksTiles(parameters.GameState, Phase3ButtonLogic.CurrentWorkType)
@@ -305,7 +306,7 @@ public class ActionManager
             {
                 if (canBuyTile)
                 {
-                    // First throws if the cost has no Currency entry, so a purchasable tile must
+                    // First throws if the cost has no Ducat entry, so a purchasable tile must
                     // always be priced in currency.
                     var price = cost.First(x => x.resource == ResourceType.Ducat).amount;
                     // For example, 1 shows "1 ducat", while 0 or 3 show "0 ducats" and "3 ducats".

@@ -143,7 +143,7 @@ public class GameManager : MonoBehaviour, IGameUiManager
 
         // The board: a new one from the seed, or the saved tiles of a loaded game. Both clone the
         // template tile under the game board.
-        var gameBoard = GameObject.Find("GameBoard");
+        var gameBoard = GameObject.Find("Gameboard");
         var boardFactory = Info.savedTiles != null
             ? new GameBoardFactoryUnity(manager.Rules, gameBoard, Info.savedTiles, state)
             : new GameBoardFactoryUnity(manager.Rules, gameBoard, new RandomFactory(Info.seed), state.NumberOfPlayers,
@@ -167,6 +167,7 @@ public class GameManager : MonoBehaviour, IGameUiManager
         state.History = new UnityHistory(this, $"History_{manager.GameId}", false, state.History?.Items);
 
         manager.CurrentPlayerChanged += OnCurrentPlayerChanged;
+        manager.ActionTaken += (sender, e) => UpdateResourceLabels();
         manager.TurnEnding += OnTurnEnding;
 
         if (UiMap != null)
@@ -389,7 +390,19 @@ public class GameManager : MonoBehaviour, IGameUiManager
         ShowPhasePanels();
         CheckPassButtons();
         ActionManager.RefreshActions();
+        UpdateResourceLabels();
         TakeCheckpoint();
+    }
+
+    /// <summary>
+    /// The resource labels show the current player's amounts.
+    /// </summary>
+    private static void UpdateResourceLabels()
+    {
+        foreach (var label in FindObjectsOfType<ResourceLabelControl>())
+        {
+            label.UpdateAmount(Info.Manager.GameState.CurrentPlayerIndex);
+        }
     }
 
     /// <summary>
@@ -454,10 +467,12 @@ public class GameManager : MonoBehaviour, IGameUiManager
     #region Tiles and players
 
     /// <summary>
-    /// Selects tile and deselects the previous one. With toggle, selecting the tile that is already
-    /// selected deselects it instead (a second click); null deselects.
+    /// Selects tile and deselects the previous one; null deselects. With raiseEvent the selection
+    /// raises the game's tile-selected event, whose handler hands it to the current action as a
+    /// click (a click on the tile, or a refresh of the selected tile's panel); the actions' own
+    /// panel code selects without it, since it runs within that handler.
     /// </summary>
-    public static void SelectTile(Tile tile, bool toggle = true)
+    public static void SelectTile(Tile tile, bool raiseEvent = false)
     {
         var previous = CurrentTile;
         if (previous != null)
@@ -465,11 +480,29 @@ public class GameManager : MonoBehaviour, IGameUiManager
             previous.Deselect();
         }
 
-        CurrentTile = toggle && tile != null && tile == previous ? null : tile;
+        CurrentTile = tile;
         if (CurrentTile != null)
         {
             CurrentTile.Select();
+            if (raiseEvent)
+            {
+                OnTileSelected(CurrentTile);
+            }
         }
+    }
+
+    /// <summary>
+    /// The handler of the tile-selected event: the click goes to the current action.
+    /// </summary>
+    private static void OnTileSelected(Tile tile)
+    {
+        ActionManager.MapAction(new ActionParameters
+        {
+            Interaction = InteractionType.ClickTile,
+            Tile = tile,
+            Player = Info.Manager.GameState.CurrentPlayer,
+            GameState = Info.Manager.GameState
+        });
     }
 
     /// <summary>

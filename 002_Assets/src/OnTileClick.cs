@@ -26,6 +26,18 @@ public class OnTileClick : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// A click on the tile's collider selects the tile and raises the tile-selected event, which
+    /// hands the click to the current action; as with hover, a tile under a panel takes no click.
+    /// </summary>
+    void OnMouseDown()
+    {
+        if (!EventSystem.current.IsPointerOverGameObject())
+        {
+            GameManager.SelectTile(transform.GetComponentInParent<Tile>(), true);
+        }
+    }
+
     void OnMouseExit()
     {
         if (!EventSystem.current.IsPointerOverGameObject())

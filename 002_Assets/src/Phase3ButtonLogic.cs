@@ -168,7 +168,8 @@ public class Phase3ButtonLogic : MonoBehaviour
                 _publicWorks.UpdateList(foundations);
                 
                 // Valid foundation tiles are highlighted. An invalid tile that is currently
-                // selected is deselected before it is unhighlighted.
+                // selected is selected again, handing it to the foundation menu, before it is
+                // unhighlighted.
                 GameManager.Info.Manager.Rules.ValidPublicWorksTiles(
                     GameManager.Info.Manager.GameState,
                     _publicWorks.Current().WorkType,

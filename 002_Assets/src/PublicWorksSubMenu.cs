@@ -4,7 +4,6 @@
 public enum PublicWorksSubMenu
 {
     None,
-    WorkType,
     AddFoundation,
     AddStage,
     RemoveStage

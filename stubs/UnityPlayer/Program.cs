@@ -170,11 +170,12 @@ internal static class Program
 
     /// <summary>
     /// What a user does to a named object: types into an input field, sets a toggle, clicks a
-    /// button. False when the line is not one of these.
+    /// button or, with no button there, the object's collider (a tile), reads the texts shown on
+    /// it and its active children. False when the line is not one of these.
     /// </summary>
     static bool UserAction(string verb, string rest)
     {
-        if (verb != "type" && verb != "toggle" && verb != "click") return false;
+        if (verb != "type" && verb != "toggle" && verb != "click" && verb != "read") return false;
         var words = rest.Split(' ', 2);
         var target = GameObject.Find(words[0]);
         var value = words.Length > 1 ? words[1] : "";
@@ -185,10 +186,22 @@ internal static class Program
             else if (verb == "type" && target.GetComponent<InputField>() is InputField field) field.text = value;
             else if (verb == "toggle" && target.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = value == "on";
             else if (verb == "click" && target.GetComponent<Button>() is Button button && button.interactable) button.onClick.Invoke();
+            else if (verb == "click" && target.GetComponent<Button>() == null && target.GetComponent<Collider2D>() != null) MouseClick(target);
+            else if (verb == "read") Console.WriteLine($"[player] {words[0]}: " + string.Join(" | ", target.GetComponentsInChildren<Graphic>().Select(x => (x as TMP_Text)?.text ?? (x as Text)?.text).Where(x => x != null)));
             else Console.Error.WriteLine($"[player] '{words[0]}' does not take '{verb}'");
         }
         catch (Exception e) { Report(e); }
         return true;
+    }
+
+    /// <summary>
+    /// The engine's mouse click on an object's collider: its scripts get OnMouseDown, then
+    /// OnMouseUpAsButton, as the button goes down and comes up over it.
+    /// </summary>
+    static void MouseClick(GameObject target)
+    {
+        foreach (var message in new[] { "OnMouseDown", "OnMouseUpAsButton" })
+            foreach (var script in Object.FindObjectsOfType<MonoBehaviour>()) if (script.gameObject == target) Call(script, message);
     }
 
     static bool TryConvert(string text, Type type, out object value)
@@ -249,8 +262,10 @@ internal static class Program
 
     /// <summary>
     /// The board scene without its overlay: the GameManager (with the game hub connection a
-    /// networked game uses) and the game board holding the one template tile that the board
-    /// factory clones.
+    /// networked game uses), the game board holding the one template tile that the board
+    /// factory clones, the purchase panel phase 0 looks up by name, the influence exchange (sell
+    /// or buy influence for ducats) and the in-game console (the key BackQuote shows it; its rows
+    /// are the blank ConsoleEntry prefab).
     /// </summary>
     static void BuildMainGame()
     {
@@ -258,9 +273,31 @@ internal static class Program
         instance.AddComponent<GameHub>();
         instance.AddComponent<GameManager>();
 
-        var board = new GameObject("GameBoard");
+        var board = new GameObject("Gameboard");
         board.AddComponent<GameBoardColliderDetector>();
         TemplateTile().transform.SetParent(board.transform);
+
+        var buyInfo = new GameObject("BuyTileInfo");
+        var buy = Child(buyInfo, "BuyTileButton");
+        buy.AddComponent<Button>().onClick.AddListener(buy.AddComponent<BuyButtonLogic>().ClickBuyTile);
+        foreach (var holder in new[] { buy, Child(buyInfo, "BuyTileOwnerStatus"), Child(buyInfo, "BuyTilePriceStatus") })
+            Child(holder, "Text").AddComponent<TextMeshProUGUI>();
+
+        var influence = new GameObject("InfluenceModal").AddComponent<InfluenceModalLogic>();
+        foreach (var name in new[] { "Count", "DucatAmount", "BuySellLabel" })
+            Child(influence.gameObject, name).AddComponent<TextMeshProUGUI>();
+        Child(influence.gameObject, "AcceptExchange").AddComponent<Button>().onClick.AddListener(influence.Exchange);
+
+        var console = new GameObject("DevConsole");
+        console.AddComponent<InGameConsole>();
+        console.AddComponent<ConsoleKeyboardBinding>();
+        var dialog = Child(console, "ConsoleDialog");
+        dialog.AddComponent<ConsoleProcessor>();
+        Child(Child(Child(dialog, "ConsoleList"), "Viewport"), "ConsoleContent").AddComponent<RectTransform>();
+        Child(dialog, "ConsoleInput").AddComponent<InputField>();
+        var entry = new GameObject("ConsoleEntry");
+        entry.AddComponent<Text>();
+        Resources.Register("Prefabs/ConsoleEntry", entry);
     }
 
     /// <summary>
@@ -272,6 +309,8 @@ internal static class Program
         var tile = new GameObject("Tile");
         tile.AddComponent<SpriteRenderer>();
         tile.AddComponent<Tile>();
+        tile.AddComponent<Collider2D>();
+        tile.AddComponent<OnTileClick>();
 
         Child(tile, "TileLabel").AddComponent<TextMeshProUGUI>();
         Child(tile, "border", false);

@@ -27,7 +27,7 @@ namespace RulesLibrary.Rules
                 player.AdjustWorkers(WorkerPoolType.Idle, player.restingPool + 1);
                 // The coin is taken only after CanMoveWorker has passed, so a refused move leaves
                 // workers and coins untouched. The cost is a flat 2 coins.
-                player.IncrementAmount(ResourceType.Coin, -2, true);
+                player.IncrementAmount(ResourceType.Ducat, -2, true);
                 return true;
             }
             return false;
@@ -74,7 +74,7 @@ namespace RulesLibrary.Rules
                 
                 case InnHousing2:
                     list.Add(AdjustPrice(Cloth, 2, player, tile, state));
-                    list.Add(AdjustPrice(Coin, 3, player, tile, state));
+                    list.Add(AdjustPrice(Ducat, 3, player, tile, state));
                     list.Add(AdjustPrice(Marble, 1, player, tile, state));
                     list.Add(AdjustPrice(Lumber, 2, player, tile, state));
                     list.Add(AdjustPrice(Asset, 2, player, tile, state));
@@ -223,7 +223,7 @@ namespace RulesLibrary.Rules
                     list.Add(AdjustPrice(Cloth, 1, player, tile, state));
                     list.Add(AdjustPrice(Glass, 1, player, tile, state));
                     list.Add(AdjustPrice(Printingpress, 4, player, tile, state));
-                    list.Add(AdjustPrice(Coin, 2, player, tile, state));
+                    list.Add(AdjustPrice(Ducat, 2, player, tile, state));
                     list.Add(AdjustPrice(Asset, 2, player, tile, state));
                     break;
                 
@@ -271,7 +271,7 @@ namespace RulesLibrary.Rules
                     break;
 
                 case Park:
-                    list.Add(AdjustPrice(Coin, 2, player, tile, state));
+                    list.Add(AdjustPrice(Ducat, 2, player, tile, state));
                     list.Add(AdjustPrice(Porcelain, 1, player, tile, state));
                     list.Add(AdjustPrice(Lumber, 1, player, tile, state));
                     list.Add(AdjustPrice(Asset, 2, player, tile, state));
@@ -296,7 +296,7 @@ namespace RulesLibrary.Rules
                     list.Add(AdjustPrice(Lumber, 1, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 1, player, tile, state));
                     list.Add(AdjustPrice(Printingpress, 2, player, tile, state));
-                    list.Add(AdjustPrice(Coin, 2, player, tile, state));
+                    list.Add(AdjustPrice(Ducat, 2, player, tile, state));
                     list.Add(AdjustPrice(Asset, 1, player, tile, state));
                     break;
 

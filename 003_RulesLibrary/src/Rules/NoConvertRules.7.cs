@@ -11,7 +11,7 @@ namespace RulesLibrary.Rules
     public partial class NoConvertRules : IRules
     {
         /// <summary>
-        /// Price is in Denarii only. A player with no tiles gets any tile free. Otherwise the price
+        /// Price is in ducats only. A player with no tiles gets any tile free. Otherwise the price
         /// is the distance to their nearest owned tile, plus the tile type cost, plus 15 when the
         /// tile has a public work.
         /// </summary>
@@ -23,7 +23,7 @@ namespace RulesLibrary.Rules
             // The first tile a player buys is free, so they always have somewhere to start.
             if (player.OwnedTiles.Count == 0)
             {
-                prices.Add(new ResourcePriceInfo(ResourceType.Denarii, 0));
+                prices.Add(new ResourcePriceInfo(ResourceType.Ducat, 0));
             }
             else
             {
@@ -39,7 +39,7 @@ namespace RulesLibrary.Rules
                 // The fractional part of the distance is dropped. For example, a nearest owned
                 // tile 3 away on ExtendedLand with a public work gives 3 + 2 + 15 = 20.
                 var price = (int)minDistance + effectiveCost + (tile.PublicWorkType == PublicWorkType.None ? 0 : 15);
-                prices.Add(new ResourcePriceInfo(ResourceType.Denarii, price));
+                prices.Add(new ResourcePriceInfo(ResourceType.Ducat, price));
             }
 
             return prices;

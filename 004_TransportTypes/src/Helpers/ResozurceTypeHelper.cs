@@ -27,8 +27,11 @@ namespace TransportTypes.Helpers
                 case PublicWorkType.TownSquare: return "Town Square";
                 case PublicWorkType.AqueductTerminal: return "Aqueduct Start";
                 case PublicWorkType.AqueductStage: return "Aqueduct Piece";
-                // None and any future member without a case throw here.
-                default: throw new ArgumentOutOfRangeException(nameof(work), "Public work " + Enum.GetName(work.GetType(), work) + " not implemented");
+                // A member the rules use without a display name of its own shows its enum name;
+                // None throws here.
+                default:
+                    if (work != PublicWorkType.None && Enum.IsDefined(typeof(PublicWorkType), work)) return work.ToString();
+                    throw new ArgumentOutOfRangeException(nameof(work), "Public work " + Enum.GetName(work.GetType(), work) + " not implemented");
             }
         }
 
