@@ -198,7 +198,7 @@ internal static class Program
     /// The engine's mouse click on an object's collider: its scripts get OnMouseDown, then
     /// OnMouseUpAsButton, as the button goes down and comes up over it.
     /// </summary>
-    static void MouseClick(GameObject target)
+    internal static void MouseClick(GameObject target)
     {
         foreach (var message in new[] { "OnMouseDown", "OnMouseUpAsButton" })
             foreach (var script in Object.FindObjectsOfType<MonoBehaviour>()) if (script.gameObject == target) Call(script, message);
