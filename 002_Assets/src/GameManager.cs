@@ -381,7 +381,7 @@ public class GameManager : MonoBehaviour, IGameUiManager
 
     /// <summary>
     /// A new action starts: nothing selected, the current phase's panels for the player whose turn
-    /// it is, and a checkpoint for undo.
+    /// it is, their resource amounts, and a checkpoint for undo.
     /// </summary>
     private void RefreshForCurrentPlayer()
     {
