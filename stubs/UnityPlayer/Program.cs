@@ -5,9 +5,10 @@
 // that key for one frame; any other line is a message "Method [argument]" (or "Type.Method
 // [argument]") to the scene's scripts, as a button wired in a scene calls a script's public method;
 // "type NAME TEXT", "toggle NAME on|off" and "click NAME" fill a named input field, set a named
-// toggle and click a named button (or the button showing that text), as a user does; "look NAME"
-// prints what a named object and its active children show. Continuations after an await run on the main
-// thread between frames (MainThread). It stops when the game is over, when a script quits, or when
+// toggle and click a named button (or the button showing that text; with no button there, the
+// mouse click on the object's collider, as on a tile), as a user does; "look NAME" prints what a
+// named object and its active children show. Continuations after an await run on the main thread
+// between frames (MainThread). It stops when the game is over, when a script quits, or when
 // the input has ended and no AI player is still playing and no hub connection is open.
 //
 // Settings: --azure=CONNECTION (or $AZURE_STORAGE_CONNECTION_STRING; default the local storage
@@ -171,7 +172,8 @@ internal static partial class Program
 
     /// <summary>
     /// What a user does to a named object: types into an input field, sets a toggle, clicks a
-    /// button. False when the line is not one of these.
+    /// button or, with no button there, the object's collider (a tile), reads the texts shown on
+    /// it and its active children. False when the line is not one of these.
     /// </summary>
     static bool UserAction(string verb, string rest)
     {
@@ -189,6 +191,7 @@ internal static partial class Program
             else if (verb == "type" && target.GetComponent<InputField>() is InputField field) field.text = value;
             else if (verb == "toggle" && target.GetComponent<Toggle>() is Toggle toggle) toggle.isOn = value == "on";
             else if (verb == "click" && target.GetComponent<Button>() is Button button && button.interactable) button.onClick.Invoke();
+            else if (verb == "click" && target.GetComponent<Button>() == null && target.GetComponent<Collider2D>() != null) MouseClick(target);
             else Console.Error.WriteLine($"[player] '{words[0]}' does not take '{verb}'");
         }
         catch (Exception e) { Report(e); }
@@ -200,6 +203,16 @@ internal static partial class Program
         .Where(x => x.gameObject.activeInHierarchy)
         .Select(x => x switch { TMP_Text t => t.text, Text t => t.text, TMP_InputField f => f.text, InputField f => f.text, Toggle t => t.isOn ? "[x]" : "[ ]", _ => null })
         .Where(x => !string.IsNullOrEmpty(x)));
+
+    /// <summary>
+    /// The engine's mouse click on an object's collider: its scripts get OnMouseDown, then
+    /// OnMouseUpAsButton, as the button goes down and comes up over it.
+    /// </summary>
+    internal static void MouseClick(GameObject target)
+    {
+        foreach (var message in new[] { "OnMouseDown", "OnMouseUpAsButton" })
+            foreach (var script in Object.FindObjectsOfType<MonoBehaviour>()) if (script.gameObject == target) Call(script, message);
+    }
 
     static bool TryConvert(string text, Type type, out object value)
     {
@@ -265,8 +278,10 @@ internal static partial class Program
 
     /// <summary>
     /// The board scene without its overlay: the GameManager (with the game hub connection a
-    /// networked game uses) and the game board holding the one template tile that the board
-    /// factory clones.
+    /// networked game uses), the game board holding the one template tile that the board
+    /// factory clones, the purchase panel phase 0 looks up by name, the influence exchange (sell
+    /// or buy influence for ducats) and the in-game console (the key BackQuote shows it; its rows
+    /// are the blank ConsoleEntry prefab).
     /// </summary>
     static void BuildMainGame()
     {
@@ -274,9 +289,31 @@ internal static partial class Program
         instance.AddComponent<GameHub>();
         instance.AddComponent<GameManager>();
 
-        var board = new GameObject("GameBoard");
+        var board = new GameObject("Gameboard");
         board.AddComponent<GameBoardColliderDetector>();
         TemplateTile().transform.SetParent(board.transform);
+
+        var buyInfo = new GameObject("BuyTileInfo");
+        var buy = Child(buyInfo, "BuyTileButton");
+        buy.AddComponent<Button>().onClick.AddListener(buy.AddComponent<BuyButtonLogic>().ClickBuyTile);
+        foreach (var holder in new[] { buy, Child(buyInfo, "BuyTileOwnerStatus"), Child(buyInfo, "BuyTilePriceStatus") })
+            Child(holder, "Text").AddComponent<TextMeshProUGUI>();
+
+        var influence = new GameObject("InfluenceModal").AddComponent<InfluenceModalLogic>();
+        foreach (var name in new[] { "Count", "DucatAmount", "BuySellLabel" })
+            Child(influence.gameObject, name).AddComponent<TextMeshProUGUI>();
+        Child(influence.gameObject, "AcceptExchange").AddComponent<Button>().onClick.AddListener(influence.Exchange);
+
+        var console = new GameObject("DevConsole");
+        console.AddComponent<InGameConsole>();
+        console.AddComponent<ConsoleKeyboardBinding>();
+        var dialog = Child(console, "ConsoleDialog");
+        dialog.AddComponent<ConsoleProcessor>();
+        Child(Child(Child(dialog, "ConsoleList"), "Viewport"), "ConsoleContent").AddComponent<RectTransform>();
+        Child(dialog, "ConsoleInput").AddComponent<InputField>();
+        var entry = new GameObject("ConsoleEntry");
+        entry.AddComponent<Text>();
+        Resources.Register("Prefabs/ConsoleEntry", entry);
     }
 
     /// <summary>
@@ -288,6 +325,8 @@ internal static partial class Program
         var tile = new GameObject("Tile");
         tile.AddComponent<SpriteRenderer>();
         tile.AddComponent<Tile>();
+        tile.AddComponent<Collider2D>();
+        tile.AddComponent<OnTileClick>();
 
         Child(tile, "TileLabel").AddComponent<TextMeshProUGUI>();
         Child(tile, "border", false);
