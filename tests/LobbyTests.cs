@@ -10,7 +10,13 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
 
-/// <summary>The game server stand-in, started once for the lobby tests; the client is pointed at it.</summary>
+/// <summary>
+/// The game server stand-in, started once for the tests that talk to it (the client's hub
+/// connections are static and outlive a test); the client is pointed at it.
+/// </summary>
+[CollectionDefinition("server")]
+public class ServerCollection : ICollectionFixture<ServerFixture> { }
+
 public class ServerFixture : IDisposable
 {
     readonly Microsoft.AspNetCore.Builder.WebApplication _app;
@@ -31,32 +37,35 @@ public class ServerFixture : IDisposable
 /// Accounts, rooms and chat: the intro scene's own classes driven by typed input, against the
 /// server stand-in; the other room member is a plain hub connection.
 /// </summary>
-public class LobbyTests : IClassFixture<ServerFixture>
+[Collection("server")]
+public class LobbyTests
 {
     readonly ServerFixture _server;
     public LobbyTests(ServerFixture server) => _server = server;
 
-    static void RunUntil(Func<bool> done, int seconds = 10)
+    /// <summary>Runs the player's frames, and the scenes they load, until done.</summary>
+    internal static void RunUntil(Func<bool> done, int seconds = 10)
     {
         var deadline = DateTime.Now.AddSeconds(seconds);
         while (!done() && DateTime.Now < deadline)
         {
+            if (UnityEngine.SceneManagement.SceneManager.PendingScene != null) Program.LoadScene(UnityEngine.SceneManagement.SceneManager.PendingScene);
             Program.RunFrame();
             Thread.Sleep(5);
         }
         Assert.True(done(), "timed out");
     }
 
-    static void Type(params string[] lines)
+    internal static void Type(params string[] lines)
     {
         foreach (var line in lines) Program.Handle(line);
     }
 
     static string Shown(string name) => GameObject.Find(name)?.GetComponentInChildren<TMPro.TMP_Text>()?.text;
 
-    static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 6);
+    internal static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-    static void LogIn(string user)
+    internal static void LogIn(string user)
     {
         Program.LoadScene("multiplayer");
         Program.RunFrame();
@@ -68,9 +77,9 @@ public class LobbyTests : IClassFixture<ServerFixture>
     /// A second user on its own connection, hosting a room with a password when one is named. The
     /// tests wait on it synchronously: the player's frames make the test thread the main thread.
     /// </summary>
-    (HubConnection, BlockingCollection<object[]>) Host(string user, string room = null)
+    internal static (HubConnection, BlockingCollection<object[]>) Host(string address, string user, string room = null)
     {
-        var host = new HubConnectionBuilder().WithUrl(_server.Address + "/chatHub").Build();
+        var host = new HubConnectionBuilder().WithUrl(address + "/chatHub").Build();
         var received = new BlockingCollection<object[]>();
         host.On<string, bool, DateTime>("Joined", (u, j, t) => received.Add(new object[] { "Joined", u, j }));
         host.On<string, string, string, DateTime>("TransmitMessage", (u, g, m, t) => received.Add(new object[] { "TransmitMessage", u, m }));
@@ -80,7 +89,7 @@ public class LobbyTests : IClassFixture<ServerFixture>
         return (host, received);
     }
 
-    static void JoinRoom(string room, string password)
+    internal static void JoinRoom(string room, string password)
     {
         Type("click MultiplayerButton");
         RunUntil(() => GameObject.Find("LobbyPanel") != null);
@@ -94,7 +103,7 @@ public class LobbyTests : IClassFixture<ServerFixture>
     public void AccountsRefuseAWrongPinAndATakenNameAndRememberANewUser()
     {
         var taken = Unique("ann");
-        Host(taken).Item1.DisposeAsync();
+        Host(_server.Address, taken).Item1.DisposeAsync();
         Program.LoadScene("multiplayer");
         Program.RunFrame();
 
@@ -113,7 +122,7 @@ public class LobbyTests : IClassFixture<ServerFixture>
     public void ARoomWithAPasswordRefusesAWrongOneAndLetsTheRightOneIn()
     {
         var room = Unique("hall");
-        var (host, received) = Host(Unique("host"), room);
+        var (host, received) = Host(_server.Address, Unique("host"), room);
         LogIn(Unique("cleo"));
 
         JoinRoom(room, "wrong");
@@ -130,7 +139,7 @@ public class LobbyTests : IClassFixture<ServerFixture>
     public void ChatLinesReachTheOtherMembersOfTheRoom()
     {
         var room = Unique("hall");
-        var (host, received) = Host(Unique("host"), room);
+        var (host, received) = Host(_server.Address, Unique("host"), room);
         LogIn(Unique("dora"));
         JoinRoom(room, "secret");
         RunUntil(() => GameObject.Find("LobbyRoomPanel") != null);

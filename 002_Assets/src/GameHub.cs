@@ -125,21 +125,18 @@ public class GameHub : MonoBehaviour
                 GameManager.AdvancePhaseComplete = true;
             });
             Connection.On<string, Guid>("NetworkResourceFarmed", GameManager.ReceiveNetworkedFarmed);
-            Connection.On<string, Guid, int>("NetworkResourcePlanted", GameManager.ReceiveNetworkedPlanted);
+            Connection.On<string, Guid, int, string>("NetworkResourcePlanted", GameManager.ReceiveNetworkedPlanted);
             Connection.On("EndAction", GameManager.ReceiveEndAction);
-            Connection.On<Guid>("Cheat", GameManager.ReceiveCheat);
             Connection.On<string, Guid, int, int, int>("NetworkBuildingBuilt", GameManager.ReceiveNetworkedBuilding);
-            Connection.On<Guid, int, bool, int>("BuiltBuildingTailEnd", GameManager.ReceiveBuildingChoice);
             Connection.On<string, Guid, int, int, bool, int>("NetworkBuildingUpgraded",
                 GameManager.ReceiveNetworkedUpgrade);
             Connection.On<Guid, string, bool, string>("ExchangeResources",
                 (x, y, z, a) => { GameManager.ReceiveNetworkExchange(x, JsonConvert.DeserializeObject<List<ExchangeResourceInfo>>(y), z, a); });
             Connection.On<Guid, Guid, DateTime>("TradeRequestInit",
-                (x, y, z) => { GameManager.SetNetworkTrade(x, y, z); });
+                (x, y, z) => { GameManager.ReceiveNetworkTrade(x, y, z); });
             Connection.On<Guid, bool, DateTime>("TradeRequestResponse", GameManager.HandleNetworkTradeResponse);
             Connection.On<Guid, DateTime>("CancelTradeAfterDiscussion", GameManager.ReceiveCancelTradeAfterDiscussion);
             Connection.On<int, int>("AdjustInfluence", GameManager.NetworkAdjustInfluence);
-            Connection.On<bool, string>("NetworkTradeHandshake", GameManager.ProcessHandshake);
 
             Connection.On<GameTypes.ResourceType, GameTypes.ResourceType, int, DateTime>(
                 "AdjustTradeResource", TradeModalLogic.AdjustTradeResource);

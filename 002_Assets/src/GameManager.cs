@@ -65,7 +65,10 @@ public class GameManager : MonoBehaviour, IGameUiManager
 
     private static bool _setupPending;
     private static (Guid key, string name, string password)? _room;
-    private static bool _joinRequested;
+    /// <summary>
+    /// The game hub connection that joined the room; after a reconnect the new one joins again.
+    /// </summary>
+    private static string _joinedConnection;
 
     private bool _inScene;
     private bool _suspended;
@@ -111,7 +114,7 @@ public class GameManager : MonoBehaviour, IGameUiManager
     public static void SetupGame(Guid roomKey, string roomName, string password)
     {
         _room = (roomKey, roomName, password);
-        _joinRequested = false;
+        _joinedConnection = null;
         SetupGame();
     }
 
@@ -601,23 +604,33 @@ public class GameManager : MonoBehaviour, IGameUiManager
     }
 
     /// <summary>
-    /// Records a trade request from the current player to target. The requester sends it to the
-    /// other clients, which show the request.
+    /// The current player asks target for a trade: recorded here and sent to the other clients.
     /// </summary>
     public static void SetNetworkTrade(Guid target, Guid tradeId, DateTime time)
+    {
+        StartTrade(target, tradeId);
+        SendNetworkTrigger("TradeRequestInit", target, tradeId, time);
+    }
+
+    /// <summary>
+    /// Another client's trade request ("TradeRequestInit"), applied on the main thread and not
+    /// sent on.
+    /// </summary>
+    public static void ReceiveNetworkTrade(Guid target, Guid tradeId, DateTime time)
+    {
+        Post(m =>
+        {
+            StartTrade(target, tradeId);
+            TradeLogic(m)?.ShowWaitingResponse(GetPlayer(_tradeHost)?.Name, GetPlayer(target)?.Name, Account.UserName, tradeId);
+        });
+    }
+
+    private static void StartTrade(Guid target, Guid tradeId)
     {
         _tradeId = tradeId;
         _tradeHost = Info.Manager.GameState.CurrentPlayer.ID;
         _tradeTarget = target;
         _tradeAccepted = false;
-
-        if (IsItMyTurn())
-        {
-            SendNetworkTrigger("TradeRequestInit", target, tradeId, time);
-            return;
-        }
-        var host = _tradeHost;
-        Post(m => TradeLogic(m)?.ShowWaitingResponse(GetPlayer(host)?.Name, GetPlayer(target)?.Name, Account.UserName, tradeId));
     }
 
     public static void RespondToNetworkTrade(bool accept)
@@ -688,14 +701,6 @@ public class GameManager : MonoBehaviour, IGameUiManager
         });
     }
 
-    public static void ProcessHandshake(bool accept, string userName)
-    {
-        Post(m =>
-        {
-            if (userName != Account.UserName && AmIInvolvedInTrade())
-                TradeLogic(m)?.UpdateHandshake(accept);
-        });
-    }
 
     #endregion
 
@@ -738,11 +743,12 @@ public class GameManager : MonoBehaviour, IGameUiManager
 
     private void JoinRoomWhenConnected()
     {
-        if (_joinRequested || _room == null || !Info.NetworkController.IsNetworked) return;
+        if (_room == null || !Info.NetworkController.IsNetworked) return;
         var hub = FindObjectOfType<GameHub>();
-        if (hub == null || !hub.Connected) return;
+        var connection = hub != null && hub.Connected ? hub.Connection.ConnectionId : null;
+        if (connection == null || connection == _joinedConnection) return;
 
-        _joinRequested = true;
+        _joinedConnection = connection;
         var room = _room.Value;
         hub.Connection.InvokeAsync("JoinGame", room.name, room.key, room.password, Account.UserName);
     }
@@ -771,7 +777,6 @@ public class GameManager : MonoBehaviour, IGameUiManager
         {
             if (playerId == MyPlayer()?.ID) return;
             var tile = TileNamed(tileName);
-            _lastNetworkTile = tile;
             Info.Manager.Actions.BuyTile(tile, GetPlayer(playerId), null);
         });
     }
@@ -781,24 +786,17 @@ public class GameManager : MonoBehaviour, IGameUiManager
         Replay(m =>
         {
             var tile = TileNamed(tileName);
-            _lastNetworkTile = tile;
             ClientActions.FarmResource(tile, GetPlayer(playerId));
         });
     }
 
     /// <summary>
-    /// The resource planted is sent; the rules give the neighbouring tile it is planted from.
+    /// The resource planted and the tile it is planted from (none for a forest from nothing), as
+    /// the sender planted it.
     /// </summary>
-    public static void ReceiveNetworkedPlanted(string tileName, Guid playerId, int resource)
+    public static void ReceiveNetworkedPlanted(string tileName, Guid playerId, int resource, string sourceName)
     {
-        Replay(m =>
-        {
-            var tile = TileNamed(tileName);
-            var player = GetPlayer(playerId);
-            _lastNetworkTile = tile;
-            var source = Info.Manager.Rules.GetPlantableResources(tile, player, Info.Manager.GameState).FirstOrDefault(x => x.Item1 == (ResourceType)resource).Item2;
-            Info.Manager.Actions.PlantResource(tile, player, source);
-        });
+        Replay(m => Info.Manager.Actions.PlantResource(TileNamed(tileName), GetPlayer(playerId), sourceName == null ? null : TileNamed(sourceName)));
     }
 
     public static void ReceiveNetworkedBuilding(string tileName, Guid playerId, int building, int riverSite, int cranesUsed)
@@ -807,9 +805,8 @@ public class GameManager : MonoBehaviour, IGameUiManager
         {
             var tile = TileNamed(tileName);
             var player = GetPlayer(playerId);
-            _lastNetworkTile = tile;
             var site = Utils.ConvertHexDirections(riverSite);
-            if (Info.Manager.Actions.BuildBuilding(tile, player, site, site == null ? BuildingSlot.Building : (BuildingSlot?)null, cranesUsed, (BuildingType)building).Result == PhaseActionResult.Success)
+            if (Info.Manager.Actions.BuildBuilding(tile, player, site, BuildingSlot.Building, cranesUsed, (BuildingType)building).Result == PhaseActionResult.Success)
             {
                 Info.Manager.GameState.RuleStateManager.BuildBuilding(player);
             }
@@ -821,40 +818,7 @@ public class GameManager : MonoBehaviour, IGameUiManager
         Replay(m =>
         {
             var tile = TileNamed(tileName);
-            _lastNetworkTile = tile;
             Info.Manager.Actions.UpgradeBuilding(tile, GetPlayer(playerId), Utils.ConvertHexDirections(riverSite), housing ? BuildingSlot.House : BuildingSlot.Building, cranesUsed, (BuildingType)building);
-        });
-    }
-
-    private static Tile _lastNetworkTile;
-
-    /// <summary>
-    /// A building chosen from the buildings panel by another player, placed on the tile of that
-    /// client's last networked move; the river site is given as a flag and a direction.
-    /// </summary>
-    public static void ReceiveBuildingChoice(Guid playerId, int building, bool onRiverSite, int riverSite)
-    {
-        Replay(m =>
-        {
-            var player = GetPlayer(playerId);
-            var tile = _lastNetworkTile;
-            if (player == null || tile == null) return;
-            var site = onRiverSite ? Utils.ConvertHexDirections(riverSite) : null;
-            var state = Info.Manager.GameState;
-            if (Info.Manager.Rules.AllowedToPlaceBuilding((BuildingType)building, tile, player, state, site, site == null ? BuildingSlot.Building : (BuildingSlot?)null, 0, out _, out var price))
-            {
-                ClientActions.PlaceBuildingTailEnd(tile, player, (BuildingType)building, site, price);
-            }
-        });
-    }
-
-    public static void ReceiveCheat(Guid playerId)
-    {
-        Post(m =>
-        {
-            var name = GetPlayer(playerId)?.Name;
-            Debug.Log($"{name} used a cheat");
-            Info.Manager.GameLogger?.LogLine($"{name} used a cheat", LogLevel.Warning);
         });
     }
 

@@ -816,7 +816,7 @@ public class Phase2ButtonLogic : MonoBehaviour
         // its display refreshes.
         if (GameManager.Info.NetworkController.IsNetworked)
         {
-            GameManager.SendNetworkTrigger("PlantedResource", GameManager.CurrentTile.name, GameManager.Info.Manager.GameState.CurrentPlayer.ID, (int)PlantingResource, false);
+            GameManager.SendNetworkTrigger("PlantedResource", GameManager.CurrentTile.name, GameManager.Info.Manager.GameState.CurrentPlayer.ID, (int)PlantingResource, PlantingSource?.Name, false);
         }
         else
         {

@@ -155,7 +155,7 @@ namespace GameServer
 
         public Task PassPhase(string room, Guid key, bool all) => Relay(room, all, "PassPhase");
         public Task EndAction(string room, Guid key, bool all) => Relay(room, all, "EndAction");
-        public Task PlantedResource(string room, Guid key, object tile, object player, object resource, bool all) => Relay(room, all, "NetworkResourcePlanted", tile, player, resource);
+        public Task PlantedResource(string room, Guid key, object tile, object player, object resource, object source, bool all) => Relay(room, all, "NetworkResourcePlanted", tile, player, resource, source);
         public Task FarmedResource(string room, Guid key, object tile, object player, bool all) => Relay(room, all, "NetworkResourceFarmed", tile, player);
         public Task BuiltBuilding(string room, Guid key, object tile, object player, object type, object slot, object cranes, bool all) => Relay(room, all, "NetworkBuildingBuilt", tile, player, type, slot, cranes);
         public Task UpgradedBuilding(string room, Guid key, object tile, object player, object type, object slot, object housing, object cranes) => Relay(room, false, "NetworkBuildingUpgraded", tile, player, type, slot, housing, cranes);
