@@ -15,6 +15,7 @@ internal static partial class Program
         var canvas = new GameObject("Canvas");
         var account = new GameObject("Account").AddComponent<Account>();
         AzureTableObject();
+        BuildConsole();
 
         var warning = Child(canvas, "AccountWarningModal");
         Child(warning, "Panel");

@@ -304,6 +304,12 @@ internal static partial class Program
             Child(influence.gameObject, name).AddComponent<TextMeshProUGUI>();
         Child(influence.gameObject, "AcceptExchange").AddComponent<Button>().onClick.AddListener(influence.Exchange);
 
+        BuildConsole();
+    }
+
+    /// <summary>The in-game console (its key opens it), with a blank row prefab.</summary>
+    static void BuildConsole()
+    {
         var console = new GameObject("DevConsole");
         console.AddComponent<InGameConsole>();
         console.AddComponent<ConsoleKeyboardBinding>();
