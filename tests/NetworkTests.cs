@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.GameBase;
+using Assets.SetupScene;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using RulesLibrary.Implementations;
@@ -93,5 +94,37 @@ public class NetworkTests
         GameManager.SendNetworkTrigger("InitiateUndo", checkpoint, false);
         RunUntil(() => _received.Any(x => x.Item1 == "UndoInitiated"));
         Assert.Equal(checkpoint, _received.Single().Item2[0]);
+    }
+
+    [Fact]
+    public void ASavedGameStartsInItsRoomForEveryMember()
+    {
+        var (me, other) = (Unique("fay"), Unique("gus"));
+        var details = new Dictionary<int, PlayerDetails> { { 0, new PlayerDetails(me, "Knight") }, { 1, new PlayerDetails(other, "Knight") } };
+        System.IO.File.WriteAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), JsonConvert.SerializeObject(details));
+        Program.LoadScene("setup2");
+        Program.RunFrame();
+        Object.FindObjectOfType<SetupGame>().StartGame();
+        RunUntil(() => Object.FindObjectOfType<GameManager>() != null && GameManager.Info.Manager.GameState.GameTiles != null);
+        var saved = new GameManagerFactory().Build(Object.FindObjectOfType<GameManager>());
+
+        // This player hosts the room; the other joins it.
+        var (chat, _) = Host(_server.Address, other);
+        string received = null;
+        chat.On<string, string>("SetupSavedNetworkedGame", (room, game) => received = game);
+        LogIn(me);
+        Type("click MultiplayerButton");
+        RunUntil(() => GameObject.Find("LobbyPanel") != null);
+        Type("click CreateServerButton", $"type RoomNameInput {_room}", "type RoomPasswordInput secret", "click RoomCreateButton");
+        RunUntil(() => GameObject.Find("LobbyRoomPanel") != null);
+        chat.InvokeAsync("JoinRoom", _room, "secret", other, "99", AppStartSettings.BuildVersion()).Wait();
+        RunUntil(() => GameObject.Find("LobbyMembers").transform.childCount == 2);
+
+        Object.FindObjectOfType<LobbyRoomLogic>().InitNetworkedSave("saved", saved);
+        Type("click StartGameButton");
+        RunUntil(() => received != null && GameManager.Info?.Manager?.GameState?.GameTiles != null && Object.FindObjectOfType<GameHub>()?.Connection?.ConnectionId != null);
+        Assert.Equal(saved.GameId, JsonConvert.DeserializeObject<GameManagerStruct>(received).GameId);
+        Assert.Equal(saved.GameId, GameManager.Info.Manager.GameId.ToString());
+        Assert.True(GameManager.Info.NetworkController.IsNetworked);
     }
 }
