@@ -37,6 +37,20 @@ public class AiTests
     }
 
     [Fact]
+    public void WithDucatsTheAiBuysAnotherTileAtItsPrice()
+    {
+        var (manager, _) = AiGame();
+        var state = manager.GameState;
+        var player = state.CurrentPlayer;
+        manager.TakeAction();
+        state.CurrentPlayerIndex = 0;
+        player.IncrementAmount(ResourceType.Ducat, 20);
+        manager.TakeAction();
+        Assert.Equal(2, player.OwnedTiles.Count);
+        Assert.True(player.GetAmount(ResourceType.Ducat) < 20);
+    }
+
+    [Fact]
     public void InPhaseTwoTheAiBuildsOrPlantsWhenItCanAfford()
     {
         var (manager, ais) = AiGame();
