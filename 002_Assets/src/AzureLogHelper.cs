@@ -2,6 +2,7 @@ using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Table;
 using RulesLibrary.Contracts;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using LogLevel = RulesLibrary.Contracts.LogLevel;
 
 public class AzureLogEntity : TableEntity
@@ -14,9 +15,9 @@ public class AzureLogHelper
 {
     /// <summary>
     /// Static, so turning it off stops every helper. Entries logged while it is off are dropped,
-    /// not queued.
+    /// not queued. Read at start from the LogNetwork line that CommonSettings writes to config.txt.
     /// </summary>
-    public static bool SendNetworkLogs = true;
+    public static bool SendNetworkLogs = GameConfiguration.ReadConfigLine("LogNetwork") != false.ToString();
 
     private CloudStorageAccount storageAccount;
     private CloudTableClient tableClient;
@@ -44,6 +45,21 @@ public class AzureLogHelper
         tableClient = storageAccount.CreateCloudTableClient();
         table = tableClient.GetTableReference("dalnolixlogs");
         table.CreateIfNotExistsAsync();
+    }
+
+    /// <summary>
+    /// Numbers the rows after those the game's earlier sessions stored, so a loaded game's rows are
+    /// not refused as duplicates; without a storage server the numbers start at 1.
+    /// </summary>
+    public void ContinueAfterStoredRows(string gameId)
+    {
+        if (!SendNetworkLogs)
+        {
+            return;
+        }
+        var query = new TableQuery<AzureLogEntity>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, gameId));
+        var stored = Task.Run(async () => { await table.CreateIfNotExistsAsync(); return (await table.ExecuteQueryAsync(query)).Count; });
+        _counter = stored.ContinueWith(x => x.IsFaulted ? 0 : x.Result).Result;
     }
 
     public void LogLine(AzureLogEntity contents)

@@ -29,6 +29,7 @@ public class GameLogger : IGameLogicLogger
         var gameNames = Directory.GetFiles(location);
 
         _azure = azureHelper;
+        _azure?.ContinueAfterStoredRows(gameId);
         _fileHandler = fileHandler;
         try
         {

@@ -170,10 +170,10 @@ public class SaveLoadManager : MonoBehaviour
 
                 // Item4 marks a local save; the prefix keeps local and network copies of the same
                 // name distinguishable.
-                var display = $"({(file.Item4 ? "Local" : "Network")}){file.Item2}";
+                var display = $"({(file.Item4 ? "Local" : "Network")}){file.Item1}";
                 rowItem.GetComponentInChildren<TextMeshProUGUI>().text = display;
 
-                var key = file.Item2;
+                var key = file.Item1;
                 if (!_gameNames.ContainsKey(key))
                 {
                     _gameNames.Add(key, new List<(string, string, DateTime, bool)>(4));
@@ -250,16 +250,16 @@ public class SaveLoadManager : MonoBehaviour
         if (_gameNames.ContainsKey(fileName))
         {
             var overloadedNames = _gameNames[fileName];
-            // A single match is read as a local file path from Item2.
-            if (overloadedNames.Count == 1)
+            // A single local match is read as a local file path from Item2.
+            if (overloadedNames.Count == 1 && overloadedNames[0].Item4)
             {
                 loadGameStruct = JsonConvert.DeserializeObject<GameManagerStruct>(System.IO.File.ReadAllText(overloadedNames[0].Item2));
 
             }
-            else if (overloadedNames.Count > 1)
+            else if (overloadedNames.Count > 0)
             {
-                // With several saves under one bare name, the one with the earliest Item3 is
-                // taken, skipping network saves when offline; First throws if none qualify.
+                // A network save, or several saves under one bare name: the one with the earliest
+                // Item3 is taken, skipping network saves when offline; First throws if none qualify.
                 var firstSave = overloadedNames.OrderBy(x =>
                 {
                     return x.Item3;

@@ -23,6 +23,10 @@ namespace TransportTypes{
         public int Scaffolds;
         public int Tools;
         public int Sculpture;
+        /// <summary>
+        /// Every resource the player holds, keyed by resource; the fields above are the first saves' form.
+        /// </summary>
+        public Dictionary<ResourceType, int> Resources;
         #endregion
         #region Workers
         /// <summary>

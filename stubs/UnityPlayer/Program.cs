@@ -230,8 +230,8 @@ internal static class Program
     }
 
     /// <summary>
-    /// The local setup scene: SetupGame and the controls it finds by name, and the storage settings
-    /// StartGame reads.
+    /// The local setup scene: SetupGame and the controls it finds by name, the storage settings
+    /// StartGame reads, and the load dialog.
     /// </summary>
     static void BuildSetup()
     {
@@ -245,6 +245,24 @@ internal static class Program
         azure.ConnectionString = _azureConnection;
         azure.Table = "savegames";
         azure.Blob = "savegames";
+
+        // The load dialog SaveLoadManager finds by name (it hides it once started), the scene's load
+        // button that shows it and lists the saves, the blank row prefab the list clones, and the
+        // controls SetupGame.UpdateDetails sets for a loaded game.
+        var modal = new GameObject("LoadModal");
+        foreach (var name in new[] { "LoadDialog", "ClosePanelButton", "LoadGameButton", "SaveGameButton" }) Child(modal, name).AddComponent<Button>();
+        Child(modal, "LoadTitle").AddComponent<TextMeshProUGUI>();
+        Child(modal, "LoadInput").AddComponent<TMP_InputField>();
+        Child(modal, "LoadGameListContent").AddComponent<RectTransform>();
+        var saveLoad = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
+        new GameObject("LoadButton").AddComponent<Button>().onClick.AddListener(() => { modal.SetActive(true); saveLoad.InitializeLoad(); });
+        var row = new GameObject("SaveLoadEntry");
+        row.AddComponent<Button>();
+        row.AddComponent<RectTransform>();
+        Child(row, "Text").AddComponent<TextMeshProUGUI>();
+        Resources.Register("Prefabs/SaveLoadEntry", row);
+        new GameObject("Canvas").AddComponent<CanvasScript>();
+        new GameObject("NamePlayer1").AddComponent<TMP_InputField>();
     }
 
     /// <summary>

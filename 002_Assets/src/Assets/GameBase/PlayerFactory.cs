@@ -59,12 +59,13 @@ namespace Assets.GameBase
             s.IncrementAmount(ResourceType.Timber, d.Timber - s.GetAmount(ResourceType.Timber), false);
             s.IncrementAmount(ResourceType.Weapons, d.Weapons - s.GetAmount(ResourceType.Weapons), false);
             s.IncrementAmount(ResourceType.Wheat, d.Wheat - s.GetAmount(ResourceType.Wheat), false);
-            // Sculpture is read back here but Build never writes it, so a saved record carries it
-            // only if it was set elsewhere.
             s.IncrementAmount(ResourceType.Scaffolds, d.Scaffolds - s.GetAmount(ResourceType.Scaffolds), false);
             s.IncrementAmount(ResourceType.Tools, d.Tools - s.GetAmount(ResourceType.Tools), false);
             s.IncrementAmount(ResourceType.Sculpture, d.Sculpture - s.GetAmount(ResourceType.Sculpture), false);
             s.IncrementAmount(ResourceType.Crane, d.Cranes - s.GetAmount(ResourceType.Crane), false);
+            // A save with every resource sets each of them; the worker pools are set above.
+            foreach (var resource in d.Resources ?? new Dictionary<ResourceType, int>())
+                s.IncrementAmount(resource.Key, resource.Value - s.GetAmount(resource.Key), false);
             s.RaidTokens = d.RaidTokens;
             s.Buildings.Import(d.buildings);
 
@@ -122,6 +123,8 @@ namespace Assets.GameBase
             toReturn.Wheat = player.GetAmount(ResourceType.Wheat);
             toReturn.Tools = player.GetAmount(ResourceType.Tools);
             toReturn.Scaffolds = player.GetAmount(ResourceType.Scaffolds);
+            toReturn.Resources = System.Enum.GetValues<ResourceType>().Except(new[] { ResourceType.Workers, ResourceType.Idle, ResourceType.Busy })
+                .ToDictionary(x => x, player.GetAmount);
             toReturn.traits = new HashSet<TraitType>(player.traits);
             toReturn.OwnedTiles = player.OwnedTiles.Select(x => (x as Tile).name).ToList();
             toReturn.buildings = player.Buildings.Export();

@@ -34,6 +34,7 @@ namespace Assets.SetupScene
             manager.GameState.CurrentPhase = save.GameState.CurrentPhase;
             manager.GameState.CurrentPlayerIndex = save.GameState.CurrentPlayerIndex;
             manager.GameState.CurrentTurn = save.GameState.CurrentTurn;
+            manager.GameState.Iteration = save.GameState.Iteration;
             manager.GameState.NumberOfPlayers = save.GameState.NumberOfPlayers;
             manager.GameState.MaxTurns = save.GameState.MaxTurns;
             manager.GameState.Players = new List<PlayerState>();

@@ -27,7 +27,7 @@ namespace RulesEngine.Azure
             storageAccount = CloudStorageAccount.Parse(connectionString);
             tableClient = storageAccount.CreateCloudTableClient();
             table = tableClient.GetTableReference(tableName);
-            // Not awaited, so the table may not exist yet when the first operation runs.
+            // Not awaited here; WriteInfo awaits the table and the blob container before it writes.
             table.CreateIfNotExistsAsync();
             blobClient = storageAccount.CreateCloudBlobClient();
             blobContainer = blobClient.GetContainerReference(blobName);
@@ -73,7 +73,9 @@ namespace RulesEngine.Azure
             // Ticks make each save's blob name distinct, so repeated saves under one name create
             // new blobs.
             var dateString = string.Format("{0}_{1}_{2}", accountId, saveName, DateTime.Now.Ticks);
-            CreateBlobEntry(dateString, gameState);
+            await table.CreateIfNotExistsAsync();
+            await blobContainer.CreateIfNotExistsAsync();
+            await CreateBlobEntry(dateString, gameState);
             // InsertOrReplace makes the row point at the newest blob for that account and save
             // name.
             var operation = TableOperation.InsertOrReplace(new GameEntity(accountId, saveName, dateString));
@@ -113,10 +115,10 @@ namespace RulesEngine.Azure
             return await blob.DownloadTextAsync();
         }
 
-        private void CreateBlobEntry(string fileName, string text)
+        private async Task CreateBlobEntry(string fileName, string text)
         {
             var blob = blobContainer.GetBlockBlobReference(fileName);
-            blob.UploadTextAsync(text);
+            await blob.UploadTextAsync(text);
         }
 
         private bool ShouldContinue() => Account.IsConnected;

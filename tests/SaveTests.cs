@@ -1,0 +1,212 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Assets.GameBase;
+using Assets.SetupScene;
+using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Table;
+using Newtonsoft.Json;
+using TMPro;
+using TransportTypes;
+using TransportTypes.GameTypes;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Saves, cloud saves and storage logs, against the storage server (azurite) that .ci/run starts
+/// at UseDevelopmentStorage=true.
+/// </summary>
+public class SaveTests
+{
+    static readonly CloudStorageAccount Storage = CloudStorageAccount.Parse("UseDevelopmentStorage=true");
+
+    static void Frames(Func<bool> done, int seconds = 60)
+    {
+        for (var deadline = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < deadline; Thread.Sleep(5)) Program.RunFrame();
+        Assert.True(done(), "timed out");
+    }
+
+    /// <summary>
+    /// A table's rows in one partition; off the main thread, whose awaits wait for the next frame.
+    /// </summary>
+    static System.Collections.Generic.IList<T> Query<T>(string table, string partition) where T : ITableEntity, new() =>
+        Task.Run(() => Storage.CreateCloudTableClient().GetTableReference(table)
+            .ExecuteQueryAsync(new TableQuery<T>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, partition)))).Result;
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    /// <summary>
+    /// Two AI players start a game from the setup scene and play until the game's first turn is
+    /// over (or, with no turns, only its first frame); then the setup scene is back.
+    /// </summary>
+    static void PlayInSetupScene(int turns)
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "SaveTests_" + Guid.NewGuid().ToString("N")));
+        var players = Enumerable.Range(0, 2).ToDictionary(i => i, i => new PlayerDetails("Saver " + i, "Knight") { UseAi = true });
+        File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), JsonConvert.SerializeObject(players));
+        Program.LoadScene("setup2");
+        Program.RunFrame();
+        Object.FindObjectOfType<SetupGame>().StartGame();
+        Program.LoadScene(SceneManager.PendingScene);
+        Program.RunFrame();
+        Frames(() => GameManager.Info.Manager.GameState.Iteration >= turns, 300);
+        Program.LoadScene("setup2");
+        Program.RunFrame();
+    }
+
+    /// <summary>
+    /// Saves the game under the name through the load dialog's SaveLoadManager, as the board's save
+    /// button does; gives back the saved text.
+    /// </summary>
+    static string Save(string name)
+    {
+        GameObject.Find("LoadButton").GetComponent<Button>().onClick.Invoke();
+        GameObject.Find("LoadInput").GetComponent<TMP_InputField>().text = name;
+        var saved = Object.FindObjectOfType<SaveLoadManager>().Save();
+        Frames(() => saved.IsCompleted);
+        return saved.Result;
+    }
+
+    /// <summary>
+    /// As the user does in the setup scene: opens the load dialog, picks the save by the name, loads
+    /// it and starts it; the board scene's first frame runs (with the players held, unless told
+    /// not to), and the game comes back in the saved form.
+    /// </summary>
+    static string LoadAndStart(string name, bool hold = true)
+    {
+        GameObject.Find("LoadButton").GetComponent<Button>().onClick.Invoke();
+        Frames(() => GameObject.Find("LoadGameListContent").GetComponentsInChildren<TextMeshProUGUI>().Any(x => x.text.EndsWith(name)));
+        GameObject.Find("LoadInput").GetComponent<TMP_InputField>().text = name;
+        var load = GameObject.Find("LoadGameButton").GetComponent<Button>();
+        Assert.True(load.interactable);
+        load.onClick.Invoke();
+        Frames(() => GameObject.Find("LoadModal") == null);
+        Object.FindObjectOfType<SetupGame>().StartGame();
+        Program.LoadScene(SceneManager.PendingScene);
+        if (hold) Object.FindObjectOfType<GameManager>().SuspendUpdate();
+        Program.RunFrame();
+        return JsonConvert.SerializeObject(new GameManagerFactory().Build(null), Formatting.Indented);
+    }
+
+    /// <summary>
+    /// The saved game without the AI players' plans, which a load makes again for the phase.
+    /// </summary>
+    static string WithoutAiPlans(string saved)
+    {
+        var game = JsonConvert.DeserializeObject<GameManagerStruct>(saved);
+        var state = game.GameState;
+        state.Players = state.Players.Select(x => { x.greedyAI = default; return x; }).ToList();
+        state.RuleStateManager.PlayerCache = state.RuleStateManager.PlayerCache.ToDictionary(x => x.Key, x => { var player = x.Value; player.greedyAI = default; return player; });
+        game.GameState = state;
+        return JsonConvert.SerializeObject(game, Formatting.Indented);
+    }
+
+    [Fact]
+    public void ASavedGameLoadsWithEveryResourceAndTheTurn()
+    {
+        PlayInSetupScene(1);
+        var saved = Save("roundtrip");
+
+        // The first turn's production hands out resources past the first saves' thirteen.
+        Assert.All(JsonConvert.DeserializeObject<GameManagerStruct>(saved).GameState.Players, x => Assert.True(x.Resources[ResourceType.Wool] > 0));
+        Assert.Equal(WithoutAiPlans(saved), WithoutAiPlans(LoadAndStart("roundtrip")));
+        Assert.Equal(1, GameManager.Info.Manager.GameState.Iteration);
+    }
+
+    [Fact]
+    public void ACloudSaveWritesItsRowAndBlobAndLoadsBack()
+    {
+        PlayInSetupScene(0);
+        var user = "saver" + Guid.NewGuid().ToString("N");
+        LogIn(user);
+        try
+        {
+            var saved = Save("cloud");
+            var row = Query<RulesEngine.Azure.AzureSource.GameEntity>("savegames", user).Single();
+            Assert.Equal("cloud", row.RowKey);
+            Assert.Equal(saved, Task.Run(() => Storage.CreateCloudBlobClient().GetContainerReference("savegames").GetBlockBlobReference(row.GameInfo).DownloadTextAsync()).Result);
+            Assert.Equal(WithoutAiPlans(saved), WithoutAiPlans(LoadAndStart("(Network)cloud")));
+        }
+        finally
+        {
+            Account.UserName = null;
+        }
+    }
+
+    /// <summary>
+    /// Logs the user in as the intro scene's account modal does: its fields, Login, then the
+    /// server's answer, which Account.Update takes in (no game server runs here, so the test gives
+    /// the answer).
+    /// </summary>
+    static void LogIn(string user)
+    {
+        var modal = new GameObject("SettingsModal");
+        foreach (var name in new[] { "SettingsDialog", "ClosePanelButton", "PlayOfflineButton" }) Child(modal, name);
+        foreach (var name in new[] { "AccountInput", "PinInput" }) Child(modal, name).AddComponent<TMP_InputField>();
+        foreach (var name in new[] { "LoginAccountButton", "CreateAccountButton" }) Child(modal, name).AddComponent<Button>();
+        Child(modal, "RememberPinToggle").AddComponent<Toggle>();
+        Child(modal, "WarningText").AddComponent<TextMeshProUGUI>();
+        var intro = new GameObject("IntroPanel");
+        intro.AddComponent<SetupLogic>();
+        foreach (var name in new[] { "ExitButton", "HotSeatButton", "MultiplayerButton", "SinglePlayerButton" }) Child(intro, name);
+        Child(intro, "Version").AddComponent<TextMeshProUGUI>();
+        var status = new GameObject("AccountInfoForm");
+        Child(status, "AccountName").AddComponent<TextMeshProUGUI>();
+        Child(status, "UpdateAccountInfoButton").AddComponent<Button>();
+
+        SettingsUiMap.Instance = new GameObject("SettingsUi").AddComponent<SettingsUiMap>();
+        SettingsUiMap.Instance.gameObject.SetActive(false);
+        SettingsUiMap.Instance.AccountMap = new SettingsUiMap.IntroSettingsMap();
+        SettingsUiMap.Instance.IntroPanel = new SettingsUiMap.IntroPanelMap();
+        SettingsUiMap.Instance.AccountStatus = new SettingsUiMap.AccountDisplay("AccountInfoForm");
+        intro.SetActive(false);
+
+        var account = new GameObject("Account").AddComponent<Account>();
+        Program.RunFrame();
+        SettingsUiMap.Instance.AccountMap.AccountInput.GetComponent<TMP_InputField>().text = user;
+        account.Login();
+        account.ValidateLoginResponse(true);
+        Program.RunFrame();
+        Assert.True(Account.IsConnected);
+    }
+
+    [Fact]
+    public void TheLogRowsOfALoadedGameAreStored()
+    {
+        PlayInSetupScene(1);
+        var id = GameManager.Info.Manager.GameId.ToString();
+        Frames(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 1);
+        Save("logged");
+
+        LoadAndStart("logged", hold: false);
+        Frames(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 2);
+    }
+
+    [Fact]
+    public void FeedbackGoesToItsTable()
+    {
+        Program.LoadScene("setup2");
+        Program.RunFrame();
+        var form = new GameObject("FeedbackForm").AddComponent<FeedbackForm>();
+        Child(Child(form.gameObject, "WarningRow"), "WarningText").AddComponent<TextMeshProUGUI>();
+        var subject = "Saves " + Guid.NewGuid();
+        Child(Child(form.gameObject, "SubjectRow"), "SubjectInput").AddComponent<TMP_InputField>().text = subject;
+        Child(Child(form.gameObject, "FeedbackTextRow"), "FeedbackInput").AddComponent<TMP_InputField>().text = "A loaded game plays on.";
+        var state = Child(form.gameObject, "Bug");
+        state.AddComponent<ToggleButton>().IsToggled = true;
+        Child(state, "Label").AddComponent<TextMeshProUGUI>().text = "Bug";
+
+        form.Submit();
+        Frames(() => Query<Assets.CommonComponents.FeedbackEntity>("feedbackheroes", SystemInfo.deviceUniqueIdentifier).Any(x => x.Title == subject && x.State == "Bug"), 20);
+    }
+}
