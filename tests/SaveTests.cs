@@ -32,11 +32,15 @@ public class SaveTests
     }
 
     /// <summary>
-    /// A table's rows in one partition; off the main thread, whose awaits wait for the next frame.
+    /// A table's rows in one partition (and below, a blob's text); off the main thread, whose awaits
+    /// wait for the next frame.
     /// </summary>
     static System.Collections.Generic.IList<T> Query<T>(string table, string partition) where T : ITableEntity, new() =>
         Task.Run(() => Storage.CreateCloudTableClient().GetTableReference(table)
             .ExecuteQueryAsync(new TableQuery<T>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, partition)))).Result;
+
+    static string Blob(string container, string name) =>
+        Task.Run(() => Storage.CreateCloudBlobClient().GetContainerReference(container).GetBlockBlobReference(name).DownloadTextAsync()).Result;
 
     static GameObject Child(GameObject parent, string name)
     {
@@ -134,7 +138,7 @@ public class SaveTests
             var saved = Save("cloud");
             var row = Query<RulesEngine.Azure.AzureSource.GameEntity>("savegames", user).Single();
             Assert.Equal("cloud", row.RowKey);
-            Assert.Equal(saved, Task.Run(() => Storage.CreateCloudBlobClient().GetContainerReference("savegames").GetBlockBlobReference(row.GameInfo).DownloadTextAsync()).Result);
+            Assert.Equal(saved, Blob("savegames", row.GameInfo));
             Assert.Equal(WithoutAiPlans(saved), WithoutAiPlans(LoadAndStart("(Network)cloud")));
         }
         finally

@@ -58,7 +58,9 @@ public class AzureLogHelper
             return;
         }
         var query = new TableQuery<AzureLogEntity>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, gameId));
-        var stored = Task.Run(async () => { await table.CreateIfNotExistsAsync(); return (await table.ExecuteQueryAsync(query)).Count; });
+        // No retries for the table here, so a missing storage server does not hold the game's start.
+        var once = new TableRequestOptions { RetryPolicy = new Microsoft.WindowsAzure.Storage.RetryPolicies.NoRetry() };
+        var stored = Task.Run(async () => { await table.CreateIfNotExistsAsync(once, null); return (await table.ExecuteQueryAsync(query)).Count; });
         _counter = stored.ContinueWith(x => x.IsFaulted ? 0 : x.Result).Result;
     }
 
