@@ -33,13 +33,6 @@ internal static partial class Program
         Child(settings, "RememberPinToggle").AddComponent<Toggle>();
         Child(settings, "WarningText").AddComponent<TextMeshProUGUI>();
 
-        var load = Child(canvas, "LoadModal");
-        foreach (var name in new[] { "ClosePanelButton", "LoadGameButton", "SaveGameButton" }) Child(load, name).AddComponent<Button>();
-        Child(load, "LoadInput").AddComponent<TMP_InputField>();
-        Child(load, "LoadGameListContent").AddComponent<VerticalLayoutGroup>();
-        Child(load, "LoadDialog");
-        Child(load, "LoadTitle").AddComponent<TextMeshProUGUI>();
-
         var join = Child(canvas, "EnterPasswordModal");
         Child(join, "JoinRoomPanel");
         Child(join, "JoinNameInput").AddComponent<InputField>();
@@ -69,7 +62,7 @@ internal static partial class Program
         Child(messages, "Content").AddComponent<RectTransform>();
         Child(roomPanel, "MessageInputField").AddComponent<TMP_InputField>().onValueChanged.AddListener(_ => room.CheckIfCanSend());
         Child(roomPanel, "PasswordButton").AddComponent<Button>();
-        Click(Child(roomPanel, "LoadNetworkGamePanel"), "LoadNetworkGame", () => { });
+        LoadDialog(Child(Child(roomPanel, "LoadNetworkGamePanel"), "LoadNetworkGame"));
         Click(roomPanel, "QuitServerButton", room.Leave);
         Click(roomPanel, "SendMessageButton", room.SendMessage);
         Click(roomPanel, "StartGameButton", room.StartGame);

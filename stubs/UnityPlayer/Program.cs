@@ -254,8 +254,8 @@ internal static partial class Program
     }
 
     /// <summary>
-    /// The local setup scene: SetupGame and the controls it finds by name, and the storage settings
-    /// StartGame reads.
+    /// The local setup scene: SetupGame and the controls it finds by name, the storage settings
+    /// StartGame reads, and the load dialog.
     /// </summary>
     static void BuildSetup()
     {
@@ -266,6 +266,10 @@ internal static partial class Program
         new GameObject("UseSeedToggle").AddComponent<Toggle>();
 
         AzureTableObject();
+        // The load dialog, and the controls SetupGame.UpdateDetails sets for a loaded game.
+        LoadDialog(new GameObject("LoadButton"));
+        new GameObject("Canvas").AddComponent<CanvasScript>();
+        new GameObject("NamePlayer1").AddComponent<TMP_InputField>();
     }
 
     static void AzureTableObject()
@@ -274,6 +278,26 @@ internal static partial class Program
         azure.ConnectionString = _azureConnection;
         azure.Table = "savegames";
         azure.Blob = "savegames";
+    }
+
+    /// <summary>
+    /// The load dialog SaveLoadManager finds by name (it hides it once started), the scene's button
+    /// that shows it and lists the saves, and the blank row prefab the list clones.
+    /// </summary>
+    static void LoadDialog(GameObject openButton)
+    {
+        var modal = new GameObject("LoadModal");
+        foreach (var name in new[] { "LoadDialog", "ClosePanelButton", "LoadGameButton", "SaveGameButton" }) Child(modal, name).AddComponent<Button>();
+        Child(modal, "LoadTitle").AddComponent<TextMeshProUGUI>();
+        Child(modal, "LoadInput").AddComponent<TMP_InputField>();
+        Child(modal, "LoadGameListContent").AddComponent<RectTransform>();
+        var saveLoad = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
+        openButton.AddComponent<Button>().onClick.AddListener(() => { modal.SetActive(true); saveLoad.InitializeLoad(); });
+        var row = new GameObject("SaveLoadEntry");
+        row.AddComponent<Button>();
+        row.AddComponent<RectTransform>();
+        Child(row, "Text").AddComponent<TextMeshProUGUI>();
+        Resources.Register("Prefabs/SaveLoadEntry", row);
     }
 
     /// <summary>
