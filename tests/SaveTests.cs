@@ -19,8 +19,9 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Saves, cloud saves and storage logs, against the storage server (azurite) that .ci/run starts
-/// at UseDevelopmentStorage=true.
+/// at UseDevelopmentStorage=true; a cloud save's user logs in on the game server stand-in.
 /// </summary>
+[Collection("server")]
 public class SaveTests
 {
     static readonly CloudStorageAccount Storage = CloudStorageAccount.Parse("UseDevelopmentStorage=true");
@@ -130,9 +131,9 @@ public class SaveTests
     [Fact]
     public void ACloudSaveWritesItsRowAndBlobAndLoadsBack()
     {
+        var user = LobbyTests.Unique("saver");
+        LobbyTests.LogIn(user);
         PlayInSetupScene(0);
-        var user = "saver" + Guid.NewGuid().ToString("N");
-        LogIn(user);
         try
         {
             var saved = Save("cloud");
@@ -145,43 +146,6 @@ public class SaveTests
         {
             Account.UserName = null;
         }
-    }
-
-    /// <summary>
-    /// Logs the user in as the intro scene's account modal does: its fields, Login, then the
-    /// server's answer, which Account.Update takes in (no game server runs here, so the test gives
-    /// the answer).
-    /// </summary>
-    static void LogIn(string user)
-    {
-        var modal = new GameObject("SettingsModal");
-        foreach (var name in new[] { "SettingsDialog", "ClosePanelButton", "PlayOfflineButton" }) Child(modal, name);
-        foreach (var name in new[] { "AccountInput", "PinInput" }) Child(modal, name).AddComponent<TMP_InputField>();
-        foreach (var name in new[] { "LoginAccountButton", "CreateAccountButton" }) Child(modal, name).AddComponent<Button>();
-        Child(modal, "RememberPinToggle").AddComponent<Toggle>();
-        Child(modal, "WarningText").AddComponent<TextMeshProUGUI>();
-        var intro = new GameObject("IntroPanel");
-        intro.AddComponent<SetupLogic>();
-        foreach (var name in new[] { "ExitButton", "HotSeatButton", "MultiplayerButton", "SinglePlayerButton" }) Child(intro, name);
-        Child(intro, "Version").AddComponent<TextMeshProUGUI>();
-        var status = new GameObject("AccountInfoForm");
-        Child(status, "AccountName").AddComponent<TextMeshProUGUI>();
-        Child(status, "UpdateAccountInfoButton").AddComponent<Button>();
-
-        SettingsUiMap.Instance = new GameObject("SettingsUi").AddComponent<SettingsUiMap>();
-        SettingsUiMap.Instance.gameObject.SetActive(false);
-        SettingsUiMap.Instance.AccountMap = new SettingsUiMap.IntroSettingsMap();
-        SettingsUiMap.Instance.IntroPanel = new SettingsUiMap.IntroPanelMap();
-        SettingsUiMap.Instance.AccountStatus = new SettingsUiMap.AccountDisplay("AccountInfoForm");
-        intro.SetActive(false);
-
-        var account = new GameObject("Account").AddComponent<Account>();
-        Program.RunFrame();
-        SettingsUiMap.Instance.AccountMap.AccountInput.GetComponent<TMP_InputField>().text = user;
-        account.Login();
-        account.ValidateLoginResponse(true);
-        Program.RunFrame();
-        Assert.True(Account.IsConnected);
     }
 
     [Fact]
