@@ -26,17 +26,10 @@ public class BoardTests
     static IGameManager StartHumanGame()
     {
         var humans = new[] { "Ada", "Bram" }.Select((x, i) => (i, details: new PlayerDetails(x, "Knight"))).ToDictionary(x => x.i, x => x.details);
-        File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), JsonConvert.SerializeObject(humans));
-        Program.LoadScene("setup2");
-        GameObject.Find("SeedInput").GetComponent<TMP_InputField>().text = "1234";
-        GameObject.Find("UseSeedToggle").GetComponent<Toggle>().isOn = true;
-        Program.RunFrame();
-        Object.FindObjectOfType<SetupGame>().StartGame();
-        Program.LoadScene(SceneManager.PendingScene);
+        var manager = GameTests.StartGame(humans, "1234");
         // The board's tiles are made in the first frame and start in the second.
         Program.RunFrame();
-        Program.RunFrame();
-        return GameManager.Info.Manager;
+        return manager;
     }
 
     static string Text(string name) => GameObject.Find(name).GetComponentInChildren<TextMeshProUGUI>().text;

@@ -16,15 +16,22 @@ using Object = UnityEngine.Object;
 
 public class GameTests
 {
+    static IGameManager StartGame(int aiPlayers) =>
+        StartGame(Enumerable.Range(0, aiPlayers).ToDictionary(i => i, i => new PlayerDetails("AI " + i, "Knight") { UseAi = true }));
+
     /// <summary>
-    /// Starts the program as the player does: the setup scene with these AI players in
-    /// settings.json, StartGame, then the board scene's first frame.
+    /// Starts the program as the player does: the setup scene with these players in settings.json
+    /// (and the seed typed in, when given), StartGame, then the board scene's first frame.
     /// </summary>
-    static IGameManager StartGame(int aiPlayers)
+    internal static IGameManager StartGame(System.Collections.Generic.Dictionary<int, PlayerDetails> details, string seed = null)
     {
-        var details = Enumerable.Range(0, aiPlayers).ToDictionary(i => i, i => new PlayerDetails("AI " + i, "Knight") { UseAi = true });
         File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), JsonConvert.SerializeObject(details));
         Program.LoadScene("setup2");
+        if (seed != null)
+        {
+            GameObject.Find("SeedInput").GetComponent<TMPro.TMP_InputField>().text = seed;
+            GameObject.Find("UseSeedToggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        }
         Program.RunFrame();
         Object.FindObjectOfType<SetupGame>().StartGame();
         Program.LoadScene(SceneManager.PendingScene);

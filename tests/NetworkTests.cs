@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.GameBase;
-using Assets.SetupScene;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using RulesLibrary.Implementations;
@@ -101,11 +100,7 @@ public class NetworkTests
     {
         var (me, other) = (Unique("fay"), Unique("gus"));
         var details = new Dictionary<int, PlayerDetails> { { 0, new PlayerDetails(me, "Knight") }, { 1, new PlayerDetails(other, "Knight") } };
-        System.IO.File.WriteAllText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), JsonConvert.SerializeObject(details));
-        Program.LoadScene("setup2");
-        Program.RunFrame();
-        Object.FindObjectOfType<SetupGame>().StartGame();
-        RunUntil(() => Object.FindObjectOfType<GameManager>() != null && GameManager.Info.Manager.GameState.GameTiles != null);
+        GameTests.StartGame(details);
         var saved = new GameManagerFactory().Build(Object.FindObjectOfType<GameManager>());
 
         // This player hosts the room; the other joins it.

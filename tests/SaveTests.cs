@@ -57,13 +57,7 @@ public class SaveTests
     static void PlayInSetupScene(int turns)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "SaveTests_" + Guid.NewGuid().ToString("N")));
-        var players = Enumerable.Range(0, 2).ToDictionary(i => i, i => new PlayerDetails("Saver " + i, "Knight") { UseAi = true });
-        File.WriteAllText(Path.Combine(Path.GetDirectoryName(typeof(GameInfo).Assembly.Location), "settings.json"), JsonConvert.SerializeObject(players));
-        Program.LoadScene("setup2");
-        Program.RunFrame();
-        Object.FindObjectOfType<SetupGame>().StartGame();
-        Program.LoadScene(SceneManager.PendingScene);
-        Program.RunFrame();
+        GameTests.StartGame(Enumerable.Range(0, 2).ToDictionary(i => i, i => new PlayerDetails("Saver " + i, "Knight") { UseAi = true }));
         Frames(() => GameManager.Info.Manager.GameState.Iteration >= turns, 300);
         Program.LoadScene("setup2");
         Program.RunFrame();

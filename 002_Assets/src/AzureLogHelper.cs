@@ -57,7 +57,8 @@ public class AzureLogHelper
         {
             return;
         }
-        var query = new TableQuery<AzureLogEntity>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, gameId));
+        // Only the row keys are fetched: the rows are counted, not read.
+        var query = new TableQuery<AzureLogEntity>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, gameId)).Select(new[] { "RowKey" });
         // No retries for the table here, so a missing storage server does not hold the game's start.
         var once = new TableRequestOptions { RetryPolicy = new Microsoft.WindowsAzure.Storage.RetryPolicies.NoRetry() };
         var stored = Task.Run(async () => { await table.CreateIfNotExistsAsync(once, null); return (await table.ExecuteQueryAsync(query)).Count; });
