@@ -22,17 +22,18 @@ namespace Assets.CommonComponents
 
             tableClient = storageAccount.CreateCloudTableClient();
             table = tableClient.GetTableReference(tablename);
-            // The task is neither awaited nor observed, so an insert can run before the table
-            // exists and its errors go unseen.
-            table.CreateIfNotExistsAsync();
+            // Not awaited here: each insert waits for it, so none runs before the table exists.
+            _created = table.CreateIfNotExistsAsync();
         }
+
+        private readonly System.Threading.Tasks.Task _created;
 
         public void LogEntity(T contents)
         {
             TableOperation insertOperation = TableOperation.Insert(contents);
             // Fire-and-forget: failures, including a duplicate key under Insert, are not reported
             // to the caller.
-            table.ExecuteAsync(insertOperation);
+            _created.ContinueWith(_ => table.ExecuteAsync(insertOperation));
 
         }
     }
