@@ -33,12 +33,17 @@ public class SaveTests
     }
 
     /// <summary>
-    /// A table's rows in one partition (and below, a blob's text); off the main thread, whose awaits
-    /// wait for the next frame.
+    /// A table's rows in one partition, none while the table is not made yet (and below, a blob's
+    /// text); off the main thread, whose awaits wait for the next frame.
     /// </summary>
     static System.Collections.Generic.IList<T> Query<T>(string table, string partition) where T : ITableEntity, new() =>
-        Task.Run(() => Storage.CreateCloudTableClient().GetTableReference(table)
-            .ExecuteQueryAsync(new TableQuery<T>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, partition)))).Result;
+        Task.Run(async () =>
+        {
+            var reference = Storage.CreateCloudTableClient().GetTableReference(table);
+            return await reference.ExistsAsync()
+                ? await reference.ExecuteQueryAsync(new TableQuery<T>().Where(TableQuery.GenerateFilterCondition("PartitionKey", QueryComparisons.Equal, partition)))
+                : new System.Collections.Generic.List<T>();
+        }).Result;
 
     static string Blob(string container, string name) =>
         Task.Run(() => Storage.CreateCloudBlobClient().GetContainerReference(container).GetBlockBlobReference(name).DownloadTextAsync()).Result;
