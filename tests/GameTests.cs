@@ -39,11 +39,13 @@ public class GameTests
         return GameManager.Info.Manager;
     }
 
-    static void RunUntil(Func<bool> done, int seconds)
+    /// <summary>Runs the player's frames, and the scenes they load, until done.</summary>
+    internal static void RunUntil(Func<bool> done, int seconds = 10)
     {
         var deadline = DateTime.Now.AddSeconds(seconds);
         while (!done() && DateTime.Now < deadline)
         {
+            if (SceneManager.PendingScene != null) Program.LoadScene(SceneManager.PendingScene);
             Program.RunFrame();
             Thread.Sleep(5);
         }

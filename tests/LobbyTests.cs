@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Threading;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -9,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
+using static GameTests;
 
 /// <summary>
 /// The game server stand-in, started once for the tests that talk to it (the client's hub
@@ -42,19 +42,6 @@ public class LobbyTests
 {
     readonly ServerFixture _server;
     public LobbyTests(ServerFixture server) => _server = server;
-
-    /// <summary>Runs the player's frames, and the scenes they load, until done.</summary>
-    internal static void RunUntil(Func<bool> done, int seconds = 10)
-    {
-        var deadline = DateTime.Now.AddSeconds(seconds);
-        while (!done() && DateTime.Now < deadline)
-        {
-            if (UnityEngine.SceneManagement.SceneManager.PendingScene != null) Program.LoadScene(UnityEngine.SceneManagement.SceneManager.PendingScene);
-            Program.RunFrame();
-            Thread.Sleep(5);
-        }
-        Assert.True(done(), "timed out");
-    }
 
     internal static void Type(params string[] lines)
     {

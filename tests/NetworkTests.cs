@@ -9,6 +9,7 @@ using RulesLibrary.Implementations;
 using TransportTypes;
 using UnityEngine;
 using Xunit;
+using static GameTests;
 using static LobbyTests;
 using Object = UnityEngine.Object;
 

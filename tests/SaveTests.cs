@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Assets.GameBase;
 using Assets.SetupScene;
@@ -15,6 +14,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static GameTests;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -25,12 +25,6 @@ using Object = UnityEngine.Object;
 public class SaveTests
 {
     static readonly CloudStorageAccount Storage = CloudStorageAccount.Parse("UseDevelopmentStorage=true");
-
-    static void Frames(Func<bool> done, int seconds = 60)
-    {
-        for (var deadline = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < deadline; Thread.Sleep(5)) Program.RunFrame();
-        Assert.True(done(), "timed out");
-    }
 
     /// <summary>
     /// A table's rows in one partition, none while the table is not made yet (and below, a blob's
@@ -63,7 +57,7 @@ public class SaveTests
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "SaveTests_" + Guid.NewGuid().ToString("N")));
         GameTests.StartGame(Enumerable.Range(0, 2).ToDictionary(i => i, i => new PlayerDetails("Saver " + i, "Knight") { UseAi = true }));
-        Frames(() => GameManager.Info.Manager.GameState.Iteration >= turns, 300);
+        RunUntil(() => GameManager.Info.Manager.GameState.Iteration >= turns, 300);
         Program.LoadScene("setup2");
         Program.RunFrame();
     }
@@ -77,7 +71,7 @@ public class SaveTests
         GameObject.Find("LoadButton").GetComponent<Button>().onClick.Invoke();
         GameObject.Find("LoadInput").GetComponent<TMP_InputField>().text = name;
         var saved = Object.FindObjectOfType<SaveLoadManager>().Save();
-        Frames(() => saved.IsCompleted);
+        RunUntil(() => saved.IsCompleted, 60);
         return saved.Result;
     }
 
@@ -89,12 +83,12 @@ public class SaveTests
     static string LoadAndStart(string name, bool hold = true)
     {
         GameObject.Find("LoadButton").GetComponent<Button>().onClick.Invoke();
-        Frames(() => GameObject.Find("LoadGameListContent").GetComponentsInChildren<TextMeshProUGUI>().Any(x => x.text.EndsWith(name)));
+        RunUntil(() => GameObject.Find("LoadGameListContent").GetComponentsInChildren<TextMeshProUGUI>().Any(x => x.text.EndsWith(name)), 60);
         GameObject.Find("LoadInput").GetComponent<TMP_InputField>().text = name;
         var load = GameObject.Find("LoadGameButton").GetComponent<Button>();
         Assert.True(load.interactable);
         load.onClick.Invoke();
-        Frames(() => GameObject.Find("LoadModal") == null);
+        RunUntil(() => GameObject.Find("LoadModal") == null, 60);
         Object.FindObjectOfType<SetupGame>().StartGame();
         Program.LoadScene(SceneManager.PendingScene);
         if (hold) Object.FindObjectOfType<GameManager>().SuspendUpdate();
@@ -152,11 +146,11 @@ public class SaveTests
     {
         PlayInSetupScene(1);
         var id = GameManager.Info.Manager.GameId.ToString();
-        Frames(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 1);
+        RunUntil(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 1, 60);
         Save("logged");
 
         LoadAndStart("logged", hold: false);
-        Frames(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 2);
+        RunUntil(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 2, 60);
     }
 
     [Fact]
@@ -174,6 +168,6 @@ public class SaveTests
         Child(state, "Label").AddComponent<TextMeshProUGUI>().text = "Bug";
 
         form.Submit();
-        Frames(() => Query<Assets.CommonComponents.FeedbackEntity>("feedbackheroes", SystemInfo.deviceUniqueIdentifier).Any(x => x.Title == subject && x.State == "Bug"), 20);
+        RunUntil(() => Query<Assets.CommonComponents.FeedbackEntity>("feedbackheroes", SystemInfo.deviceUniqueIdentifier).Any(x => x.Title == subject && x.State == "Bug"), 20);
     }
 }
