@@ -42,13 +42,6 @@ public class SaveTests
     static string Blob(string container, string name) =>
         Task.Run(() => Storage.CreateCloudBlobClient().GetContainerReference(container).GetBlockBlobReference(name).DownloadTextAsync()).Result;
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
     /// <summary>
     /// Two AI players start a game from the setup scene and play until the game's first turn is
     /// over (or, with no turns, only its first frame); then the setup scene is back.
@@ -154,20 +147,38 @@ public class SaveTests
     }
 
     [Fact]
-    public void FeedbackGoesToItsTable()
+    public void FeedbackGoesToItsTableOnceFilledIn()
     {
-        Program.LoadScene("setup2");
+        Program.LoadScene("multiplayer");
         Program.RunFrame();
-        var form = new GameObject("FeedbackForm").AddComponent<FeedbackForm>();
-        Child(Child(form.gameObject, "WarningRow"), "WarningText").AddComponent<TextMeshProUGUI>();
         var subject = "Saves " + Guid.NewGuid();
-        Child(Child(form.gameObject, "SubjectRow"), "SubjectInput").AddComponent<TMP_InputField>().text = subject;
-        Child(Child(form.gameObject, "FeedbackTextRow"), "FeedbackInput").AddComponent<TMP_InputField>().text = "A loaded game plays on.";
-        var state = Child(form.gameObject, "Bug");
-        state.AddComponent<ToggleButton>().IsToggled = true;
-        Child(state, "Label").AddComponent<TextMeshProUGUI>().text = "Bug";
+        LobbyTests.Type("type FeedbackInput A loaded game plays on.", "click SubmitFeedbackButton");
+        Assert.Equal("Please fill in all the details", GameObject.Find("FeedbackForm").transform.Find("WarningRow/WarningText").GetComponent<TextMeshProUGUI>().text);
 
-        form.Submit();
-        RunUntil(() => Query<Assets.CommonComponents.FeedbackEntity>("feedbackheroes", SystemInfo.deviceUniqueIdentifier).Any(x => x.Title == subject && x.State == "Bug"), 20);
+        LobbyTests.Type($"type SubjectInput {subject}", "click Suggestion", "click SubmitFeedbackButton");
+        RunUntil(() => Query<Assets.CommonComponents.FeedbackEntity>("feedbackheroes", SystemInfo.deviceUniqueIdentifier).Any(x => x.Title == subject && x.State == "Suggestion"), 20);
+    }
+
+    [Fact]
+    public void TheNetworkLogToggleTurnsTheLogRowsOffAndIsRemembered()
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "SaveTests_" + Guid.NewGuid().ToString("N")));
+        Program.LoadScene("multiplayer");
+        Program.RunFrame();
+        var logs = new AzureLogHelper("UseDevelopmentStorage=true", 1);
+        var game = Guid.NewGuid().ToString();
+        try
+        {
+            LobbyTests.Type("toggle EnableNetworkLogsToggle off");
+            Assert.Equal(false.ToString(), GameConfiguration.ReadConfigLine("LogNetwork"));
+            logs.LogLine(new AzureLogEntity { PartitionKey = game, RowKey = "off", Message = "off" });
+        }
+        finally
+        {
+            LobbyTests.Type("toggle EnableNetworkLogsToggle on");
+        }
+        logs.LogLine(new AzureLogEntity { PartitionKey = game, RowKey = "on", Message = "on" });
+        RunUntil(() => Query<AzureLogEntity>("dalnolixlogs", game).Any(), 20);
+        Assert.Equal("on", Query<AzureLogEntity>("dalnolixlogs", game).Single().RowKey);
     }
 }

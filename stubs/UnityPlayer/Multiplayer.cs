@@ -95,6 +95,29 @@ internal static partial class Program
         Child(status, "AccountName").AddComponent<TextMeshProUGUI>();
         Click(status, "UpdateAccountInfoButton", () => account.Open(true));
 
+        // The feedback form (its state buttons toggle one another; the first starts chosen) and the
+        // network-log toggle, showing the setting read at start.
+        var feedback = Child(canvas, "FeedbackForm");
+        var form = feedback.AddComponent<FeedbackForm>();
+        Child(Child(feedback, "SubjectRow"), "SubjectInput").AddComponent<TMP_InputField>();
+        Child(Child(feedback, "FeedbackTextRow"), "FeedbackInput").AddComponent<TMP_InputField>();
+        Child(Child(feedback, "WarningRow"), "WarningText", false).AddComponent<TextMeshProUGUI>();
+        var states = new[] { "Bug", "Suggestion", "Other" };
+        for (var i = 0; i < states.Length; i++)
+        {
+            var state = Child(feedback, states[i] + "Button");
+            var toggle = state.AddComponent<ToggleButton>();
+            toggle.myPlayer = i;
+            state.AddComponent<Button>().onClick.AddListener(toggle.Toggle);
+            Child(state, "Label").AddComponent<TextMeshProUGUI>().text = states[i];
+        }
+        Click(feedback, "SubmitFeedbackButton", form.Submit);
+        Click(feedback, "ClearFeedbackButton", form.Reset);
+
+        var logs = Child(canvas, "EnableNetworkLogsToggle").AddComponent<Toggle>();
+        logs.isOn = AzureLogHelper.SendNetworkLogs;
+        logs.onValueChanged.AddListener(logs.gameObject.AddComponent<CommonSettings>().ToggleNetworkLogs);
+
         var row = new GameObject("ServerItemRow");
         var click = row.AddComponent<ServerItemClick>();
         row.AddComponent<Image>();
