@@ -207,9 +207,9 @@ namespace DalnoLix.AI.AltAI
                 start = start.Copy();
                 start.EndAction();
             }
-            // After a previous move, only moves of that move's type are collected, so a chained
-            // follow-up stays within one action. The root has no filter.
-            var moveType = myChain == Guid.Empty ? default(MoveType?) : allMoveChains[myChain].Move.Type;
+            // In a chained follow-up, only moves of the previous move's type are collected, so the
+            // chain stays within one action. The root and each new action have no filter.
+            var moveType = depth == 0 ? default(MoveType?) : allMoveChains[myChain].Move.Type;
             // Influence may be traded only once per turn per player; turns that already had a
             // trade are listed in the chain's details.
             var moves = CollectPossibleMoves(moveType, start.GameState.Players.First(x => x.Name == nameToSimFor), start.GameState, !allMoveChains[myChain].Details.TurnsWithInfluenceTrading[nameToSimFor].Contains(start.GameState.CurrentTurn));
@@ -297,6 +297,7 @@ namespace DalnoLix.AI.AltAI
                 if (selectedPlayer.ExchangeRates.Max(resource))
                     continue;
                 selectedPlayer.ExchangeRates.Adjust(resource, 1);
+                _simulation.InputData = simState;
                 var score = _sequence.Value(_simulation);
                 // The first eligible resource is always accepted, even if its score is
                 // float.MinValue, so a resource is returned whenever any candidate is eligible.
@@ -319,6 +320,7 @@ namespace DalnoLix.AI.AltAI
             if (!selectedPlayer.ExchangeRates.Max(type))
             {
                 selectedPlayer.ExchangeRates.Adjust(type, 1);
+                _simulation.InputData = simState;
                 bestScore = _sequence.Value(_simulation);
             }
             return bestScore;
@@ -376,9 +378,9 @@ namespace DalnoLix.AI.AltAI
         }
         private void ActionLogic(Move selected, IActionExecution actions, IGameState stateToUse, bool isPlan)
         {
-            // Moves always act on this AI's player inside the given state, looked up by name so
+            // Moves always act on the current player inside the given state, looked up by name so
             // that copies resolve to their own player object.
-            var player = stateToUse.Players.First(x => x.Name == _player.Name);
+            var player = stateToUse.Players.First(x => x.Name == stateToUse.CurrentPlayer.Name);
             switch (selected.Type)
             {
                 case MoveType.SellInfluence:
@@ -413,7 +415,7 @@ namespace DalnoLix.AI.AltAI
                         ExecuteRequiredMoves(stateToUse, selected.Parameters[0].RequiredMoves);
                     var upgradeTile = stateToUse.GameTiles[selected.Parameters[0].TargetTile];
                     actions.UpgradeBuilding(upgradeTile, player, selected.Building);
-                    Rules.ResolveBuildingPlacement(player, selected.Building, ResourceType.None, GetExchangeRateDesire(selected.Building, stateToUse, _player));
+                    Rules.ResolveBuildingPlacement(player, selected.Building, ResourceType.None, GetExchangeRateDesire(selected.Building, stateToUse, player));
                     break;
                 case MoveType.Plant:
                     if (selected.RequiredMoves != null && selected.RequiredMoves.Count > 0)
