@@ -40,12 +40,12 @@ namespace DalnoLix.AI.AltAI
         #region Thunks
 
         /// <summary>
-        /// This constructor only stores the factory delegates; runFolderName, folderName, _manager
-        /// and _factory stay null, so Create from this path writes under a null folder and passes
-        /// null factories.
+        /// This constructor builds the manager and board factory from the delegates, sets up the
+        /// run folder like the other constructor, and keeps the delegates.
         /// </summary>
         public DalnoLixSimulationFactory(Func<IGameManagerFactory<IGameState, float, float>> mf, 
             Func<IGameBoardFactory> mb)
+            : this(mf(), mb())
         {
             _mf = mf;
             _mb = mb;
