@@ -259,7 +259,7 @@ namespace DalnoLix.AI.Genetics
                         _analyser?.AddAnalysisAlgorithm(analysisData, GenerationCount);
                     }
                 }
-            }).ContinueWith(x => task1Watch.Stop());
+            }).ContinueWith(x => { task1Watch.Stop(); x.GetAwaiter().GetResult(); });
 
             var selectionTimes = 0L;
             var crossoverTimes = 0L;
@@ -345,7 +345,7 @@ namespace DalnoLix.AI.Genetics
                 Interlocked.Add(ref analysisTimes, analysisWatch.ElapsedMilliseconds);
                 Interlocked.Add(ref crossoverTimes, crossoverWatch.ElapsedMilliseconds);
                 Interlocked.Add(ref selectionTimes, selectionWatch.ElapsedMilliseconds);
-            }).ContinueWith(x => task2Watch.Stop());
+            }).ContinueWith(x => { task2Watch.Stop(); x.GetAwaiter().GetResult(); });
 
             task3Watch.Start();
             var thirdTask = Task.Factory.StartNew(() =>
@@ -390,7 +390,7 @@ namespace DalnoLix.AI.Genetics
                         mutated++;
                     }
                 }
-            }).ContinueWith(x => task3Watch.Stop());
+            }).ContinueWith(x => { task3Watch.Stop(); x.GetAwaiter().GetResult(); });
 
 
             task4Watch.Start();
@@ -426,7 +426,7 @@ namespace DalnoLix.AI.Genetics
                 // Waits at most five seconds. Injections still running after that are not waited
                 // for here, so they may add to the bag later than expected.
                 Task.WaitAll(childTasks.ToArray(), 5000);
-            }).ContinueWith(x => task4Watch.Stop());
+            }).ContinueWith(x => { task4Watch.Stop(); x.GetAwaiter().GetResult(); });
 
             // All four tasks read openList, the previous participants, which is not changed until
             // they have all finished.
@@ -541,7 +541,14 @@ namespace DalnoLix.AI.Genetics
 
             int processingIndex = 0;
             IGeneticSequence<T, TF> parentSequence = null;
-            return ImportSequenceLoop(overseer, seqOperations) ? overseer : null;
+            try
+            {
+                return ImportSequenceLoop(overseer, seqOperations) ? overseer : null;
+            }
+            catch (Exception ex) when (ex is ArgumentOutOfRangeException || ex is IndexOutOfRangeException || ex is InvalidOperationException)
+            {
+                return null;
+            }
         }
 
         public bool ImportSequenceLoop(Overseer<T, TF> overseer, string[] algorithm)
@@ -663,10 +670,10 @@ namespace DalnoLix.AI.Genetics
                 return (false, _participants[0].Simulation.Result, default);
 
             // The acceptable simulation is wrapped as tournament data so the comparer can rank it
-            // against the current best. Any result other than 1 from Compare counts as acceptable,
+            // against the current best. Any result from Compare that is not positive counts as acceptable,
             // so a tie with the threshold also stops training.
             var never = _comparer.Compare(_participants[0], _datafactory.Create(null, _acceptable));
-            var flag = never != 1;
+            var flag = never <= 0;
             return (flag, _participants[0].Simulation.Result, _acceptable.Result);
 
 
