@@ -32,10 +32,10 @@ namespace DalnoLix.AI
             else
             {
                 // A move for the target monument outranks everything else. When both moves match
-                // the target, x wins.
+                // the target, they rank equal.
                 if (_desires.TargetPublicWork != PublicWorkType.None)
                 {
-                    if (x.PublicWorkType == _desires.TargetPublicWork) return 1;
+                    if (x.PublicWorkType == _desires.TargetPublicWork) return y.PublicWorkType == _desires.TargetPublicWork ? 0 : 1;
                     if (y.PublicWorkType == _desires.TargetPublicWork) return -1;
                 }
 
