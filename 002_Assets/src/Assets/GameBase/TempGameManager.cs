@@ -199,13 +199,13 @@ public partial class TempGameManager : IGameManager
     {
         var index = GameState.CurrentPlayerIndex;
         Debug.Log("NExt called: " + whereToStart.ToString() + (GameState.CurrentPhase == 0 ? " and snake":" and no snake"));
-        // Next may return a negative index when nobody is due, and the next line still reads
-        // CurrentPlayer.
+        // Next may return a negative index when nobody is due, so CurrentPlayer is only read
+        // for a valid index.
         GameState.CurrentPlayerIndex = GameState.RuleStateManager.Next(whereToStart, Rules.IsSnakeOrder(GameState));
-        AiTurn = GameState.CurrentPlayer.AI != null;
+        AiTurn = GameState.CurrentPlayerIndex >= 0 && GameState.CurrentPlayer.AI != null;
         GameLogger.LogLine($"End of action by {GameState.Players[index].Name}, and {(GameState.CurrentPlayerIndex < 0?"nobody is due to start":$"{GameState.Players[GameState.CurrentPlayerIndex].Name} is due to start")}");
-        // Invoked without a null check, so it throws if nothing is subscribed.
-        CurrentPlayerChanged(this, new TurnArgs(GameState.CurrentPlayerIndex, GameState.Players[index]));
+        // Raised only if something is subscribed.
+        CurrentPlayerChanged?.Invoke(this, new TurnArgs(GameState.CurrentPlayerIndex, GameState.Players[index]));
 
     }
 }
