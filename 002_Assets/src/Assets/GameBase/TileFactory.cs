@@ -41,6 +41,7 @@ namespace Assets.GameBase
                 }
 
                 tile.Pillaged = input.Pillaged;
+                tile.Farmed = input.Farmed;
 
                 // The public work's progress is restored only when its type changes: completed
                 // works are completed, and works with main-phase stages advance once.
