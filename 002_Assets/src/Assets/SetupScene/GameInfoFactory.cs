@@ -157,8 +157,8 @@ namespace Assets.SetupScene
             manager.CurrentAction = manager.IdleAction;
 
             ret.Manager = manager;
-            // The network flag is always false here, whatever the networked argument was.
-            ret.NetworkController = new NetworkController(false, false, "", Guid.Empty);
+            // The network flag follows the networked argument.
+            ret.NetworkController = new NetworkController(false, networked, "", Guid.Empty);
             return ret;
         }
     }
