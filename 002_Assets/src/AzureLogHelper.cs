@@ -9,6 +9,23 @@ public class AzureLogEntity : TableEntity
 {
     public LogLevel Level { get; set; }
     public string Message { get; set; }
+
+    public override IDictionary<string, EntityProperty> WriteEntity(OperationContext operationContext)
+    {
+        var properties = base.WriteEntity(operationContext);
+        properties["Level"] = new EntityProperty((int)Level);
+        return properties;
+    }
+
+    public override void ReadEntity(IDictionary<string, EntityProperty> properties, OperationContext operationContext)
+    {
+        base.ReadEntity(properties, operationContext);
+        EntityProperty level;
+        if (properties.TryGetValue("Level", out level) && level.Int32Value.HasValue)
+        {
+            Level = (LogLevel)level.Int32Value.Value;
+        }
+    }
 }
 
 public class AzureLogHelper
