@@ -29,8 +29,8 @@ public class CircleListComponentInt : CircleListComponent<int>
 
     public void AddUpToMax(int max)
     {
-        // Never ends if the last value is already above max.
-        while (this.Items.ElementAt(this.Items.Count - 1) != max)
+        // Does nothing if the last value is already at or above max.
+        while (this.Items.ElementAt(this.Items.Count - 1) < max)
         {
             this.Items.Add(this.Items.ElementAt(this.Items.Count - 1) + 1);
         }
