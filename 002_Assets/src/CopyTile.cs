@@ -81,9 +81,8 @@ public class CopyTile : ITile
             Defensiveness = this.Defensiveness.Copy(),
         };
 
-        // Only the site directions are copied, so buildings on river sites reset to None in the
-        // copy.
-        tile.CreateRiverSites(RiverSites.Keys.ToArray());
+        // River sites are copied together with the buildings placed on them.
+        tile.RiverSites = new Dictionary<HexDirections, BuildingType>(RiverSites);
 
         return tile;
         
