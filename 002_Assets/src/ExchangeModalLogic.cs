@@ -128,7 +128,7 @@ public class ExchangeModalLogic : MonoBehaviour
                 GameManager.SendNetworkTrigger("ExchangeResources", g, Newtonsoft.Json.JsonConvert.SerializeObject(d), s, n);
             }
         };
-        if (_manager.UiMap.ExchangeModal.RaidPage.activeInHierarchy)
+        if (!_manager.UiMap.ExchangeModal.RaidPage.activeInHierarchy && !_manager.UiMap.ExchangeModal.TradePage.activeInHierarchy)
         {
             GameManager.Info.Manager.Rules.ExchangeResources(_resourcesList.Where(x => x.Current().Amount != 0).Select(x => (x.Current().Resource, x.Current().Amount)), GameManager.Info.Manager.GameState.CurrentPlayer, action, GameManager.Info.Manager.GameState);
         }
