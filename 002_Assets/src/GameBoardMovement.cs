@@ -200,7 +200,7 @@ public class GameBoardMovement : MonoBehaviour
         var boardSpace = GameObject.Find("BoardSpace").GetComponent<RectTransform>();
         var bottomPanel = GameObject.Find("BottomInfoPanel").GetComponent<RectTransform>();
 
-        var totalWidth = leftPanel.GetWidth() + boardSpace.GetWidth() + bottomPanel.GetWidth();
+        var totalWidth = bottomPanel.GetWidth();
         var leftProportion = leftPanel.GetWidth() / totalWidth;
         var boardProportion = boardSpace.GetWidth() / totalWidth;
 
@@ -213,7 +213,7 @@ public class GameBoardMovement : MonoBehaviour
         var distFromLeftToBoardMidline = boardProportion * totalDist;
 
         // The result is the world x of the board space centre measured from the screen centre,
-        // using each panel's share of the summed widths.
+        // using each panel's share of the full-width bottom panel.
         return distFromLeftToBoardSpace + distFromLeftToBoardMidline / 2 - distFromCamToMidline;
     }
 }
