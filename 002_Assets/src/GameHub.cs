@@ -90,11 +90,16 @@ public class GameHub : MonoBehaviour
         // dead, while pings go out every 10 seconds.
         Connection.ServerTimeout = TimeSpan.FromMinutes(5);
         Connection.KeepAliveInterval = TimeSpan.FromSeconds(10);
-        // Reconnects after a random whole-second delay of 0 to 4 seconds, since Range with ints
-        // excludes the upper bound. This spreads out clients that dropped together.
+        // Unless Disconnect released the connection, reconnects after a random whole-second delay
+        // of 0 to 4 seconds, since Range with ints excludes the upper bound. This spreads out
+        // clients that dropped together.
         Connection.Closed += async error =>
         {
+            if (_keepAlive != Connection)
+                return;
             await Task.Delay(UnityEngine.Random.Range(0, 5) * 1000);
+            if (_keepAlive != Connection)
+                return;
             await Connection.StartAsync();
         };
     }
@@ -191,6 +196,7 @@ public class GameHub : MonoBehaviour
         {
             Debug.Log(e.Message);
             Debug.Log(e.StackTrace);
+            tryingToConnect = false;
         }
     }
 }
