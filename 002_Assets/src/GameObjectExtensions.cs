@@ -28,8 +28,9 @@ public static class GameObjectExtensions
 
         trigger.triggers.Add(entry);
 
-        // Each call adds another subscription, so setting up the same button twice subscribes
-        // ChangePhaseAction twice.
+        // Any earlier subscription is removed first, so ChangePhaseAction stays subscribed once
+        // however often the same button is set up.
+        actionButton.ActionInitiated -= GameManager.ChangePhaseAction;
         actionButton.ActionInitiated += GameManager.ChangePhaseAction;
     }
 
