@@ -74,46 +74,52 @@ public class LobbyRoomLogic : MonoBehaviour
     {
         mre.WaitOne();
         mre.Reset();
-        if (UpdateText)
+        try
         {
-            UpdateText = false;
-            if (transform.parent.gameObject.activeSelf)
+            if (UpdateText)
             {
-                // Server notices always show. Chat shows only when its group matches this room, so
-                // traffic from other rooms is dropped.
-                if (IsServer || Group == Room.RoomName)
+                UpdateText = false;
+                if (transform.parent.gameObject.activeSelf)
                 {
-                    AddMessage(Joining ? "Server" : MessageUser, Message, Time, IsServer);
+                    // Server notices always show. Chat shows only when its group matches this room, so
+                    // traffic from other rooms is dropped.
+                    if (IsServer || Group == Room.RoomName)
+                    {
+                        AddMessage(Joining ? "Server" : MessageUser, Message, Time, IsServer);
+                    }
                 }
+                IsServer = false;
+                // The local user's own join or leave is skipped, because Init already adds this user
+                // from the room member list.
+                if (HandleJoin && MessageUser != Account.UserName)
+                {
+                    if (Joining)
+                        AddUser(SettingsUiMap.Instance.LobbyRoomPanel.LobbyMembers.transform, MessageUser);
+                    else
+                        RemoveUser(SettingsUiMap.Instance.LobbyRoomPanel.LobbyMembers.transform, MessageUser);
+                }
+                Joining = false;
+                HandleJoin = false;
             }
-            IsServer = false;
-            // The local user's own join or leave is skipped, because Init already adds this user
-            // from the room member list.
-            if (HandleJoin && MessageUser != Account.UserName)
+
+            // Cleared before SetupGame so the scene load is started only once.
+            if (StartSetup)
             {
-                if (Joining)
-                    AddUser(SettingsUiMap.Instance.LobbyRoomPanel.LobbyMembers.transform, MessageUser);
-                else
-                    RemoveUser(SettingsUiMap.Instance.LobbyRoomPanel.LobbyMembers.transform, MessageUser);
+                StartSetup = false;
+                SetupGame(SetupDetails, false, SetupSeed, SetupGuid.Value);
             }
-            Joining = false;
-            HandleJoin = false;
-        }
 
-        // Cleared before SetupGame so the scene load is started only once.
-        if (StartSetup)
+            if (StartSaveSetup)
+            {
+                StartSaveSetup = false;
+                SetupGame(NetworkSaveDetails.Value, false);
+
+            }
+        }
+        finally
         {
-            StartSetup = false;
-            SetupGame(SetupDetails, false, SetupSeed, SetupGuid.Value);
+            mre.Set();
         }
-
-        if (StartSaveSetup)
-        {
-            StartSaveSetup = false;
-            SetupGame(NetworkSaveDetails.Value, false);
-
-        }
-        mre.Set();
     }
     private void CleanMessages()
     {
@@ -125,6 +131,7 @@ public class LobbyRoomLogic : MonoBehaviour
     {
         foreach (Transform parent in SettingsUiMap.Instance.LobbyRoomPanel.LobbyMembers.GetComponent<VerticalLayoutGroup>().transform)
             Destroy(parent.gameObject);
+        _accounts.Clear();
     }
     #endregion Unity Methods
     #region Interaction Methods
@@ -198,15 +205,18 @@ public class LobbyRoomLogic : MonoBehaviour
     }
     /// <summary>
     /// Called from a network callback and only stores the values; Update does the setup. SetupGuid
-    /// is assigned after StartSetup is raised and outside the event, so Update can see the flag
-    /// before the guid is set. Guid.Parse throws on malformed text.
+    /// is assigned before StartSetup is raised, under the event. Guid.Parse throws on malformed text.
     /// </summary>
     public void TriggerSetup(Dictionary<int, PlayerDetails> details, int seed, string guid)
     {
+        var parsedGuid = Guid.Parse(guid);
+        mre.WaitOne();
+        mre.Reset();
         SetupDetails = details;
         SetupSeed = seed;
+        SetupGuid = parsedGuid;
         StartSetup = true;
-        SetupGuid = Guid.Parse(guid);
+        mre.Set();
     }
 
     public void TriggerSetup(GameManagerStruct details)
