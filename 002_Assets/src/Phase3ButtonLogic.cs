@@ -789,14 +789,14 @@ public class Phase3ButtonLogic : MonoBehaviour
     public void DoPillage()
     {
         // The loot page is shown only when the defending owner has something to take. Otherwise
-        // the pillage finishes straight away.
+        // the pillage goes straight on to the casualty step or finishes.
         if (GameManager.GetPlayer(GameManager.CurrentTile.Owner).GetTradingAmounts(GameManager.Info.Manager.Rules).Sum(x => x.Item2) > 0)
         {
             SetupLootPage();
             return;
         }
 
-        FinishPillage();
+        AcceptPillage();
     }
     
     private static int LeftToLoot = 0;
