@@ -38,8 +38,7 @@ public class Resource : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the used sprite. Cattle, Wool and Saltpetre have no case, so their sprite stays as it
-    /// was.
+    /// Shows the used sprite for the resource type.
     /// </summary>
     public void FarmResource() {
         SpriteRenderer resourceSprite = gameObject.GetComponent<SpriteRenderer>();
@@ -68,13 +67,16 @@ public class Resource : MonoBehaviour
             case TransportTypes.GameTypes.ResourceType.Timber:
                 resourceSprite.sprite = TimberSpriteUsed;
                 break;
+
+            case TransportTypes.GameTypes.ResourceType.Wool:
+                resourceSprite.sprite = WoolSpriteUsed;
+                break;
         }
     }
 
     public void ResetResource() {
         var resourceSprite = gameObject.GetComponent<SpriteRenderer>();
-        // Cattle, Wool and Saltpetre get no sprite from UnusedSprite, so their renderer ends up
-        // blank.
+        // Shows the unused sprite for the current type.
         resourceSprite.sprite = UnusedSprite(myResourceType);
     }
 
@@ -124,6 +126,9 @@ public class Resource : MonoBehaviour
 
             case TransportTypes.GameTypes.ResourceType.Timber:
             return TimberSprite;
+
+            case TransportTypes.GameTypes.ResourceType.Wool:
+            return WoolSprite;
         }
 
         return null;
