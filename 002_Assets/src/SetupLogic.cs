@@ -203,10 +203,16 @@ public class SetupLogic : MonoBehaviour
     {
         _mre.WaitOne();
         _mre.Reset();
-        UpdateLobby = rooms;
-        // Called from a hub thread, so LobbyLogic.UpdateLobbyList runs off the main thread too.
-        _logic.UpdateLobbyList(UpdateLobby);
-        _mre.Set();
+        try
+        {
+            UpdateLobby = rooms;
+            // Called from a hub thread, so LobbyLogic.UpdateLobbyList runs off the main thread too.
+            _logic.UpdateLobbyList(UpdateLobby);
+        }
+        finally
+        {
+            _mre.Set();
+        }
     }
     private async Task Connect(bool showError = true)
     {
