@@ -76,15 +76,14 @@ public class TradeModalLogic : TradeModalLogicBase
 
         List<CircleList<TradeItemEntry>> correctList = left ? leftResourcesLists : rightResourcesLists[rightPlayerTradeList.Index];
 
-        return GetRemainingResources(left, GameManager.MyPlayer()).Count > 0 && !(GameManager.Info.Manager.Rules.TradeableResources.Count == correctList.Count);
+        return GetRemainingResources(left, left ? GameManager.MyPlayer() : rightPlayerTradeList.Current()).Count > 0 && !(GameManager.Info.Manager.Rules.TradeableResources.Count == correctList.Count);
     }
 
     private void Update()
     {
         // Network callbacks only record what arrived, and the main thread applies it here. _mre is
         // held for the whole pass so no callback can change the shared flags halfway through.
-        _mre.WaitOne();
-        _mre.Reset();
+        Monitor.Enter(_mre);
         try
         {
 
@@ -156,7 +155,7 @@ public class TradeModalLogic : TradeModalLogicBase
                     // Edits are replayed oldest first by command time, so later edits to the same
                     // row win.
                     List<KeyValuePair<ResourceType, NetworkCommand>> toAdd = _resourceUpdating.Where(x => x.Value.needsUpdate).OrderBy(x => x.Value.lastCommand).ToList();
-                    Dictionary<ResourceType, NetworkCommand> dictionary = new Dictionary<ResourceType, NetworkCommand>();
+                    Dictionary<ResourceType, NetworkCommand> dictionary = _resourceUpdating.Where(x => !x.Value.needsUpdate).ToDictionary(x => x.Key, x => x.Value);
                     foreach (var pairToAdd in toAdd)
                     {
                         var oldResourceType = pairToAdd.Key;
@@ -249,7 +248,7 @@ public class TradeModalLogic : TradeModalLogicBase
         }
         // The UI lock is separate from _mre, so releasing add or delete buttons does not wait on,
         // or block, the network state lock.
-        _mre.Set();
+        Monitor.Exit(_mre);
         _uiLock.WaitOne();
         _uiLock.Reset();
         try
@@ -284,32 +283,28 @@ public class TradeModalLogic : TradeModalLogicBase
     /// </summary>
     public static void HandleTradeAgreement(bool? status)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        Monitor.Enter(_mre);
         partnerTradeAgreementStatus = status;
-        _mre.Set();
+        Monitor.Exit(_mre);
     }
 
     public static void HandlePartnerChangingAcceptState(bool accept, string userName)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        Monitor.Enter(_mre);
         currentPartnerStatus = accept;
 
-        _mre.Set();
+        Monitor.Exit(_mre);
     }
 
     /// <summary>
     /// The acknowledgement flag is set under the lock, which is then released before calling
-    /// AdjustTradeResource. That method takes the same lock, which is not re-entrant, so holding it
-    /// would deadlock.
+    /// AdjustTradeResource. That method takes the same lock itself.
     /// </summary>
     public static void CreateTradeResource(ResourceType oldResource, ResourceType newResource, int newAmount, DateTime commandTime)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        Monitor.Enter(_mre);
         weGotAnItemCreate = true;
-        _mre.Set();
+        Monitor.Exit(_mre);
         AdjustTradeResource(oldResource, newResource, newAmount, commandTime);
     }
 
@@ -339,8 +334,7 @@ public class TradeModalLogic : TradeModalLogicBase
     /// </summary>
     public static void AdjustTradeResource(ResourceType oldResource, ResourceType newResource, int newAmount, DateTime commandTime)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        Monitor.Enter(_mre);
         try
         {
             if (_resourceUpdating.ContainsKey(oldResource))
@@ -366,16 +360,15 @@ public class TradeModalLogic : TradeModalLogicBase
 
         }
 
-        _mre.Set();
+        Monitor.Exit(_mre);
 
     }
 
     public static void DeleteTradeResource(int controlIndex)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        Monitor.Enter(_mre);
         _deleteResource = controlIndex;
-        _mre.Set();
+        Monitor.Exit(_mre);
     }
 
     /// <summary>
