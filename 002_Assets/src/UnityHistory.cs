@@ -46,7 +46,7 @@ public class UnityHistory : IHistory
 
     public IHistory Copy(bool logToFile)
     {
-        var hc = new UnityHistory(Manager, file, logToFile);
+        var hc = new UnityHistory(Manager, _prefix, logToFile);
         foreach (var cp in _checkpoints)
             hc._checkpoints.Add(cp);
         if (logToFile)
@@ -97,9 +97,10 @@ public class UnityHistory : IHistory
         }
 
         var content = Manager.UiMap.HistoryPanel.History.HistoryListContent;
+        var childIndex = content.transform.childCount - 1;
         while (Items.Count > rollbackTo)
         {
-            GameObject.Destroy(content.transform.GetChild(content.transform.childCount - 1).gameObject);
+            GameObject.Destroy(content.transform.GetChild(childIndex--).gameObject);
             Items.RemoveAt(Items.Count - 1);
         }
     }
