@@ -174,7 +174,7 @@ public class WarningPopupPanel : MonoBehaviour
                 Hide(false);
             }, true);
 
-            Vector3 coordinates = newButton.transform.position;
+            Vector3 coordinates = newButton.transform.localPosition;
             RectTransform rt = newButton.GetComponent<RectTransform>();
 
             const int pad = 20;
