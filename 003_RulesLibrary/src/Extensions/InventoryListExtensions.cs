@@ -19,19 +19,25 @@ namespace RulesLibrary.Extensions
                 return false;
             }
 
-            // Resources missing from this list are not checked, and duplicate entries must each
+            // Resources missing from this list count as held at zero, and duplicate entries must each
             // meet the amount.
             foreach (var compareResource in incoming)
             {
+                bool found = false;
                 foreach (var listResource in list)
                 {
                     if (compareResource.Item1 == listResource.Item1)
                     {
+                        found = true;
                         if (listResource.Item2 < compareResource.Item2)
                         {
                             return false;
                         }
                     }
+                }
+                if (!found && compareResource.Item2 > 0)
+                {
+                    return false;
                 }
             }
             return true;
