@@ -381,10 +381,6 @@ namespace RulesLibrary.Implementations
                 {
                     return false;
                 }
-                if(aResource.Resource == ResourceType.Crane)
-                {
-                    _state.RuleStateManager.BuildCrane(player);
-                }
                 var fixresource = (int)aResource.Resource;
                 negativeChange = aResource.Amount * _rules.GetBankRate(aResource.Resource, player, state, purchase, _sellRates[fixresource], _netResourcesSoldThisTurn[fixresource]);
                 totalDucatsProfit += negativeChange;
@@ -404,6 +400,10 @@ namespace RulesLibrary.Implementations
             Ducats = totalDucatsProfit;
             foreach (var anExchange in listOfExchangeInfo)
             {
+                if ((ResourceType)anExchange.Resource == ResourceType.Crane)
+                {
+                    _state.RuleStateManager.BuildCrane(player);
+                }
                 // The rules apply the player's side of the exchange, and the bank's stock and
                 // tallies are then updated from the same entry.
                 _rules.AdjustBasedOnResourceExchange(anExchange, player, _state);
