@@ -428,8 +428,8 @@ namespace RulesLibrary.Implementations.Base
         }
 
         /// <summary>
-        /// Gives back this action's weapons and then writes every snapshot value back to its tile.
-        /// Slots for tiles not in the snapshot hold zero.
+        /// Gives back this action's weapons and then writes the snapshot value back to each of the
+        /// current player's tiles. Slots for tiles not in the snapshot hold zero.
         /// </summary>
         public void CancelWeaponMove(PlayerState currentPlayer, IGameState state)
         {
@@ -437,7 +437,10 @@ namespace RulesLibrary.Implementations.Base
             state.CurrentPlayer.IncrementAmount(ResourceType.Weapons, data[Index(currentPlayer.ID)][_weaponsDeployedThisAction], true);
             for (var i = 0; i < tempTileWeapons.Length; i++)
             {
-                state.GameTiles[i].SetGarrison(tempTileWeapons[i]);
+                if (state.GameTiles[i].Owner == state.CurrentPlayer.ID)
+                {
+                    state.GameTiles[i].SetGarrison(tempTileWeapons[i]);
+                }
             }
         }
 
