@@ -67,6 +67,7 @@ namespace RulesLibrary.Implementations.Base
         public void AddRival(Rival rival, IRules rules, Bank bank, int prestige = 0, int favour = 0)
         {
             var info = rules.GetRivalInfo(rival);
+            int? previousMax = Rivals.Count > 0 ? MaxPrestige(rules) : (int?)null;
             Rivals.Add(rival);
             if (!RivalTraders.ContainsKey(rival)) RivalTraders.Add(rival, bank);
             if (!RivalPrestigeModifiers.ContainsKey(rival)) RivalPrestigeModifiers.Add(rival, prestige);
@@ -76,10 +77,10 @@ namespace RulesLibrary.Implementations.Base
                 RivalCampaignValues.Add(rival, new Dictionary<Guid, int>());
                 RivalCampaignValues[rival].Add(Guid.Empty, 0);
             }
-            // The maximum includes the rival just added, so the event fires only when the new
-            // rival's prestige exceeds it, which that inclusion prevents; with no earlier rivals
-            // this is the new rival's own value.
-            var maxCurrentPrestige = MaxPrestige(rules);
+            // The maximum is taken over the rivals present before this call, so the event fires
+            // when the new rival's prestige exceeds it; with no earlier rivals this is the new
+            // rival's own value.
+            var maxCurrentPrestige = previousMax ?? MaxPrestige(rules);
             var newRivalPrestige = GetPrestige(rival, info);
             if (newRivalPrestige > maxCurrentPrestige)
                 RivalPrestigeUpdated?.Invoke(this, new PrestigeArgs { NewPrestige = newRivalPrestige, OldPrestige = maxCurrentPrestige });
