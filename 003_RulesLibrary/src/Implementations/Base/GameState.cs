@@ -124,6 +124,10 @@ namespace RulesLibrary.Implementations.Base
                 }
                 state.RoadNetworks.Add(newNetwork);
             }
+            foreach (var connection in RoadConnections)
+            {
+                state.RoadConnections.Add(connection.Key, new HashSet<Vector3>(connection.Value));
+            }
             state.RiverNetwork = new HashSet<Vector3>();
             foreach (var coord in RiverNetwork)
             {
