@@ -187,7 +187,10 @@ namespace RulesLibrary.Implementations
 			if (!CanAfford(list, useSolders))
 				return false;
 			foreach (var item in list)
-				IncrementAmount(item.resource, -item.amount, true);
+			{
+				var amount = item.resource == ResourceType.Workers ? Math.Min(item.amount, GetAmount(ResourceType.Workers)) : item.amount;
+				IncrementAmount(item.resource, -amount, true);
+			}
 			return true;
 		}
 
