@@ -674,13 +674,13 @@ namespace RulesLibrary.Rules
             foreach (var item in toSell)
             {
                 // The direction comes from whether the rival buys this resource.
-                // GetMarketConversion's success flag is not read here, so the exchange is applied
-                // whatever it returns.
+                // An item whose GetMarketConversion fails is skipped and nothing is applied.
                 var actionType = state.City.Rival.RivalBuysItems.ContainsKey(item.resource)
                     ? ExchangeType.Buying
                     : ExchangeType.Selling;
                 var (success, ducats, prestige, influence, resourceAmount, transactionAmount) =
                     GetMarketConversion(item.resource, item.amount, player, actionType);
+                if (!success) continue;
                 player.ExchangeRates.Trade(item.resource, transactionAmount);
                 var info = new ExchangeResourceInfo((int)item.resource, prestige, ducats, influence, resourceAmount);
                 AdjustBasedOnResourceExchange(info, player, state);
@@ -788,10 +788,10 @@ namespace RulesLibrary.Rules
                         foreach (var playerDuactTaker in state.Players)
                         {
                             if (playerDuactTaker.ID == player.ID) continue;
-                            // The fee is capped by the City Hall owner's own ducats (Max against
-                            // -player.Ducats). The sign of the fee decides who pays. With one
+                            // The fee is capped by the paying player's ducats (Max against
+                            // -playerDuactTaker.Ducats). The sign of the fee decides who pays. With one
                             // player this loop does nothing but still marks the hall as taken.
-                            var ducatTaken = System.Math.Max(-player.Ducats, PublicWorkRules.CityHallCollectionFee(player, false));
+                            var ducatTaken = System.Math.Max(-playerDuactTaker.Ducats, PublicWorkRules.CityHallCollectionFee(player, false));
                             playerDuactTaker.IncrementAmount(ResourceType.Ducats, ducatTaken);
                             player.IncrementAmount(ResourceType.Ducats, -ducatTaken);
                             _logger?.LogLine($"EOT| {player.Name} took {-ducatTaken} ducats from {playerDuactTaker.Name} because they own the City Hall.", LogLevel.Off);
@@ -1578,6 +1578,7 @@ namespace RulesLibrary.Rules
                 var monasteries = System.Math.Max(2 * BuildingCount(player, BuildingType.DominicanMonastery, state), BuildingCount(player, BuildingType.DominicanMonastery, state, player));
                 bonus += fowleries + monasteries;
                 rate = (4, 1);
+                return (rate.Item1, rate.Item2 + bonus);
             }
             if (input == ResourceType.Wood && output == ResourceType.Fabric)
             {
@@ -1585,6 +1586,7 @@ namespace RulesLibrary.Rules
                 var forges = System.Math.Max(2 * BuildingCount(player, BuildingType.AugustinianForge, state), BuildingCount(player, BuildingType.AugustinianForge, state, player));
                 bonus += foundries + forges;
                 rate = (5, 1);
+                return (rate.Item1, rate.Item2 + bonus);
             }
             // Ore and Stone share one branch whatever the output. An output not matched here keeps
             // the (1, 1) rate plus 0.
