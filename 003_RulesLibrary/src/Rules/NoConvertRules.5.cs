@@ -231,9 +231,6 @@ namespace RulesLibrary.Rules
             var remainingOrder = Math.Abs(ourAmount);
             var outPutOrder = GetUnpenalizedTradeValues(state, player, resource);
 
-            // When the total money left is not negative, the state covers the whole shortage.
-            // Otherwise the figure is the total minus our (negative) amount.
-            var penalizedFromState = outPutOrder.Item1 >= 0 ? remainingOrder : outPutOrder.Item1- ourAmount;
             var penalizedFromSellers = 0;
 
             foreach (var item in outPutOrder.Item2)
@@ -241,14 +238,17 @@ namespace RulesLibrary.Rules
                 if (remainingOrder <= 0) break;
                 if (item.Item2 >= 0) continue;//Buyer can't resolve immediate shortage
                 // Both values are negative, so Max takes the smaller shortfall. Example: seller
-                // -3, our amount -5 trades -3, and the remaining order drops from 5 to 2.
-                var transactedAmount = Math.Max(item.Item2, ourAmount);
+                // -3, remaining order 5 trades -3, and the remaining order drops from 5 to 2.
+                var transactedAmount = Math.Max(item.Item2, -remainingOrder);
                 penalizedFromSellers += transactedAmount;
                 remainingOrder += transactedAmount;
                 var rivalTrader = state.City.RivalTraders[item.Item1];
                 rivalTrader.Exchange(new List<(ResourceType, int)> { (resource, transactedAmount) }, player, state, null, item.Item1, false, true);
             }
 
+            // When the total money left is not negative, the state covers what the sellers left.
+            // Otherwise the figure is the total minus our (negative) amount.
+            var penalizedFromState = outPutOrder.Item1 >= 0 ? remainingOrder : outPutOrder.Item1- ourAmount;
             if (penalizedFromState > 0)
             {
                 state.City.SetPrestige(-penalizedFromState, player, state);
