@@ -266,6 +266,8 @@ namespace RulesLibrary.Rules
         public (int amountIn, int amountOut, bool roundsInefficiently) ConversionAmount(ResourceType input, int amount, ResourceType output, PlayerState player, IGameState state)
         {
             var baseConversionRate = BaseConversionRate(input, output, player, state);
+            if (baseConversionRate.amountForOutput == 0)
+                return (amount, 0, amount != 0);
             // This uses integer division, so fractions are dropped. For example, a rate of (1, 3)
             // and an amount of 4 give 3 * 4 / 1 = 12.
             var amountOut = baseConversionRate.amountForInput * amount / baseConversionRate.amountForOutput;
