@@ -606,6 +606,7 @@ namespace RulesLibrary.Rules
                         player.AdjustInfluence(c);
                         state.City.SetPrestige(c, player, state);
                     }
+                    rewarded = true;
                 }
             }
             else if (rival == Rival.Milan)
