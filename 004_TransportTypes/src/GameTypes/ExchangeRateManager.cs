@@ -254,7 +254,7 @@ namespace TransportTypes.GameTypes{
         [JsonProperty] 
         public int Index { get; private set; }
         [JsonProperty] 
-        public TItem Type { get; }
+        public TItem Type { get; private set; }
 
         /// <summary>
         /// Returns the current rates (ask, bid) which is easy or hard, or cheap/expensive
