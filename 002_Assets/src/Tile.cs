@@ -469,8 +469,7 @@ public class Tile : MonoBehaviour, ITile
     }
 
     /// <summary>
-    /// Makes a detached CopyTile snapshot; the river sites are re-registered empty, so their
-    /// buildings are not copied.
+    /// Makes a detached CopyTile snapshot, with the river sites and the buildings placed on them.
     /// </summary>
     public ITile Copy()
     {
@@ -487,7 +486,7 @@ public class Tile : MonoBehaviour, ITile
             DucatsOnTile = this.DucatsOnTile,
             Defensiveness = this.Defensiveness.Copy()
         };
-        copy.CreateRiverSites(RiverSites.Keys.ToArray());
+        copy.RiverSites = new Dictionary<HexDirections, BuildingType>(RiverSites);
         return copy;
     }
 
