@@ -26,7 +26,7 @@ public class Account : MonoBehaviour
 
    public bool UseDevServer = true;
 
-   ManualResetEvent _loginGate = new ManualResetEvent(true);
+   AutoResetEvent _loginGate = new AutoResetEvent(true);
    bool? ServerValidatedOurLoginAttempt = null;
    int? ServerAccountCreationResult = null;
 

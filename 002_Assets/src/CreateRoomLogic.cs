@@ -7,7 +7,7 @@ using UnityEngine;
 public class CreateRoomLogic : MonoBehaviour
 {
     private static bool EnterRoom = false;
-    private static ManualResetEvent mre = new ManualResetEvent(true);
+    private static AutoResetEvent mre = new AutoResetEvent(true);
     private static RoomDetails Room;
     
     public void Init()

@@ -13,7 +13,7 @@ public class InGameConsole : MonoBehaviour
     float _consoleHeight;
     bool _needToPost = false;
 
-    private ManualResetEvent _mre;
+    private AutoResetEvent _mre;
 
     List<string> _condition = new List<string>();
     List<string> _stacktrace = new List<string>();
@@ -28,7 +28,7 @@ public class InGameConsole : MonoBehaviour
     {
         // Created signalled, so the first waiter gets through. Log messages can arrive on any
         // thread.
-        _mre = new ManualResetEvent(true);
+        _mre = new AutoResetEvent(true);
         Application.logMessageReceivedThreaded += ApplicationOnlogMessageReceivedThreaded;
     }
 
@@ -36,8 +36,6 @@ public class InGameConsole : MonoBehaviour
     {
         //block until we can acquire the lock
         _mre.WaitOne();
-        // WaitOne then Reset are two separate steps, so two threads can both pass before the
-        // Reset; the event only narrows access to the buffers.
         _mre.Reset();
 
         _condition.Add(condition);

@@ -11,7 +11,7 @@ public class LobbyLogic : MonoBehaviour
 {
     private static bool RefreshRooms = false;
     private static List<RoomDetails> Details = new List<RoomDetails>();
-    private static ManualResetEvent mre = new ManualResetEvent(true);
+    private static AutoResetEvent mre = new AutoResetEvent(true);
     private static string JoinMessage = null;
     private static RoomDetails RoomToJoin = null;
     private static bool UpdateJoinRoom = false;

@@ -58,7 +58,7 @@ public class LobbyRoomLogic : MonoBehaviour
     /// fields, then sets it again. It starts set, so the first caller gets through. Every path that
     /// resets it must set it again, or Update blocks the main thread for good.
     /// </summary>
-    private static ManualResetEvent mre = new ManualResetEvent(true);
+    private static AutoResetEvent mre = new AutoResetEvent(true);
 
     private GameManagerStruct? _loadedGame;
 

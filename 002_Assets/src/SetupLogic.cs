@@ -31,7 +31,7 @@ public class SetupLogic : MonoBehaviour
     /// Used as a simple lock: WaitOne followed by Reset claims it and Set releases it. It starts
     /// signalled, meaning free.
     /// </summary>
-    private ManualResetEvent _mre = new ManualResetEvent(true);
+    private AutoResetEvent _mre = new AutoResetEvent(true);
     private bool closed;
 
     /// <summary>

@@ -249,8 +249,7 @@ public class TradeModalLogic : TradeModalLogicBase
         // The UI lock is separate from _mre, so releasing add or delete buttons does not wait on,
         // or block, the network state lock.
         Monitor.Exit(_mre);
-        _uiLock.WaitOne();
-        _uiLock.Reset();
+        Monitor.Enter(_uiLock);
         try
         {
             if (addreleaseUiLock)
@@ -274,7 +273,7 @@ public class TradeModalLogic : TradeModalLogicBase
             FindObjectOfType<InGameConsole>().LogException(e);
 
         }
-        _uiLock.Set();
+        Monitor.Exit(_uiLock);
     }
 
     /// <summary>
@@ -314,17 +313,15 @@ public class TradeModalLogic : TradeModalLogicBase
     /// </summary>
     public static void ReleaseAddItemLock()
     {
-        _uiLock.WaitOne();
-        _uiLock.Reset();
+        Monitor.Enter(_uiLock);
         addreleaseUiLock = true;
-        _uiLock.Set();
+        Monitor.Exit(_uiLock);
     }
     public static void ReleaseDeleteItemLock()
     {
-        _uiLock.WaitOne();
-        _uiLock.Reset();
+        Monitor.Enter(_uiLock);
         deletereleaseUiLock = true;
-        _uiLock.Set();
+        Monitor.Exit(_uiLock);
     }
 
     /// <summary>
