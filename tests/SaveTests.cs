@@ -106,6 +106,9 @@ public class SaveTests
     public void ASavedGameLoadsWithEveryResourceAndTheTurn()
     {
         PlayInSetupScene(1);
+        // A tile farmed in this turn is still farmed when the game is loaded.
+        var state = GameManager.Info.Manager.GameState;
+        Assert.True(GameManager.Info.Manager.Rules.FarmResource(state.CurrentPlayer.OwnedTiles[0], state.CurrentPlayer, false, state, out _));
         var saved = Save("roundtrip");
 
         // The first turn's production hands out resources past the first saves' thirteen.
@@ -140,6 +143,8 @@ public class SaveTests
         PlayInSetupScene(1);
         var id = GameManager.Info.Manager.GameId.ToString();
         RunUntil(() => Query<AzureLogEntity>("dalnolixlogs", id).Count(x => x.Message.StartsWith("Board of")) == 1, 60);
+        // Each row keeps the level it was logged at.
+        Assert.Equal(RulesLibrary.Contracts.LogLevel.Normal, Query<AzureLogEntity>("dalnolixlogs", id).Single(x => x.Message.StartsWith("Seed:")).Level);
         Save("logged");
 
         LoadAndStart("logged", hold: false);
