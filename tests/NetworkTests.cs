@@ -111,6 +111,11 @@ public class NetworkTests
         LogIn(me);
         Type("click MultiplayerButton");
         RunUntil(() => GameObject.Find("LobbyPanel") != null);
+        // A room left before: its members are not counted in the next one.
+        Type("click CreateServerButton", $"type RoomNameInput {_room}-before", "type RoomPasswordInput secret", "click RoomCreateButton");
+        RunUntil(() => GameObject.Find("LobbyRoomPanel") != null);
+        Type("click QuitServerButton");
+        RunUntil(() => GameObject.Find("LobbyRoomPanel") == null);
         Type("click CreateServerButton", $"type RoomNameInput {_room}", "type RoomPasswordInput secret", "click RoomCreateButton");
         RunUntil(() => GameObject.Find("LobbyRoomPanel") != null);
         chat.InvokeAsync("JoinRoom", _room, "secret", other, "99", AppStartSettings.BuildVersion()).Wait();
