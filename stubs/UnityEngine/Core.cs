@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Object, GameObject, Component, Transform and the object registry.
-// Only the members 002_Assets/src uses, plus a few marked player helpers for the console player.
+// Only the members Assets/src uses, plus a few marked player helpers for the console player.
 using System;
 using System.Collections;
 using System.Collections.Generic;
