@@ -46,20 +46,20 @@ namespace DalnoLix.AI
             var otherPlayers = _state.Players.Where(x => x.ID != _me.ID).ToList();
             // Gap between the top influence and ours; it is zero when we lead, so greed only adds
             // score while we trail.
-            var highest = _state.Players.Max(x => x.influence) - _me.influence;
+            var influenceGap = _state.Players.Max(x => x.influence) - _me.influence;
             // Only a rival city ahead in prestige counts; a lead of our own clamps to zero.
             var prestigeDifference = Math.Max(0, _state.City.MaxPrestige(_rules) - _state.City.Prestige);
-            var washingtonSchoolCount = _me.Buildings.Count(Armory);
-            var otherWashingtonSchoolsCount = otherPlayers.Sum(x => x.Buildings.Count(Armory));
-            var courtsCount = _me.Buildings.Count(Hermitage);
-            var otherCourtsCount = otherPlayers.Sum(x => x.Buildings.Count(Hermitage));
-            var fireStationCount = _me.Buildings.Count(Transport);
-            var otherFireStationCount = otherPlayers.Sum(x => x.Buildings.Count(Transport));
+            var armoryCount = _me.Buildings.Count(Armory);
+            var otherArmoryCount = otherPlayers.Sum(x => x.Buildings.Count(Armory));
+            var hermitageCount = _me.Buildings.Count(Hermitage);
+            var otherHermitageCount = otherPlayers.Sum(x => x.Buildings.Count(Hermitage));
+            var transportCount = _me.Buildings.Count(Transport);
+            var otherTransportCount = otherPlayers.Sum(x => x.Buildings.Count(Transport));
 
             switch (type)
             {
                 case AnarchistLibrary:
-                    return 11f + (1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * highest;
+                    return 11f + (1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * influenceGap;
                 case BronxZoo:
                     return 10 + 2 * _desires.Filter(_rules.NaturalResources) + _desires.Filter(_rules.Goods) +
                            _desires.All().Sum(x => _me.ExchangeRates.Max(x.resource) ? 0 : 4);
@@ -96,16 +96,16 @@ namespace DalnoLix.AI
                 case Antenna:
                     return 1 + 5 * _desires.Pressure(ResourceType.Sand) + (_desires.Surplus(ResourceType.Cola) ? 20 : _me.GetAmount(ResourceType.Wheat) > 0 ? 10 : 0);
                 case Chapel:
-                    return 0 + 3 * (1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * highest;
+                    return 0 + 3 * (1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * influenceGap;
                 case General:
                     return .5f * _hospitalPressure;
                 case Courthouse:
-                    return .5f * ((1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * highest);
+                    return .5f * ((1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * influenceGap);
                 case Barracks:
                     // Zero whenever we own no Barracks or greed is zero.
                     return 3 * _greedFactor * (_me.Buildings.Count(Barracks) * (_me.OwnedTiles.Count / 2));
                 case Cruiser:
-                    return _desires.Pressure(ResourceType.Premium) + _desires.Pressure(ResourceType.Personality) + washingtonSchoolCount * (2 * _desires.Pressure(ResourceType.Energy) + 2 * _desires.Pressure(ResourceType.Corruption) + 2 * _desires.Pressure(ResourceType.Premium) + 3 * _desires.Pressure(ResourceType.Personality)) + otherWashingtonSchoolsCount * (_desires.Pressure(ResourceType.Energy) + _desires.Pressure(ResourceType.Corruption) + _desires.Pressure(ResourceType.Premium) + 2 * _desires.Pressure(ResourceType.Personality));
+                    return _desires.Pressure(ResourceType.Premium) + _desires.Pressure(ResourceType.Personality) + armoryCount * (2 * _desires.Pressure(ResourceType.Energy) + 2 * _desires.Pressure(ResourceType.Corruption) + 2 * _desires.Pressure(ResourceType.Premium) + 3 * _desires.Pressure(ResourceType.Personality)) + otherArmoryCount * (_desires.Pressure(ResourceType.Energy) + _desires.Pressure(ResourceType.Corruption) + _desires.Pressure(ResourceType.Premium) + 2 * _desires.Pressure(ResourceType.Personality));
                 case Stock:
                     return _desires.Pressure(ResourceType.Energy) * 2.5f;
                 case Submarine:
@@ -114,10 +114,10 @@ namespace DalnoLix.AI
                     return 2 * _desires.Filter(_rules.NaturalResources) + _desires.Filter(_rules.Goods) +
                            (_desires.All().Any(x => !_me.ExchangeRates.Max(x.resource)) ? 4 : 0);
                 case UrgentCare:
-                    return 2 * _desires.Pressure(ResourceType.Cotton) + courtsCount * 2 + otherCourtsCount + 
+                    return 2 * _desires.Pressure(ResourceType.Cotton) + hermitageCount * 2 + otherHermitageCount + 
                            _desires.Pressure(ResourceType.Toxins);
                 case Shell:
-                    return 2 * _desires.Pressure(ResourceType.Wheat) + otherFireStationCount * 2 + fireStationCount +
+                    return 2 * _desires.Pressure(ResourceType.Wheat) + otherTransportCount * 2 + transportCount +
                            _desires.Pressure(ResourceType.Voters);
                 case PrisonVI:
                     return int.MaxValue;
@@ -126,19 +126,17 @@ namespace DalnoLix.AI
                 case Powplant:
                     // Sums the garrison on every tile of each rival who borders one of our tiles,
                     // not an average; it is zero when no rival borders us.
-                    float avg = otherPlayers.Where(p => p.ID != _me.ID && p.OwnedTiles.Any(tile => tile.Neighbours(_state.GameTiles, 1).Any(x => x.Owner != null && x.Owner == _me.ID))).Sum(x => x.OwnedTiles.Sum(y => y.GetDefensiveness().Garrison));
-                    return avg;
+                    return otherPlayers.Where(p => p.ID != _me.ID && p.OwnedTiles.Any(tile => tile.Neighbours(_state.GameTiles, 1).Any(x => x.Owner != null && x.Owner == _me.ID))).Sum(x => x.OwnedTiles.Sum(y => y.GetDefensiveness().Garrison));
                 case FakeBuildingSlot:
                     return int.MaxValue;
                 case Picketline:
                     return int.MaxValue;
                 case FightClub:
-                    return _desires.Pressure(ResourceType.Personality) + washingtonSchoolCount * (2 * _desires.Pressure(ResourceType.Corruption) + 2 * _desires.Pressure(ResourceType.Premium) + 2 * _desires.Pressure(ResourceType.Personality)) + otherWashingtonSchoolsCount * (_desires.Pressure(ResourceType.Corruption) + _desires.Pressure(ResourceType.Premium) + 2 * _desires.Pressure(ResourceType.Personality));
+                    return _desires.Pressure(ResourceType.Personality) + armoryCount * (2 * _desires.Pressure(ResourceType.Corruption) + 2 * _desires.Pressure(ResourceType.Premium) + 2 * _desires.Pressure(ResourceType.Personality)) + otherArmoryCount * (_desires.Pressure(ResourceType.Corruption) + _desires.Pressure(ResourceType.Premium) + 2 * _desires.Pressure(ResourceType.Personality));
                 case Mystery_Ballot:
-                    float defenseSum = otherPlayers.Where(p => p.ID != _me.ID && p.OwnedTiles.Any(tile => tile.Neighbours(_state.GameTiles, 1).Any(x => x.Owner != null && x.Owner == _me.ID))).Sum(x => x.OwnedTiles.Sum(y => y.GetDefensiveness().Garrison)) * .5f + _raidScores;
-                    return defenseSum;
+                    return otherPlayers.Where(p => p.ID != _me.ID && p.OwnedTiles.Any(tile => tile.Neighbours(_state.GameTiles, 1).Any(x => x.Owner != null && x.Owner == _me.ID))).Sum(x => x.OwnedTiles.Sum(y => y.GetDefensiveness().Garrison)) * .5f + _raidScores;
                 case Tower:
-                    return .25f * ((1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * highest);
+                    return .25f * ((1 - _greedFactor) * prestigeDifference + 2 * _greedFactor * influenceGap);
                 case Gem_Mine:
                     return _desires.Filter(_rules.NaturalResources) + (_desires.All().Any(x => !_me.ExchangeRates.Max(x.resource)) ? 2 : 0);
                 case Museum_Speecial:
@@ -154,8 +152,6 @@ namespace DalnoLix.AI
         /// </summary>
         public int Compare(Move moveA, Move moveB)
         {
-            var x = moveA?.Building;
-            var y = moveB?.Building;
             if (moveA == null) return moveB == null ? 0 : -1;
             if (moveB == null) return 1;
 

@@ -82,18 +82,18 @@ namespace DalnoLix.AI
                 case PublicWorkType.GiantStatue:
                     // Counts each foreign garrisoned tile once, even when it borders several owned
                     // tiles.
-                    var result = new HashSet<Vector3>();
+                    var countedTiles = new HashSet<Vector3>();
                     int extraGuards = 0;
                     foreach (var tile in _me.OwnedTiles)
                     {
                         var foreignOccupied = tile.Neighbours(_state.GameTiles, 1).Where(t => t.Owner != _me.ID && t.GetDefensiveness().Garrison > 0);
                         foreach (var foreign in foreignOccupied)
                         {
-                            if (result.Contains(foreign.coordinate))
+                            if (countedTiles.Contains(foreign.coordinate))
                                 continue;
 
                             extraGuards += foreign.GetDefensiveness().Garrison;
-                            result.Add(foreign.coordinate);
+                            countedTiles.Add(foreign.coordinate);
                         }
                     }
                     // Ownership swings the score by 16; the garrison total does not depend on the

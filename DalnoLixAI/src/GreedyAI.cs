@@ -171,13 +171,12 @@ namespace DalnoLix.AI
             var copy = GameState.Copy(Rules);
                 if (_runLogicOnThread)
                 {
-                    var result = await Task.Run(() =>
+                    _moves = await Task.Run(() =>
                     {
                         Thread.Sleep(1000);
                         return PossibleMoves(_player, copy);
                     }
                     );
-                    _moves = result;
                 }
                 else _moves = PossibleMoves(_player, copy);
 
@@ -308,8 +307,8 @@ namespace DalnoLix.AI
                             var defendValues = Rules.GetDefendValues(owner, tileToBePillaged, GameState);
                             var neighboringTiles = tileToBePillaged.Neighbours(GameState.GameTiles).Where(x => x.Owner is { } && x.Owner == _player.ID).ToList();
                             int[] losses = new int[neighboringTiles.Count];
-                            int gStrength = neighboringTiles.Sum(x => x.GetDefensiveness().Garrison);
-                            var result = new PillageResult(attackValues.Total, defendValues.Total, gStrength, tileToBePillaged.GetDefensiveness().Garrison);
+                            int attackingWeapons = neighboringTiles.Sum(x => x.GetDefensiveness().Garrison);
+                            var result = new PillageResult(attackValues.Total, defendValues.Total, attackingWeapons, tileToBePillaged.GetDefensiveness().Garrison);
                             cumulativeRaidScores += result.RaidScore;
                             // Losses are spread round-robin over adjacent own tiles; for example,
                             // 5 losses over 2 tiles gives 3 and 2.
@@ -386,11 +385,11 @@ namespace DalnoLix.AI
             // Phases are indexed 0 to 2; any other value throws.
             switch (GameState.CurrentPhase)
             {
-                case 0:
+                case Phases.PhaseOne:
                     return RankPhaseOneMoves(moves);
-                case 1:
+                case Phases.PhaseTwo:
                     return RankPhaseTwoMoves(moves);
-                case 2:
+                case Phases.PhaseThree:
                     return RankPhaseThreeMoves(moves);
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -437,7 +436,7 @@ namespace DalnoLix.AI
             // example, with 1000 starting value and 400 already spent, a 250 tile gives 650/1000 =
             // 0.65 and is filtered out. When startingGoldForPhase is 0, any tile with a positive
             // cost is excluded.
-            var availableTilePurchases = tilePurchases.Where(x => tilesBought <= 5 && (x.Parameters[0].Amount + moneySpentOnTiles) / (float)startingGoldForPhase <= 0.6f);
+            var availableTilePurchases = tilePurchases.Where(x => tilesBought <= 5 && (x.Parameters[0].Amount + moneySpentOnTiles) / startingGoldForPhase <= 0.6f);
             var ordered = availableTilePurchases.OrderByDescending(x => x, new BasicTilePurchaseComparer(GameState));
 
             // Pass is appended after the ranked purchases as the fallback. If there is no Pass

@@ -54,14 +54,14 @@ namespace DalnoLix.AI
         /// </summary>
         private int GetFactorStage(Move m)
         {
-            var tileX = _state.GameTiles.All().FirstOrDefault(x => x.PublicWorkType == m.PublicWorkType);
+            var publicWorkTile = _state.GameTiles.All().FirstOrDefault(x => x.PublicWorkType == m.PublicWorkType);
             int score = 0;
 
-            if (tileX != null)
+            if (publicWorkTile != null)
             {
                 // An own tile adds 20; a tile next to an own tile adds 15.
-                if (tileX.Owner == _player.ID) score += 20;
-                else if (tileX.Neighbours(_state.GameTiles, 1).Any(x => x.Owner == _player.ID)) score += 15;
+                if (publicWorkTile.Owner == _player.ID) score += 20;
+                else if (publicWorkTile.Neighbours(_state.GameTiles, 1).Any(x => x.Owner == _player.ID)) score += 15;
 
                 PublicWork pw = _state.PublicWorks[m.PublicWorkType];
                 // Fewer stages left scores higher, for example 3 stages left adds 12.
@@ -79,7 +79,7 @@ namespace DalnoLix.AI
                         score += 4;
                         break;
                     case PublicWorkType.HangingGardens:
-                        score += tileX.Neighbours(_state.GameTiles, 1).Count(x => x.Owner == _player.ID && x.TileType == TileType.Plain) * 4;
+                        score += publicWorkTile.Neighbours(_state.GameTiles, 1).Count(x => x.Owner == _player.ID && x.TileType == TileType.Plain) * 4;
                         break;
                 }
 

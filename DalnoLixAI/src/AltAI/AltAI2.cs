@@ -430,19 +430,19 @@ namespace DalnoLix.AI.AltAI
                     var attackValues = Rules.GetAttackValues(player, pillageTile, stateToUse);
                     var defender = stateToUse.Players.First(x => x.ID == pillageTile.Owner);
                     var defendValues = Rules.GetDefendValues(defender, pillageTile, stateToUse);
-                    var defenders = pillageTile.Neighbours(stateToUse.GameTiles).Where(x => x.Owner == player.ID).ToList();
-                    var temp = new int[defenders.Count];
-                    var garrison = defenders.Sum(x => x.GetDefensiveness().Garrison);
+                    var attackingTiles = pillageTile.Neighbours(stateToUse.GameTiles).Where(x => x.Owner == player.ID).ToList();
+                    var lossesPerTile = new int[attackingTiles.Count];
+                    var garrison = attackingTiles.Sum(x => x.GetDefensiveness().Garrison);
                     var result = new PillageResult(attackValues.Total, defendValues.Total, garrison, pillageTile.GetDefensiveness().Garrison);
                     // Attacker losses are spread round-robin over this player's neighbouring
                     // tiles. For example, 5 losses over 2 tiles gives 3 and 2.
                     for (var i = 0; i < result.AttackersLost; i++)
-                        temp[i % defenders.Count]++;
+                        lossesPerTile[i % attackingTiles.Count]++;
                     var selectedResourcesToPillage = SelectResourcesToPillage(result.RaidScore, player, defender, stateToUse);
 
                     var losers = new List<(ITile, int)>();
-                    for (var i = 0; i < defenders.Count; i++)
-                        losers.Add((defenders[i], temp[i]));
+                    for (var i = 0; i < attackingTiles.Count; i++)
+                        losers.Add((attackingTiles[i], lossesPerTile[i]));
                     throw new NotImplementedException("we will need to figure out how to get the used attacks for AIs now. Shouldn't break anything, but eventually the AIs will need to learn");
                 case MoveType.BuildPublicWork:
                 case MoveType.AddStageToPublicWork:

@@ -258,7 +258,7 @@ namespace DalnoLix.AI.AltAI
             // zero check avoids dividing by zero when there are no variables. This line must stay
             // after the last constant is added, because result.Count is read here; constants added
             // below it would not be counted.
-            var total = variables.Count == 0 ? 0 : Math.Max(1, result.Count / variables.Count);
+            var variableWeight = variables.Count == 0 ? 0 : Math.Max(1, result.Count / variables.Count);
             // Since C# 5 the foreach variable is a fresh copy on each pass, so each lambda below
             // reads its own variable name and not the last one.
             foreach (var variableName in variables)
@@ -267,7 +267,7 @@ namespace DalnoLix.AI.AltAI
                 // game state is read only when the leaf is evaluated, not when it is built.
                 result.Add(new Terminator<IGameState, float>()
                 {
-                    Probability = () => total,
+                    Probability = () => variableWeight,
                     Name = variableName,
                     Value = (x) => x.GetVariable(null, variableName)
                 });

@@ -16,7 +16,7 @@ namespace DalnoLix.AI.AltAI
     /// </summary>
     public class DalnoLixSimulationFactory : ISimulationFactory<IGameState, float, float>
     {
-        private IGameManagerFactory<IGameState, float, float> _manager;
+        private IGameManagerFactory<IGameState, float, float> _managerFactory;
         private IGameBoardFactory _factory;
 
         private string runFolderName;
@@ -59,7 +59,7 @@ namespace DalnoLix.AI.AltAI
             IGameManagerFactory<IGameState, float, float> manager,
             IGameBoardFactory factory)
         {
-            _manager = manager;
+            _managerFactory = manager;
             _factory = factory;
             // The run folder must be chosen before GetFolderName, which builds its path from
             // runFolderName.
@@ -100,7 +100,7 @@ namespace DalnoLix.AI.AltAI
             return new DalnoLixSimulator(
                 $"{folderName}/log_{simCount}",
                 "AltAI",
-                _manager,
+                _managerFactory,
                 _factory);
         }
     }

@@ -194,13 +194,13 @@ namespace DalnoLix.AI.AltAI
             if (fitnessPreviousGen.Count > 0) //false at start
                 RevalidateFitness(generation, fitnessPreviousGen);
 
-            int influencemult = 10;
-            int ensurebeatrival = 10000;
+            int prestigeMultiplier = 10;
+            int belowTargetPenalty = 10000;
 
-            int fit = ourprestige * influencemult;
+            int fit = ourprestige * prestigeMultiplier;
 
             if (ourprestige < _prestige)
-                fit -= ensurebeatrival;
+                fit -= belowTargetPenalty;
 
             fit += ourInfluence - rivalInfluence;
 

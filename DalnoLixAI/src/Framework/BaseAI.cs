@@ -212,19 +212,19 @@ namespace DalnoLix.AI.Framework
 
         private List<Move> GetGarrisonMoves(PlayerState player, IGameState state)
         {
-            int numberOfFortifications = 0;
+            int existingGarrison = 0;
             List<Move> moves = new List<Move>();
             foreach (ITile tile in state.GameTiles.All())
             {
                 if (Rules.GarrisonTile(tile, player, 0, true, out _))
                 {
-                    numberOfFortifications += tile.GetDefensiveness().Garrison;
+                    existingGarrison += tile.GetDefensiveness().Garrison;
                     moves.Add(MoveFactory.CreateGarrisonMove(tile.coordinate, Rules.GetGarrisonPrice(player)));
                 }
             }
             // With no existing garrison on any eligible tile and no weapons, no garrison move is
             // offered at all.
-            if (numberOfFortifications == 0 && player.GetAmount(ResourceType.Weapons) == 0) return new List<Move>();
+            if (existingGarrison == 0 && player.GetAmount(ResourceType.Weapons) == 0) return new List<Move>();
             return moves;
         }
 
@@ -301,7 +301,7 @@ namespace DalnoLix.AI.Framework
 	        List<Move> moves = new List<Move>();
 	        foreach (BuildingType buildingType in Rules.Buildings(BuildingLevel.One)){
                 // Type 0 and InnovationGuild are never offered as level-one builds.
-                if (buildingType == 0 || buildingType == BuildingType.InnovationGuild) continue;
+                if (buildingType == BuildingType.None || buildingType == BuildingType.InnovationGuild) continue;
                 List<ValueTuple<Vector3, List<Move>, int>> positions = new List<ValueTuple<Vector3, List<Move>, int>>();
                 foreach (ITile tile in state.GameTiles.All())
                 {
@@ -428,8 +428,6 @@ namespace DalnoLix.AI.Framework
 		    // Workers are reserved on a copy so the check leaves the real player state untouched.
 		    PlayerState inventory = Inventory(player, Rules);
 
-		    List<Move> moves = new List<Move>();
-
 		    (ResourceType resource, int amount) ducat = (ResourceType.Ducat, 0);
 		    List<(ResourceType, int)> shortageCalculation = new List<(ResourceType, int)>();
 
@@ -499,7 +497,7 @@ namespace DalnoLix.AI.Framework
 		    }
 		    else
 		    {
-			    int cost1;
+			    int bankCost;
 			    var (rivalAmount,rivalCost) = (0,0);
 			    var rivalHasThisResource = player.ExchangeRates.RivalRateTypes().Contains(shortage.resource);
 				if (rivalHasThisResource)
@@ -516,14 +514,14 @@ namespace DalnoLix.AI.Framework
 					rivalHasThisResource = rivalCost <= ducat.amount;
 				}
 				
-				cost1 = System.Math.Abs(state.City.RivalTraders[state.City.Rivals[0]].GetRate(shortage.resource, player, state, shortage.amount));
-	            bool hasEnoughDucatsForBank = cost1 <= ducat.amount;
+				bankCost = System.Math.Abs(state.City.RivalTraders[state.City.Rivals[0]].GetRate(shortage.resource, player, state, shortage.amount));
+	            bool hasEnoughDucatsForBank = bankCost <= ducat.amount;
 
 	            // When both trades are affordable, the rival is used only if strictly cheaper, so
 	            // a tie goes to the bank.
 	            if (hasEnoughDucatsForBank & rivalHasThisResource)
 	            {
-		            if (rivalCost < cost1)
+		            if (rivalCost < bankCost)
 		            {
 			            return new List<Move> {MoveFactory.CreateRivalTradeMove(shortage.resource, rivalAmount)};
 		            }

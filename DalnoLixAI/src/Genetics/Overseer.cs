@@ -134,7 +134,7 @@ namespace DalnoLix.AI.Genetics
             IOverseer<T, TF> newOverseer = Clone();
             // Cloning a node with newOverseer registers the copied nodes in that overseer through
             // AddSequence, which also sets its Root.
-            var cloneRoot = Root.Clone(newOverseer, null);
+            Root.Clone(newOverseer, null);
 
             return newOverseer;
         }
@@ -202,70 +202,69 @@ namespace DalnoLix.AI.Genetics
         }
         void NaiveMutate()
         {
-            HashSet<Guid> crossoverIDs = new HashSet<Guid>();
+            HashSet<Guid> visitedIDs = new HashSet<Guid>();
 
-            List<IGeneticSequence<T, TF>> crossovers = new List<IGeneticSequence<T, TF>>();
+            List<IGeneticSequence<T, TF>> mutationPoints = new List<IGeneticSequence<T, TF>>();
             // The root may be picked for mutation, unlike during crossover.
-            TraverseAndGather(Root, false, MutationChance, ref crossovers, ref crossoverIDs, true);
+            TraverseAndGather(Root, false, MutationChance, ref mutationPoints, ref visitedIDs, true);
 
-            if (crossovers.Count == 0)
-                crossovers.Add(_sequences.ElementAt(_random.Next(0, Count)).Value);
+            if (mutationPoints.Count == 0)
+                mutationPoints.Add(_sequences.ElementAt(_random.Next(0, Count)).Value);
 
-            foreach (var crossoverPoint in crossovers)
+            foreach (var mutationPoint in mutationPoints)
             {
                 // A node whose ancestor was replaced earlier in this loop is no longer registered,
                 // so it is skipped.
-                if (!_sequences.ContainsKey(crossoverPoint.ID))
+                if (!_sequences.ContainsKey(mutationPoint.ID))
                     continue;
 
                 //Change type or subtype
-                int prob = crossoverPoint.Parent == null ? 1 : _random.Next(1, 3);
+                int mutationKind = mutationPoint.Parent == null ? 1 : _random.Next(1, 3);
 
-                if (crossoverPoint.SequenceType == SequenceType.Terminator)
+                if (mutationPoint.SequenceType == SequenceType.Terminator)
                 {
-                    if (prob == 1)
+                    if (mutationKind == 1)
                     {
                         //Change
-                        var terminatorOpts = _terminators.Where(x => x.ID != crossoverPoint.SequenceTypeId).ToList();
+                        var terminatorOpts = _terminators.Where(x => x.ID != mutationPoint.SequenceTypeId).ToList();
 
                         // This throws when the terminator list holds only the current terminator.
-                        crossoverPoint.Mutate(terminatorOpts[_random.Next(0, terminatorOpts.Count)]);
+                        mutationPoint.Mutate(terminatorOpts[_random.Next(0, terminatorOpts.Count)]);
                     }
                     else
                     {
                         // A terminator grows into an operator with terminator children. The
                         // arguments 1 and 1 force exactly one operator level.
-                        IGeneticSequence<T, TF> newSeq = GenerateRandom(1, 1, crossoverPoint.Parent);
+                        IGeneticSequence<T, TF> newSeq = GenerateRandom(1, 1, mutationPoint.Parent);
 
-                        if (crossoverPoint.Parent.Left.ID == crossoverPoint.ID)
-                            ReplaceSequence(crossoverPoint.Parent.Left.ID, (o, p) => newSeq);
-                        else if (crossoverPoint.Parent.Right.ID == crossoverPoint.ID)
-                            ReplaceSequence(crossoverPoint.Parent.Right.ID, (o, p) => newSeq);
+                        if (mutationPoint.Parent.Left.ID == mutationPoint.ID)
+                            ReplaceSequence(mutationPoint.Parent.Left.ID, (o, p) => newSeq);
+                        else if (mutationPoint.Parent.Right.ID == mutationPoint.ID)
+                            ReplaceSequence(mutationPoint.Parent.Right.ID, (o, p) => newSeq);
                     }
                 }
                 else
                 {
-                    if (prob == 1)
+                    if (mutationKind == 1)
                     {
-                        var operatorOpts = _operators.Where(x => x.ID != crossoverPoint.SequenceTypeId).ToList();
+                        var operatorOpts = _operators.Where(x => x.ID != mutationPoint.SequenceTypeId).ToList();
 
-                        crossoverPoint.Mutate(operatorOpts[_random.Next(0, operatorOpts.Count)]);
+                        mutationPoint.Mutate(operatorOpts[_random.Next(0, operatorOpts.Count)]);
                     }
                     else
                     {
                         // An operator shrinks to a single terminator. With 0 and 0 a terminator is
                         // forced.
-                        IGeneticSequence<T, TF> newSeq = GenerateRandom(0, 0, crossoverPoint.Parent);
-                        IGeneticSequence<T, TF> addedOperator;
-                        if (crossoverPoint.Parent.Left.ID == crossoverPoint.ID)
+                        IGeneticSequence<T, TF> newSeq = GenerateRandom(0, 0, mutationPoint.Parent);
+                        if (mutationPoint.Parent.Left.ID == mutationPoint.ID)
                         {
-                            addedOperator = crossoverPoint.Parent.Left.Clone(null, null);
-                            ReplaceSequence(crossoverPoint.Parent.Left.ID, (o, p) => newSeq);
+                            mutationPoint.Parent.Left.Clone(null, null);
+                            ReplaceSequence(mutationPoint.Parent.Left.ID, (o, p) => newSeq);
                         }
-                        else if (crossoverPoint.Parent.Right.ID == crossoverPoint.ID)
+                        else if (mutationPoint.Parent.Right.ID == mutationPoint.ID)
                         {
-                            addedOperator = crossoverPoint.Parent.Right.Clone(null, null);
-                            ReplaceSequence(crossoverPoint.Parent.Right.ID, (o, p) => newSeq);
+                            mutationPoint.Parent.Right.Clone(null, null);
+                            ReplaceSequence(mutationPoint.Parent.Right.ID, (o, p) => newSeq);
                         }
                     }
                 }

@@ -118,7 +118,7 @@ namespace DalnoLix.AI.Genetics
             {
                 MaxDegreeOfParallelism = 8
             };
-            var stackout = Parallel.ForEach(_participants, pOptions, x =>
+            Parallel.ForEach(_participants, pOptions, x =>
             {
                 x.Simulation.Simulate(x.Algorithm.Root, data);
             });
@@ -314,9 +314,9 @@ namespace DalnoLix.AI.Genetics
                     // The second parent is drawn with the first passed to Execute, so the two are
                     // picked as separate candidates.
                     var low = (reusable.Execute(high) as TournamentRandomizer<T, TF, TR>).Data;
-                    var splits = high.Data.Algorithm.Crossover(low.Algorithm);
-                    collections.NewOverseerList.Add(splits[0].Overseer);
-                    collections.NewOverseerList.Add(splits[1].Overseer);
+                    var children = high.Data.Algorithm.Crossover(low.Algorithm);
+                    collections.NewOverseerList.Add(children[0].Overseer);
+                    collections.NewOverseerList.Add(children[1].Overseer);
                     newCreations += 2;
                     crossoverWatch.Stop();
 
@@ -326,15 +326,15 @@ namespace DalnoLix.AI.Genetics
                     {
 
                         analysisWatch.Start();
-                        var based = _parser.Parse(splits[0].Overseer.Root.ToString());
-                        var basei = _parser.Parse(splits[1].Overseer.Root.ToString());
+                        var firstChildFunction = _parser.Parse(children[0].Overseer.Root.ToString());
+                        var secondChildFunction = _parser.Parse(children[1].Overseer.Root.ToString());
                         analysisWatch.Stop();
 
                         IAlgorithmAnalysisData child1Data = _analysisFactory.Create();
-                        PopulateAnalysisData(ref child1Data, splits[0].Overseer.ID, CreationType.Offspring, based, new List<Guid> { high.Data.Algorithm.ID, low.Algorithm.ID });
+                        PopulateAnalysisData(ref child1Data, children[0].Overseer.ID, CreationType.Offspring, firstChildFunction, new List<Guid> { high.Data.Algorithm.ID, low.Algorithm.ID });
 
                         IAlgorithmAnalysisData child2Data = _analysisFactory.Create();
-                        PopulateAnalysisData(ref child2Data, splits[1].Overseer.ID, CreationType.Offspring, basei, new List<Guid> { high.Data.Algorithm.ID, low.Algorithm.ID });
+                        PopulateAnalysisData(ref child2Data, children[1].Overseer.ID, CreationType.Offspring, secondChildFunction, new List<Guid> { high.Data.Algorithm.ID, low.Algorithm.ID });
 
                         _analyser.AddAnalysisAlgorithm(child1Data, GenerationCount);
                         _analyser.AddAnalysisAlgorithm(child2Data, GenerationCount);
@@ -437,13 +437,9 @@ namespace DalnoLix.AI.Genetics
             adapt_crossover_times.Add(crossoverTimes);
             adapt_selection_times.Add(selectionTimes);
 
-            var analy = string.Join(",", adapt_analysis_times);
-            var cross = string.Join(",", adapt_crossover_times);
-            var sele = string.Join(",", adapt_selection_times);
-
             postWatch.Start();
 
-            List<Task> childTasksa = new List<Task>();
+            List<Task> fillTasks = new List<Task>();
             // Any shortfall left by the four quotas is filled with random algorithms, so the next
             // generation reaches PopulationSize. If the tasks overshot, missing is zero or
             // negative and nothing is added.
@@ -451,18 +447,18 @@ namespace DalnoLix.AI.Genetics
             for (var i = missing; i > 0; i--)
             {
 
-                childTasksa.Add(Task.Factory.StartNew(injectionTask));
+                fillTasks.Add(Task.Factory.StartNew(injectionTask));
             }
-            Task.WaitAll(childTasksa.ToArray());
+            Task.WaitAll(fillTasks.ToArray());
 
             postWatch.Stop();
 
             // New algorithms are wrapped in simulation data in bulk. Survivors that can be reused
             // keep their existing data and are appended after them.
             _simulationFactory.Collect(collections.NewOverseerList);
-            var tempSum = _datafactory.CreateBulk(collections.NewOverseerList, _simulationFactory);
-            tempSum.AddRange(collections.FinalList);
-            _participants = tempSum;
+            var nextParticipants = _datafactory.CreateBulk(collections.NewOverseerList, _simulationFactory);
+            nextParticipants.AddRange(collections.FinalList);
+            _participants = nextParticipants;
             // The new population is unsorted, so the next Rank call must sort it again.
             _ranked = false;
 
@@ -539,8 +535,6 @@ namespace DalnoLix.AI.Genetics
 
             string[] seqOperations = algorithm.Split(';');
 
-            int processingIndex = 0;
-            IGeneticSequence<T, TF> parentSequence = null;
             try
             {
                 return ImportSequenceLoop(overseer, seqOperations) ? overseer : null;
@@ -672,9 +666,8 @@ namespace DalnoLix.AI.Genetics
             // The acceptable simulation is wrapped as tournament data so the comparer can rank it
             // against the current best. Any result from Compare that is not positive counts as acceptable,
             // so a tie with the threshold also stops training.
-            var never = _comparer.Compare(_participants[0], _datafactory.Create(null, _acceptable));
-            var flag = never <= 0;
-            return (flag, _participants[0].Simulation.Result, _acceptable.Result);
+            var isAcceptable = _comparer.Compare(_participants[0], _datafactory.Create(null, _acceptable)) <= 0;
+            return (isAcceptable, _participants[0].Simulation.Result, _acceptable.Result);
 
 
         }
