@@ -237,8 +237,8 @@ namespace RulesLibrary.Implementations
             {
                 return (0,0);
             }
-            int resourceInt = (int)resource;
-            return (_absResourcesBoughtFromBankThisTurn[resourceInt], _absResourcesSoldToBankThisTurn[resourceInt]);
+            int resourceIndex = (int)resource;
+            return (_absResourcesBoughtFromBankThisTurn[resourceIndex], _absResourcesSoldToBankThisTurn[resourceIndex]);
         }
 
         public (int negativeLimit, int positiveLimit) GetTurnPurchasingLimits(ResourceType resource, PlayerState player, IGameState gameState, Rival rival)
@@ -273,15 +273,15 @@ namespace RulesLibrary.Implementations
                 maxLimit = int.MinValue;
                 return true;
             }
-            var fixResource = (int)resource;
+            var resourceIndex = (int)resource;
             if (amountToBank > 0)
             {
-                maxLimit = GetTurnPurchasingLimits(resource, player, state, rival).positiveLimit - _absResourcesSoldToBankThisTurn[fixResource];
+                maxLimit = GetTurnPurchasingLimits(resource, player, state, rival).positiveLimit - _absResourcesSoldToBankThisTurn[resourceIndex];
                 return maxLimit >= amountToBank;
             }
             else
             {
-                maxLimit = GetTurnPurchasingLimits(resource, player, state, rival).negativeLimit - _absResourcesBoughtFromBankThisTurn[fixResource];
+                maxLimit = GetTurnPurchasingLimits(resource, player, state, rival).negativeLimit - _absResourcesBoughtFromBankThisTurn[resourceIndex];
                 return maxLimit >= System.Math.Abs(amountToBank);
             }
         }
@@ -292,9 +292,9 @@ namespace RulesLibrary.Implementations
         /// </summary>
         public (int buyRate, int sellRate) GetRates(ResourceType resource, PlayerState player, IGameState state)
         {
-            int fixResource = (int)resource;
-            int buyRate = _rules.GetBankRate(resource, player, state, false, _sellRates[fixResource], _netResourcesSoldThisTurn[fixResource]);
-            int sellRate = _rules.GetBankRate(resource, player, state, true, _sellRates[fixResource], _netResourcesSoldThisTurn[fixResource]);
+            int resourceIndex = (int)resource;
+            int buyRate = _rules.GetBankRate(resource, player, state, false, _sellRates[resourceIndex], _netResourcesSoldThisTurn[resourceIndex]);
+            int sellRate = _rules.GetBankRate(resource, player, state, true, _sellRates[resourceIndex], _netResourcesSoldThisTurn[resourceIndex]);
             return (buyRate, sellRate);
         }
 
@@ -348,8 +348,8 @@ namespace RulesLibrary.Implementations
             {
                 return int.MaxValue;
             }
-            int fixResource = (int)resource;
-            return amountTradedToBank * _rules.GetBankRate(resource, player, state, amountTradedToBank > 0, _sellRates[fixResource], _netResourcesSoldThisTurn[fixResource]);
+            int resourceIndex = (int)resource;
+            return amountTradedToBank * _rules.GetBankRate(resource, player, state, amountTradedToBank > 0, _sellRates[resourceIndex], _netResourcesSoldThisTurn[resourceIndex]);
         }
 
         /// <summary>
@@ -376,13 +376,12 @@ namespace RulesLibrary.Implementations
             {
                 int negativeChange = 0;
                 bool purchase = aResource.Amount > 0;
-                int maxAmount;
-                if (!overrideLimit && !CanTradeResource(aResource.Resource, aResource.Amount, player, state, rival, out maxAmount))
+                if (!overrideLimit && !CanTradeResource(aResource.Resource, aResource.Amount, player, state, rival, out _))
                 {
                     return false;
                 }
-                var fixresource = (int)aResource.Resource;
-                negativeChange = aResource.Amount * _rules.GetBankRate(aResource.Resource, player, state, purchase, _sellRates[fixresource], _netResourcesSoldThisTurn[fixresource]);
+                var resourceIndex = (int)aResource.Resource;
+                negativeChange = aResource.Amount * _rules.GetBankRate(aResource.Resource, player, state, purchase, _sellRates[resourceIndex], _netResourcesSoldThisTurn[resourceIndex]);
                 totalDucatsProfit += negativeChange;
                 // The ducat effect is stored with the opposite sign for the player side, and the
                 // resource amount is stored unchanged for the bank side.
@@ -409,22 +408,22 @@ namespace RulesLibrary.Implementations
                 _rules.AdjustBasedOnResourceExchange(anExchange, player, _state);
                 ResourceType myResource = (ResourceType)anExchange.Resource;
                 IncrementAmount(myResource, anExchange.Amount);
-                int fixSell = (int)myResource;
+                int resourceIndex = anExchange.Resource;
                 // Subtracting here makes the net tally count purchases as positive and sales as
                 // negative.
-                _netResourcesSoldThisTurn[fixSell] -= anExchange.Amount;
+                _netResourcesSoldThisTurn[resourceIndex] -= anExchange.Amount;
                 if (anExchange.Amount > 0)
                 {
-                    _absResourcesSoldToBankThisTurn[fixSell] += anExchange.Amount;
+                    _absResourcesSoldToBankThisTurn[resourceIndex] += anExchange.Amount;
                 }
                 else
                 {
                     // Amount is negative on this branch, so subtracting it adds the purchased
                     // quantity.
-                    _absResourcesBoughtFromBankThisTurn[fixSell] -= anExchange.Amount;
+                    _absResourcesBoughtFromBankThisTurn[resourceIndex] -= anExchange.Amount;
                 }
 
-                _state.History.Add(new HistoryItem(player.ID, $"{player.Name} {(-anExchange.Amount > 0 ? "bought" : "sold")} {Math.Abs(anExchange.Amount)} {((ResourceType)anExchange.Resource).GetName(false,true)} " + (-anExchange.Amount>0? "from":"to") + " the bank", DateTime.Now));
+                _state.History.Add(new HistoryItem(player.ID, $"{player.Name} {(-anExchange.Amount > 0 ? "bought" : "sold")} {Math.Abs(anExchange.Amount)} {myResource.GetName(false,true)} " + (-anExchange.Amount>0? "from":"to") + " the bank", DateTime.Now));
             }
 
             //put ducats in the appropriate place

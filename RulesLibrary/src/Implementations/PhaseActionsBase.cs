@@ -368,7 +368,7 @@ namespace RulesLibrary.Implementations
                 if (st != null)
                 {
                     sourcetype = st.Value;
-                    currentPlayer.Buildings.Upgrade((BuildingType)st, type);
+                    currentPlayer.Buildings.Upgrade(sourcetype, type);
                 }
                 targetTile.PlaceBuilding(type, riverSite);
             }
@@ -630,7 +630,7 @@ namespace RulesLibrary.Implementations
         {
             // Player snapshots are taken before the early-exit check and before the rules resolve
             // the turn, so oldStates holds pre-turn values.
-            PlayerState[] states = GetPlayerStates();
+            PlayerState[] oldStates = GetPlayerStates();
 
             // On an early exit the end-of-turn rules and the hook are skipped entirely. The
             // snapshots above are then discarded.
@@ -645,7 +645,7 @@ namespace RulesLibrary.Implementations
             IGameState finalState = _state.Copy(_rules);
             EndTurnArgs args = new EndTurnArgs
             {
-                oldStates = states,
+                oldStates = oldStates,
                 newStates = newStates,
                 originalState = originalState,
                 finalState = finalState,

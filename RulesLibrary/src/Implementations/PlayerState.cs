@@ -129,15 +129,15 @@ namespace RulesLibrary.Implementations
 		/// </summary>
 		public void AdjustInfluence(int x, bool allowNegative = false)
 		{
-			int oldFavour = influence;
-			if (!allowNegative && oldFavour >= 0)
+			int oldInfluence = influence;
+			if (!allowNegative && oldInfluence >= 0)
 				influence = Math.Max(0, influence + x);
 			else
 				influence += x;
 			// Only a non-zero change raises InfluenceChanged, even if clamping left the value the
 			// same.
 			if (x != 0)
-				this.InfluenceChanged?.Invoke(this, new PrestigeArgs { NewPrestige = influence, OldPrestige = oldFavour });
+				this.InfluenceChanged?.Invoke(this, new PrestigeArgs { NewPrestige = influence, OldPrestige = oldInfluence });
 		}
 		public bool CanAfford(List<ResourcePriceInfo> list, int cranesUsed = 0)
 		{
@@ -157,15 +157,15 @@ namespace RulesLibrary.Implementations
 
 		public List<ResourcePriceInfo> GetShortages(List<ResourcePriceInfo> list, int cranesUsed)
 		{
-			var clone = new List<ResourcePriceInfo>(10);
+			var shortages = new List<ResourcePriceInfo>(10);
 			foreach (var item in list)
 			{
 				var amountLeftover = CanAfford(item.resource, item.amount, cranesUsed);
 				if (amountLeftover < 0)
-					clone.Add(new ResourcePriceInfo(item.resource, amountLeftover, 0));
+					shortages.Add(new ResourcePriceInfo(item.resource, amountLeftover, 0));
 			}
 
-			return clone;
+			return shortages;
 		}
 
 		public bool Receive(List<ResourcePriceInfo> list)
@@ -179,12 +179,12 @@ namespace RulesLibrary.Implementations
 		{
 			// Any Cranes entry in the price is counted toward the worker requirement when
 			// checking. It is still deducted like any other resource.
-			var useSolders = list.FirstOrDefault(x => x.resource == ResourceType.Crane)?.amount ?? 0;
+			var cranesUsed = list.FirstOrDefault(x => x.resource == ResourceType.Crane)?.amount ?? 0;
 			if (onlyCheck)
-				return CanAfford(list, useSolders);
+				return CanAfford(list, cranesUsed);
 			// Nothing is deducted unless every line of the price can be met, so a failed payment
 			// leaves the inventory untouched.
-			if (!CanAfford(list, useSolders))
+			if (!CanAfford(list, cranesUsed))
 				return false;
 			foreach (var item in list)
 			{

@@ -49,11 +49,10 @@ namespace RulesLibrary.Implementations
 		/// </summary>
 		public PublicWork Copy()
 		{
-			var newWork = new PublicWork(WorkType,
+			return new PublicWork(WorkType,
 				InfluenceStage, InfluenceBonus,
 				PrestigeFoundation, PrestigeStage, PrestigeCompletion,
 				Foundation.Copy(), MainPhase.Copy(), null);
-			return newWork;
 		}
 
 		public List<ResourcePriceInfo> GetPrice(IRules rules, PlayerState player, ITile tile, IGameState state)

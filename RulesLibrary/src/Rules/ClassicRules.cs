@@ -785,16 +785,16 @@ namespace RulesLibrary.Rules
                     if (ownedTile.PublicWorkType == PublicWorkType.CityHall & cityHallFinished)
                     {
                         cityHallTaken = true;
-                        foreach (var playerDuactTaker in state.Players)
+                        foreach (var payingPlayer in state.Players)
                         {
-                            if (playerDuactTaker.ID == player.ID) continue;
+                            if (payingPlayer.ID == player.ID) continue;
                             // The fee is capped by the paying player's ducats (Max against
-                            // -playerDuactTaker.Ducats). The sign of the fee decides who pays. With one
+                            // -payingPlayer.Ducats). The sign of the fee decides who pays. With one
                             // player this loop does nothing but still marks the hall as taken.
-                            var ducatTaken = System.Math.Max(-playerDuactTaker.Ducats, PublicWorkRules.CityHallCollectionFee(player, false));
-                            playerDuactTaker.IncrementAmount(ResourceType.Ducats, ducatTaken);
+                            var ducatTaken = System.Math.Max(-payingPlayer.Ducats, PublicWorkRules.CityHallCollectionFee(player, false));
+                            payingPlayer.IncrementAmount(ResourceType.Ducats, ducatTaken);
                             player.IncrementAmount(ResourceType.Ducats, -ducatTaken);
-                            _logger?.LogLine($"EOT| {player.Name} took {-ducatTaken} ducats from {playerDuactTaker.Name} because they own the City Hall.", LogLevel.Off);
+                            _logger?.LogLine($"EOT| {player.Name} took {-ducatTaken} ducats from {payingPlayer.Name} because they own the City Hall.", LogLevel.Off);
                         }
                     }
                     else if (ownedTile.PublicWorkType == PublicWorkType.LaRotonda & laRotondaFinished)

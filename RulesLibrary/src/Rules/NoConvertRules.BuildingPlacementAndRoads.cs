@@ -215,11 +215,11 @@ namespace RulesLibrary.Rules {
                     throw new ArgumentException( "Both parameters slot and riverSite can't be null at the same time" );
                 }
                 bool isBuildingSlot = slot.Value == BuildingSlot.Building;
-                var type2 = isBuildingSlot ? targetTile.BuildingType : targetTile.HousingType;
+                var existingBuilding = isBuildingSlot ? targetTile.BuildingType : targetTile.HousingType;
 
                 // A public work blocks the building slot. The same type already in the chosen slot
                 // blocks both slots.
-                if( ( isBuildingSlot && targetTile.PublicWorkType != PublicWorkType.None ) || type == type2 ) {
+                if( ( isBuildingSlot && targetTile.PublicWorkType != PublicWorkType.None ) || type == existingBuilding ) {
                     action = new ActionResult( PhaseActionResult.Warning, ActionWarning.BuildOverExistingBuilding );
                 }
 
@@ -262,17 +262,17 @@ namespace RulesLibrary.Rules {
             if( targetTile == null ) {
                 action = new ActionResult( PhaseActionResult.Warning, ActionWarning.TileNull );
             }
-            BuildingType type2 = BuildingType.None;
+            BuildingType existingBuilding = BuildingType.None;
             if( action == null ) {
                 if( riverSite != null ) {
                     var building = targetTile.RiverSiteBuilding( riverSite.Value );
                     if( building != null ) {
-                        type2 = building.Value;
+                        existingBuilding = building.Value;
                     } else {
                         action = new ActionResult( PhaseActionResult.Warning, ActionWarning.InvalidRiverSite );
                     }
                 } else if( slot != null ) {
-                    type2 = slot == BuildingSlot.House ? targetTile.HousingType : targetTile.BuildingType;
+                    existingBuilding = slot == BuildingSlot.House ? targetTile.HousingType : targetTile.BuildingType;
                 } else {
                     // Thrown only after a non-null tile has been seen, because a null tile skips
                     // this block.
@@ -280,14 +280,14 @@ namespace RulesLibrary.Rules {
                 }
                 if( targetTile.Owner == null || targetTile.Owner != currentPlayer.ID ) {
                     action = new ActionResult( PhaseActionResult.Warning, ActionWarning.OwnerConflict );
-                } else if( type2 == BuildingType.None ) {
+                } else if( existingBuilding == BuildingType.None ) {
                     action = new ActionResult( PhaseActionResult.Warning, ActionWarning.NoBuilding );
                 }
             }
             if( action == null && type != null ) {
                 // The requested type must be one of the targets in the current building's
                 // downgrade chain. Otherwise WrongChain is reported.
-                var downgradePrice = GetDowngradeInfo( type2, currentPlayer, targetTile, state, cranesUsed ).FirstOrDefault( x => x.TargetBuilding == type );
+                var downgradePrice = GetDowngradeInfo( existingBuilding, currentPlayer, targetTile, state, cranesUsed ).FirstOrDefault( x => x.TargetBuilding == type );
                 if( downgradePrice != null ) {
                     price = downgradePrice.Price;
                 }
@@ -317,23 +317,23 @@ namespace RulesLibrary.Rules {
             if( targetTile == null ) {
                 action = new ActionResult( PhaseActionResult.Warning, ActionWarning.TileNull );
             }
-            BuildingType type2 = BuildingType.None;
+            BuildingType existingBuilding = BuildingType.None;
             if( action == null ) {
                 if( riverSite != null ) {
                     var building = targetTile.RiverSiteBuilding( riverSite.Value );
                     if( building != null ) {
-                        type2 = building.Value;
+                        existingBuilding = building.Value;
                     } else {
                         action = new ActionResult( PhaseActionResult.Warning, ActionWarning.InvalidRiverSite );
                     }
                 } else if( slot != null ) {
-                    type2 = slot == BuildingSlot.House ? targetTile.HousingType : targetTile.BuildingType;
+                    existingBuilding = slot == BuildingSlot.House ? targetTile.HousingType : targetTile.BuildingType;
                 } else {
                     throw new ArgumentException( "AllowedToUpgradeBuilding: Both riverSite and slot parameters can't be empty" );
                 }
                 if( targetTile.Owner == null || targetTile.Owner != currentPlayer.ID ) {
                     action = new ActionResult( PhaseActionResult.Warning, ActionWarning.OwnerConflict );
-                } else if( type2 == BuildingType.None ) {
+                } else if( existingBuilding == BuildingType.None ) {
                     action = new ActionResult( PhaseActionResult.Warning, ActionWarning.NoBuilding );
                 }
             }
@@ -342,7 +342,7 @@ namespace RulesLibrary.Rules {
                 // chain.
                 UpgradeInfo upgradePrice = GetUpgradeInfo( type.Value, currentPlayer, targetTile, state, cranesUsed );
                 price = upgradePrice.Price;
-                if( GetUpgrades(type2, currentPlayer, targetTile, state).All(x => x.BuildingType != type )) {
+                if( GetUpgrades(existingBuilding, currentPlayer, targetTile, state).All(x => x.BuildingType != type )) {
                     action = new ActionResult( PhaseActionResult.Warning, ActionWarning.WrongChain );
                 } else if( !upgradePrice.CanAfford ) {
                     action = new ActionResult( PhaseActionResult.Cancel, ActionWarning.NoResources );
@@ -400,8 +400,8 @@ namespace RulesLibrary.Rules {
                     hexes++;
                     break;
             }
-            int atcampCount = player.Buildings.Count( BuildingType.RoadCamp );
-            int otherAtcampCount = state.Players.Where( x => x.ID != player.ID ).Sum( x => x.Buildings.Count( BuildingType.RoadCamp ) );
+            int ownRoadCamps = player.Buildings.Count( BuildingType.RoadCamp );
+            int rivalRoadCamps = state.Players.Where( x => x.ID != player.ID ).Sum( x => x.Buildings.Count( BuildingType.RoadCamp ) );
 
 
             // Neighbour lists of both tiles are joined, so shared neighbours appear twice. That
@@ -414,13 +414,12 @@ namespace RulesLibrary.Rules {
                     break;
                 }
             }
-            int golds = atcampCount > 0 ? 0 : Math.Max( 0, 1 + hexes + mountains * 3 - otherAtcampCount - trainStation );
+            int golds = ownRoadCamps > 0 ? 0 : Math.Max( 0, 1 + hexes + mountains * 3 - rivalRoadCamps - trainStation );
 
-            var result = new List<ResourcePriceInfo> {
+            return new List<ResourcePriceInfo> {
                 new ResourcePriceInfo( ResourceType.Gold, golds, discount: 0 ),
                 new ResourcePriceInfo( ResourceType.Labor, 1 + mountains, discount: 0 )
             };
-            return result;
         }
 
         public bool BuildRoad(ITile tile1, ITile tile2, PlayerState player, IGameState state, out List<ResourcePriceInfo> price, out ActionResult result) {

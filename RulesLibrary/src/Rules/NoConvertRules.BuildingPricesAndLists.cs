@@ -142,9 +142,9 @@ namespace RulesLibrary.Rules
                     // The library discount applies only once the Biblioteka public work is
                     // finished in the city. A null state counts as not finished, so the full price
                     // of 5 is charged. For example, a discount of 2 gives a base of 3 before
-                    // AdjustPrice. Nothing here keeps 5 - b7 from going below zero.
-                    int b7 = state != null && state.City.IsFinished(Biblioteka) ? PublicWorkRules.BibliotekaDiscount(LiteratureBuilding, player) : 0;
-                    list.Add(AdjustPrice(Printingpress, 5 - b7, player, tile, state));
+                    // AdjustPrice. Nothing here keeps 5 - literatureDiscount from going below zero.
+                    int literatureDiscount = state != null && state.City.IsFinished(Biblioteka) ? PublicWorkRules.BibliotekaDiscount(LiteratureBuilding, player) : 0;
+                    list.Add(AdjustPrice(Printingpress, 5 - literatureDiscount, player, tile, state));
                     list.Add(AdjustPrice(Lumber, 3, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 3, player, tile, state));
                     list.Add(AdjustPrice(Asset, 2, player, tile, state));
@@ -304,11 +304,11 @@ namespace RulesLibrary.Rules
                     // The same library rule applies as for LiteratureBuilding, but here it is
                     // taken off the base of 8 printing presses. A discount of 3 gives a base of 5,
                     // and a null state gives no discount.
-                    int b8 = state != null && state.City.IsFinished(Biblioteka) ? PublicWorkRules.BibliotekaDiscount(PublicHousing, player) : 0;
+                    int publicHousingDiscount = state != null && state.City.IsFinished(Biblioteka) ? PublicWorkRules.BibliotekaDiscount(PublicHousing, player) : 0;
                     list.Add(AdjustPrice(ResourceType.Jewellery, 1, player, tile, state));
                     list.Add(AdjustPrice(Lumber, 5, player, tile, state));
                     list.Add(AdjustPrice(Cloth, 4, player, tile, state));
-                    list.Add(AdjustPrice(Printingpress, 8 - b8, player, tile, state));
+                    list.Add(AdjustPrice(Printingpress, 8 - publicHousingDiscount, player, tile, state));
                     list.Add(AdjustPrice(Asset, 4, player, tile, state));
                     break;
                 
@@ -407,13 +407,13 @@ namespace RulesLibrary.Rules
                 case All:
                     // This hands out the cached list itself, so a caller that changes it changes
                     // the result of every later call.
-                    return hAll; //cheaper to cache here
+                    return _allHousing; //cheaper to cache here
                 case One:
-                    return h1;
+                    return _level1Housing;
                 case Two:
-                    return h2;
+                    return _level2Housing;
                 case Three:
-                    return h3;
+                    return _level3Housing;
                 // Callers must handle a null result here.
                 default:
                     return null;
@@ -431,10 +431,10 @@ namespace RulesLibrary.Rules
                 case All:
                     // The null-coalescing guards are needed because One and Two yield null.
                     // Without them AddRange would throw.
-                    List<BuildingType> L1 = UniqueBuildings(One) ?? new List<BuildingType>();
-                    L1.AddRange(UniqueBuildings(Two) ?? new List<BuildingType>());
-                    L1.AddRange(UniqueBuildings(Three) ?? new List<BuildingType>());
-                    return L1;
+                    List<BuildingType> combined = UniqueBuildings(One) ?? new List<BuildingType>();
+                    combined.AddRange(UniqueBuildings(Two) ?? new List<BuildingType>());
+                    combined.AddRange(UniqueBuildings(Three) ?? new List<BuildingType>());
+                    return combined;
                 case Three:
                     return new List<BuildingType>
                     {
@@ -457,10 +457,10 @@ namespace RulesLibrary.Rules
                 case All:
                     // Unlike UniqueBuildings, this has no null guard. It relies on One, Two and
                     // Three always returning a list.
-                    List<BuildingType> L1 = Buildings(One);
-                    L1.AddRange(Buildings(Two));
-                    L1.AddRange(Buildings(Three));
-                    return L1;
+                    List<BuildingType> combined = Buildings(One);
+                    combined.AddRange(Buildings(Two));
+                    combined.AddRange(Buildings(Three));
+                    return combined;
                 case One:
                     return new List<BuildingType>
                     {

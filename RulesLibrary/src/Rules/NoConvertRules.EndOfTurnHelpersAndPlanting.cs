@@ -24,24 +24,23 @@ namespace RulesLibrary.Rules
             // and both yield the tile's own resource.
             var building = slot == 0 ? tile.BuildingType : tile.HousingType;
             var amount = 0;
-            // Despite its name this is not a neighbour count: it is 1 for any mountain tile whose
-            // resource is not food, else 0.
-            var adjacentForests = tile.TileType == TileType.Mountain && tile.ResourceType != ResourceType.Food ? 1 : 0;
+            // 1 for any mountain tile whose resource is not food, else 0.
+            var mountainBonus = tile.TileType == TileType.Mountain && tile.ResourceType != ResourceType.Food ? 1 : 0;
             if (building == BuildingType.Mine || building == BuildingType.WaterMine)
             {
-                amount = 1 + adjacentForests + ((tileHasWaterMill || tileHasWaterWheel) ? 1 : 0);
+                amount = 1 + mountainBonus + ((tileHasWaterMill || tileHasWaterWheel) ? 1 : 0);
             }
             else if (building == BuildingType.HalfMoon)
             {
                 // Example: a half moon on a non-food mountain with a water wheel yields 2 + 1 + 2
                 // = 5.
-                amount = 2 + adjacentForests + ((tileHasWaterMill || tileHasWaterWheel) ? 2 : 0);
+                amount = 2 + mountainBonus + ((tileHasWaterMill || tileHasWaterWheel) ? 2 : 0);
             }
             else if (building == BuildingType.FullMoon)
             {
                 // A full moon takes the water mill bonus over the water wheel bonus; the two never
                 // stack. Example: mountain ore tile with both gives 4 + 1 + 3 = 8.
-                amount = 4 + adjacentForests + ((tileHasWaterMill) ? 3 : (tileHasWaterWheel ? 2 : 0));
+                amount = 4 + mountainBonus + ((tileHasWaterMill) ? 3 : (tileHasWaterWheel ? 2 : 0));
             }
             // Runs even when amount is 0, so a tile with no mining building credits nothing but
             // still logs.
@@ -58,9 +57,9 @@ namespace RulesLibrary.Rules
         private bool AqueductProvides(BuildingType building, IGameState state, ITile tile)
         {
             var hasAqueduct = state.HasAqueduct(tile.coordinate);
-            var statue1 = (building == BuildingType.Gardens && state.PublicWorks[PublicWorkType.Aqueduct].MainPhase.StagesCompleted >= 1) ||
+            var stageThresholdMet = (building == BuildingType.Gardens && state.PublicWorks[PublicWorkType.Aqueduct].MainPhase.StagesCompleted >= 1) ||
                 building == BuildingType.AquaTower && state.PublicWorks[PublicWorkType.Aqueduct].MainPhase.StagesCompleted >= 2;
-            return hasAqueduct && statue1;
+            return hasAqueduct && stageThresholdMet;
         }
         #endregion
         /// <summary>
@@ -70,11 +69,11 @@ namespace RulesLibrary.Rules
         private void AdjustPortBranchFood(HexDirections dir, ITile tile, IGameState state, PlayerState player)
         {
             var forestAdjacent = 0;
-            var dirTile = new CubeCoordinate(tile.coordinate).Neighbour(dir);
-            if (state.GameTiles.ContainsKey(dirTile.Position))
+            var neighbourCoordinate = new CubeCoordinate(tile.coordinate).Neighbour(dir);
+            if (state.GameTiles.ContainsKey(neighbourCoordinate.Position))
             {
-                var dirt = state.GameTiles[dirTile.Position];
-                if (dirt.ResourceType == ResourceType.Wood && dirt.TileType == TileType.River) forestAdjacent++;
+                var neighbour = state.GameTiles[neighbourCoordinate.Position];
+                if (neighbour.ResourceType == ResourceType.Wood && neighbour.TileType == TileType.River) forestAdjacent++;
             }
             player.IncrementAmount(ResourceType.Wood, forestAdjacent, true);
         }
@@ -323,7 +322,7 @@ namespace RulesLibrary.Rules
             int prestigeTotal = templeTile == null ? 0 : 2 * Math.FloorToInt(templeTile.DucatsOnTile / 5f);
             // Cathedral prestige is its stage count minus 5, plus 4 per full 5 ducats. Example: 7
             // stages with 12 ducats gives 2 + 8 = 10.
-            int secondPrestigeTotal = cathTile == null ? 0 : ((state.PublicWorks[PublicWorkType.Cathedral].MainPhase.Stages - 5) + 4 * Math.FloorToInt(cathTile.DucatsOnTile / 5f));
+            int secondPrestigeTotal = cathTile == null ? 0 : ((state.PublicWorks[PublicWorkType.Cathedral].MainPhase.Stages - CathedralDefaultStages) + 4 * Math.FloorToInt(cathTile.DucatsOnTile / 5f));
             return (prestigeTotal, secondPrestigeTotal);
 
         }

@@ -26,7 +26,7 @@ namespace RulesLibrary.Rules
             for (int i = 0; i < state.Players.Count; ++i)
                 playerIndexes.Add(state.Players[i].ID, i);
 
-            bool mustPayCity = false;
+            bool cityHallOwned = false;
             // Completion flags are read once, before any scoring, so every check below this turn
             // sees the same state.
             bool kronDone = state.City.IsFinished(PublicWorkType.Kronborg);
@@ -72,8 +72,8 @@ namespace RulesLibrary.Rules
                         continue;
 
                     //common to many calculations.
-                    bool hasAqueducPlayer = HasBuilding(tile, BuildingType.Acqueducto) || AqueductProvides(BuildingType.Acqueducto, state, tile);
-                    bool hasQueenosPlayer = HasBuilding(tile, BuildingType.Quarantino) || AqueductProvides(BuildingType.Quarantino, state, tile);
+                    bool hasAcqueducto = HasBuilding(tile, BuildingType.Acqueducto) || AqueductProvides(BuildingType.Acqueducto, state, tile);
+                    bool hasQuarantino = HasBuilding(tile, BuildingType.Quarantino) || AqueductProvides(BuildingType.Quarantino, state, tile);
 
                     // Adjacency is computed once per tile and reused for every adjacency bonus
                     // below.
@@ -102,16 +102,16 @@ namespace RulesLibrary.Rules
                     bool adjacentToMiner = adjacents.Any(x => IsGatheringAResource(x, ResourceType.Ore));
 
                     //(regular) extract resources.
-                    int ministers = BuildingCount(tile, BuildingType.GreatMarket);
+                    int greatMarketCount = BuildingCount(tile, BuildingType.GreatMarket);
 
                     // Example with 2 markets: 6 ore out, 8 marble in, and 12 ducats more when next
                     // to an ore gatherer.
-                    if (ministers != 0)
+                    if (greatMarketCount != 0)
                     {
-                        int mToRem = 3 * ministers;
+                        int mToRem = 3 * greatMarketCount;
                         player.IncrementAmount(ResourceType.Ore, -mToRem);
 
-                        int mToAdd = 4 * ministers;
+                        int mToAdd = 4 * greatMarketCount;
                         player.IncrementAmount(ResourceType.Marble, mToAdd);
 
                         // The ducat refund is twice the ore spent, and only when adjacent to an
@@ -119,14 +119,14 @@ namespace RulesLibrary.Rules
                         player.IncrementAmount(ResourceType.Ducat, mToRem * (adjacentToMiner ? 2 : 0));
                     }
 
-                    int mushs = BuildingCount(tile, BuildingType.Marmista);
+                    int marmistaCount = BuildingCount(tile, BuildingType.Marmista);
 
-                    if (mushs != 0)
+                    if (marmistaCount != 0)
                     {
-                        int mushRem = 2 * mushs;
+                        int mushRem = 2 * marmistaCount;
                         player.IncrementAmount(ResourceType.Ore, -mushRem);
 
-                        player.IncrementAmount(ResourceType.Marble, 2 * mushs);
+                        player.IncrementAmount(ResourceType.Marble, 2 * marmistaCount);
 
                         player.IncrementAmount(ResourceType.Ducat, mushRem * (adjacentToMiner ? 2 : 0));
                     }
@@ -159,15 +159,15 @@ namespace RulesLibrary.Rules
 
                         player.IncrementAmount(ResourceType.Ducat, bToRem * (adjacentToMiner ? 2 : 0));
                     }
-                    int jewellersPup = BuildingCount(tile, BuildingType.LoggiaOrafi);
+                    int loggiaOrafiCount = BuildingCount(tile, BuildingType.LoggiaOrafi);
 
-                    if (jewellersPup > 0)
+                    if (loggiaOrafiCount > 0)
                     {
-                        int pToRem = 2 * jewellersPup;
+                        int pToRem = 2 * loggiaOrafiCount;
                         player.IncrementAmount(ResourceType.Ore, -pToRem);
 
-                        player.IncrementAmount(ResourceType.Marble, jewellersPup);
-                        player.IncrementAmount(ResourceType.Ducat, jewellersPup * 10);
+                        player.IncrementAmount(ResourceType.Marble, loggiaOrafiCount);
+                        player.IncrementAmount(ResourceType.Ducat, loggiaOrafiCount * 10);
 
                         player.IncrementAmount(ResourceType.Ducat, pToRem * (adjacentToMiner ? 2 : 0));
                     }
@@ -175,11 +175,11 @@ namespace RulesLibrary.Rules
                     int loggiaScult = BuildingCount(tile, BuildingType.LoggiaScultori);
                     // Example: 1 + 1 buildings cost 4 iron and yield 2 units, or 4 units when the
                     // tile has an aqueduct.
-                    int alTogetherInk = raw + loggiaScult;
-                    int toDeduct = 2 * alTogetherInk;
+                    int sculptorBuildings = raw + loggiaScult;
+                    int toDeduct = 2 * sculptorBuildings;
                     player.IncrementAmount(ResourceType.Iron, -toDeduct);
                     player.IncrementAmount((ResourceType)BankSellsSculptureAt,
-                        alTogetherInk * (1 + (hasAqueducPlayer ? 1 : 0)));
+                        sculptorBuildings * (1 + (hasAcqueducto ? 1 : 0)));
 
                     // The mint refund equals the iron spent, not twice it as with the ore refunds
                     // above.
@@ -195,57 +195,57 @@ namespace RulesLibrary.Rules
                     // The quarantine multiplier takes priority over the aqueduct one: 5, 4 or 3
                     // per building.
                     player.IncrementAmount((ResourceType)BankSellsSculptureAt,
-                        scultura * (hasQueenosPlayer ? 5 : hasAqueducPlayer ? 4 : 3) + l2 * (hasAqueducPlayer ? 3 : 2));
+                        scultura * (hasQuarantino ? 5 : hasAcqueducto ? 4 : 3) + l2 * (hasAcqueducto ? 3 : 2));
                     if (adjacentToMint)
                         player.IncrementAmount(ResourceType.Ducat, all);
 
                     // Each bonus is applied at most once per tile, however many qualifying
                     // neighbours there are.
-                    bool doWeHadPrestige = false;
-                    bool doWeHaveThePublicCrafts = false;
+                    bool loggiaBonusGiven = false;
+                    bool publicCraftsBonusGiven = false;
                     foreach (ITile a in adjacents)
                     {
-                        if (!doWeHadPrestige && HasBuilding(a, BuildingType.LoggiaScultori))
+                        if (!loggiaBonusGiven && HasBuilding(a, BuildingType.LoggiaScultori))
                         {
-                            doWeHadPrestige = true;
+                            loggiaBonusGiven = true;
                             player.IncrementAmount((ResourceType)BankSellsSculptureAt, scultura + l2);
                         }
 
-                        if (!doWeHaveThePublicCrafts && HasBuilding(a, BuildingType.PublicCrafts))
+                        if (!publicCraftsBonusGiven && HasBuilding(a, BuildingType.PublicCrafts))
                         {
-                            doWeHaveThePublicCrafts = true;
+                            publicCraftsBonusGiven = true;
                             player.IncrementAmount((ResourceType)BankSellsSculptureAt, 2 * (scultura + l2));
                         }
                     }
 
                     // Only applies if the player held iron when its turn began (see 44).
                     if (hasIron)
-                        player.IncrementAmount(ResourceType.Iron, loggiaScult * (hasAqueducPlayer ? 3 : 2));
+                        player.IncrementAmount(ResourceType.Iron, loggiaScult * (hasAcqueducto ? 3 : 2));
 
-                    int ocre1 = BuildingCount(tile, BuildingType.PublicCrafts);
+                    int publicCraftsCount = BuildingCount(tile, BuildingType.PublicCrafts);
 
                     if (hasIron)
-                        player.IncrementAmount(ResourceType.Iron, ocre1 * (hasQueenosPlayer ? 5 : hasAqueducPlayer ? 4 : 3));
+                        player.IncrementAmount(ResourceType.Iron, publicCraftsCount * (hasQuarantino ? 5 : hasAcqueducto ? 4 : 3));
                     // The cost is still charged when hasIron is false, so the net iron change can
                     // be negative.
-                    int toDeduct1 = 2 * ocre1;
+                    int toDeduct1 = 2 * publicCraftsCount;
                     player.IncrementAmount(ResourceType.Iron, -toDeduct1);
                     if (adjacentToMint)
                         player.IncrementAmount(ResourceType.Ducat, toDeduct1);
                     player.IncrementAmount((ResourceType)BankSellsSculptureAt,
-                        ocre1 * (hasQueenosPlayer ? 3 : hasAqueducPlayer ? 2 : 1));
+                        publicCraftsCount * (hasQuarantino ? 3 : hasAcqueducto ? 2 : 1));
 
                     //coral -> jewels
-                    int iron1 = BuildingCount(tile, BuildingType.FabbroPrincipale);
+                    int fabbroPrincipaleCount = BuildingCount(tile, BuildingType.FabbroPrincipale);
 
                     // Example: 3 buildings take 6 coral and give 3 units. Adjacent to a coral
                     // gatherer, they also give 6 ducats.
-                    int iterativeCost = 2 * iron1;
+                    int fabbroCoralCost = 2 * fabbroPrincipaleCount;
                     bool adjacentToFisherman = adjacents.Any(x => IsGatheringAResource(x, ResourceType.Coral));
-                    player.IncrementAmount(ResourceType.Coral, -iterativeCost);
-                    player.IncrementAmount((ResourceType)BankSellsJewelleryAt, iron1);
+                    player.IncrementAmount(ResourceType.Coral, -fabbroCoralCost);
+                    player.IncrementAmount((ResourceType)BankSellsJewelleryAt, fabbroPrincipaleCount);
                     if (adjacentToFisherman)
-                        player.IncrementAmount(ResourceType.Ducat, iterativeCost);
+                        player.IncrementAmount(ResourceType.Ducat, fabbroCoralCost);
 
                     int coralMulti = BuildingCount(tile, BuildingType.Ospedale);
 
@@ -266,7 +266,7 @@ namespace RulesLibrary.Rules
 
                     // The aqueduct and quarantine each give the same +1 here, and having both does
                     // not stack.
-                    player.IncrementAmount(ResourceType.Jewellery, (1 + ((hasAqueducPlayer || hasQueenosPlayer) ? 1 : 0)) * glassMulti);
+                    player.IncrementAmount(ResourceType.Jewellery, (1 + ((hasAcqueducto || hasQuarantino) ? 1 : 0)) * glassMulti);
                     if (adjacentToGlassmaker)
                         player.IncrementAmount(ResourceType.Ducat, glassCost);
 
@@ -278,7 +278,7 @@ namespace RulesLibrary.Rules
                     player.IncrementAmount(ResourceType.Glass, -pigmentCost);
                     // Per building: 4 with the quarantine, 3 with the aqueduct, otherwise 2. For
                     // example, 2 buildings with the aqueduct give 6.
-                    player.IncrementAmount(ResourceType.Jewellery, pigmentMulti * (2 + ((hasQueenosPlayer ? 2 : (hasAqueducPlayer ? 1 : 0)))));
+                    player.IncrementAmount(ResourceType.Jewellery, pigmentMulti * (2 + ((hasQuarantino ? 2 : (hasAcqueducto ? 1 : 0)))));
                     if (adjacentToGlassmaker)
                         player.IncrementAmount(ResourceType.Ducat, pigmentCost);
 
@@ -384,7 +384,7 @@ namespace RulesLibrary.Rules
                     {
                         // Marks the City Hall as owned, which skips the neutral collection at 643
                         // and changes the prestige argument at 602.
-                        mustPayCity = true;
+                        cityHallOwned = true;
                         foreach (PlayerState player1 in state.Players)
                         {
                             if (player1.ID == player.ID)
@@ -406,7 +406,7 @@ namespace RulesLibrary.Rules
                         // Prevents the unowned La Rotonda pass at 563 from scoring it a second
                         // time.
                         laRotondaScored = true;
-                        CalculateLaRotonda(player, tile, state, hasQueenosPlayer, hasAqueducPlayer);
+                        CalculateLaRotonda(player, tile, state, hasQuarantino, hasAcqueducto);
                     }
                     else if (tile.PublicWorkType == PublicWorkType.Kronborg && (kronDone))
                     {
@@ -483,8 +483,8 @@ namespace RulesLibrary.Rules
 
                     player.IncrementAmount(tile.ResourceType, RegularHarvest);
                     // Mining is handled for two slot indices, 0 and 1.
-                    HandleMining(tile, player, 0, hasAqueducPlayer, hasQueenosPlayer);
-                    HandleMining(tile, player, 1, hasAqueducPlayer, hasQueenosPlayer);
+                    HandleMining(tile, player, 0, hasAcqueducto, hasQuarantino);
+                    HandleMining(tile, player, 1, hasAcqueducto, hasQuarantino);
 
                     player.AdjustInfluence(EndOfTurnBuildingInfluence(player, tile, state));
                 }
@@ -522,12 +522,12 @@ namespace RulesLibrary.Rules
             for (int i = 0; i < state.Players.Count; ++i)
             {
                 int orphans = orphanageNumbers.ContainsKey(i) ? orphanageNumbers[i] : 0;
-                int monestaryFood = OspedaleNumbers.ContainsKey(i) ? OspedaleNumbers[i] : 0;
+                int ospedalePopulation = OspedaleNumbers.ContainsKey(i) ? OspedaleNumbers[i] : 0;
                 // The remainder after the two special groups is fed at the half rate.
-                int ospedaleFood = state.Players[i].Population() - orphans - monestaryFood;
+                int remainingPopulation = state.Players[i].Population() - orphans - ospedalePopulation;
                 state.Players[i].IncrementAmount(ResourceType.Food, -Math.FloorToInt(orphans / 4f));
-                state.Players[i].IncrementAmount(ResourceType.Food, -Math.FloorToInt(monestaryFood / 3f));
-                state.Players[i].IncrementAmount(ResourceType.Food, -Math.FloorToInt(ospedaleFood / 2f));
+                state.Players[i].IncrementAmount(ResourceType.Food, -Math.FloorToInt(ospedalePopulation / 3f));
+                state.Players[i].IncrementAmount(ResourceType.Food, -Math.FloorToInt(remainingPopulation / 2f));
             }
 
             // The first jewellery is free of penalty. Example: 3 purchases mean −4 city prestige
@@ -673,9 +673,9 @@ namespace RulesLibrary.Rules
 
                         if (tile.PublicWorkType == PublicWorkType.LaRotonda)
                         {
-                            bool hasAqueducPlayer = HasBuilding(tile, BuildingType.Acqueducto) || AqueductProvides(BuildingType.Acqueducto, state, tile);
-                            bool hasQueenosPlayer = HasBuilding(tile, BuildingType.Quarantino) || AqueductProvides(BuildingType.Quarantino, state, tile);
-                            CalculateLaRotonda(null, tile, state, hasQueenosPlayer, hasAqueducPlayer);
+                            bool hasAcqueducto = HasBuilding(tile, BuildingType.Acqueducto) || AqueductProvides(BuildingType.Acqueducto, state, tile);
+                            bool hasQuarantino = HasBuilding(tile, BuildingType.Quarantino) || AqueductProvides(BuildingType.Quarantino, state, tile);
+                            CalculateLaRotonda(null, tile, state, hasQuarantino, hasAcqueducto);
                             break;
                         }
                     }
@@ -710,7 +710,7 @@ namespace RulesLibrary.Rules
             // The argument is true when the City Hall is neutral, meaning no owner was found in
             // the tile loop.
             if (cityHallDone)
-                state.City.SetPrestige(this.PublicWorkRules.CityHallPrestigeBonus(null, !mustPayCity), null, state);
+                state.City.SetPrestige(this.PublicWorkRules.CityHallPrestigeBonus(null, !cityHallOwned), null, state);
 
             if (bibliotecaDone)
                 state.City.SetPrestige(this.PublicWorkRules.BibliotekaCityPrestigeBonus(null), null, state);
@@ -754,7 +754,7 @@ namespace RulesLibrary.Rules
 
             // A neutral City Hall pays every player. An owned one already moved ducats between
             // players at 317.
-            if (cityHallDone && !mustPayCity) //collect from each player if city hall is neutral
+            if (cityHallDone && !cityHallOwned) //collect from each player if city hall is neutral
             {
                 foreach (PlayerState player in state.Players)
                 {

@@ -18,8 +18,8 @@ namespace RulesLibrary.Rules
             if (tile1.coordinate == tile2.coordinate)
                 return true;
             bool isAdjacent = false;
-            List<ITile> secondsNeighbours = tile1.Neighbours(state.GameTiles);
-            foreach (ITile tile in secondsNeighbours)
+            List<ITile> tile1Neighbours = tile1.Neighbours(state.GameTiles);
+            foreach (ITile tile in tile1Neighbours)
             {
                 if (tile.coordinate == tile2.coordinate)
                 {
@@ -121,21 +121,21 @@ namespace RulesLibrary.Rules
             if (returnMidCalculationStates)
                 stateB = state.Copy(this);
 
-            List<int> players = new List<int>();
+            List<int> stadiumOwnerIndexes = new List<int>();
             for (int i = 0; i < state.Players.Count; i++)
             {
                 if (state.Players[i].Buildings.Count(BuildingType.FootballStadium) > 0)
-                    players.Add(i);
+                    stadiumOwnerIndexes.Add(i);
             }
 
-            int bMarkets = state.City.RivalTraders.Values.Select(x => x.GetNetTurnTranscation(ResourceType.Herring))
+            int netHerringTraded = state.City.RivalTraders.Values.Select(x => x.GetNetTurnTranscation(ResourceType.Herring))
                 .Sum();
-            if (bMarkets > 0)
+            if (netHerringTraded > 0)
             {
-                int towns = (int) Math.FloorToInt(bMarkets / 2 * players.Count);
-                foreach (int j in players)
+                int herringShare = Math.FloorToInt(netHerringTraded / 2 * stadiumOwnerIndexes.Count);
+                foreach (int j in stadiumOwnerIndexes)
                 {
-                    state.Players[j].IncrementAmount(ResourceType.Herring, towns, true);
+                    state.Players[j].IncrementAmount(ResourceType.Herring, herringShare, true);
                 }
             }
 
@@ -226,7 +226,7 @@ namespace RulesLibrary.Rules
 
         public bool SatisfiesCondition(Rival rival, int index, IGameState state)
         {
-            bool skipToken = false;
+            bool satisfied = false;
 
             if (rival == Rival.Rome)
             {
@@ -236,7 +236,7 @@ namespace RulesLibrary.Rules
                     {
                         if (HasBuilding(tile, BuildingType.Piazza))
                         {
-                            skipToken = true;
+                            satisfied = true;
                             break;
                         }
                     }
@@ -244,7 +244,7 @@ namespace RulesLibrary.Rules
                 else if (index == 1)
                 {
                     if (state.City.CompletedWorks.ContainsKey(PublicWorkType.Palazzo))
-                        skipToken = true;
+                        satisfied = true;
                 }
             }
             else if (rival == Rival.Genoa)
@@ -258,13 +258,13 @@ namespace RulesLibrary.Rules
                     }
 
                     // Garrison summed over every tile on the map must reach 30.
-                    skipToken = sum >= 30;
+                    satisfied = sum >= 30;
                 }
 
                 if (index == 1)
                 {
                     if (state.City.CompletedWorks.ContainsKey(PublicWorkType.Fortifications))
-                        skipToken = true;
+                        satisfied = true;
                 }
             }
             else if (rival == Rival.Florence)
@@ -272,7 +272,7 @@ namespace RulesLibrary.Rules
                 if (index == 0)
                 {
                     if (state.City.CompletedWorks.ContainsKey(PublicWorkType.Cathedral))
-                        skipToken = true;
+                        satisfied = true;
                 }
 
                 if (index == 2)
@@ -304,7 +304,7 @@ namespace RulesLibrary.Rules
                             }
                         }
 
-                        skipToken = everyCityHasPalazzo;
+                        satisfied = everyCityHasPalazzo;
                     }
                 }
             }
@@ -313,13 +313,13 @@ namespace RulesLibrary.Rules
                 // Milan counts marble sold across all rival traders this turn (at least 4), then
                 // any goods bought (at least 6).
                 if (index == 0)
-                    skipToken =
+                    satisfied =
                         state.City.RivalTraders.Values.Sum(x => x.GetAbsoluteTurnTranscation(ResourceType.Marble).sold) >=
                         4;
                 else if (index == 1)
                 {
-                    skipToken = state.City.RivalTraders.Values.Sum(x => x.GetAbsoluteTurnTranscation().bought) >=
-                                6;
+                    satisfied = state.City.RivalTraders.Values.Sum(x => x.GetAbsoluteTurnTranscation().bought) >=
+                                RuleConstants.MilanRequiredTrades;
                 }
                 else if (index == 2)
                 {
@@ -327,14 +327,14 @@ namespace RulesLibrary.Rules
                     {
                         if (HasBuilding(tile, BuildingType.MarketSquare))
                         {
-                            skipToken = true;
+                            satisfied = true;
                             break;
                         }
                     }
                 }
             }
 
-            return skipToken;
+            return satisfied;
         }
 
         public bool CanSelectCampaignWeaponsHere(
@@ -388,7 +388,7 @@ namespace RulesLibrary.Rules
             // The favour loss is at least 3 and otherwise one more than the current favour. Favour
             // 5 deducts 6, and favour 1 deducts 3, so the rival's favour cannot stay positive
             // after a raid that raises it only by the amount given.
-            int favourDeduction = Math.Max(3, state.City.RivalFavour[rival] + 1);
+            int favourDeduction = Math.Max(RuleConstants.MinFavourLostDueToRaid, state.City.RivalFavour[rival] + 1);
             IncrementFavour(rival, -favourDeduction, state);
 
             // This recomputes campaign values without fairness adjustment. The raid trigger used
@@ -542,13 +542,13 @@ namespace RulesLibrary.Rules
             int rivalStrength = 0;
             // For 4 players the strengths are Rome 30, Milan 20, Florence 18 and Genoa 45.
             if (rival == Rival.Rome)
-                rivalStrength += 18 + 3 * state.NumberOfPlayers;
+                rivalStrength += RuleConstants.RomeStrength + RuleConstants.RomeStrengthMultiplier * state.NumberOfPlayers;
             else if (rival == Rival.Milan)
-                rivalStrength += 12 + 2 * state.NumberOfPlayers;
+                rivalStrength += RuleConstants.MilanStrength + RuleConstants.MilanStrengthMultiplier * state.NumberOfPlayers;
             else if (rival == Rival.Florence)
-                rivalStrength += 10 + 2 * state.NumberOfPlayers;
+                rivalStrength += RuleConstants.FlorenceStrength + RuleConstants.FlorenceStrengthMultiplier * state.NumberOfPlayers;
             else if (rival == Rival.Genoa)
-                rivalStrength += 25 + 5 * state.NumberOfPlayers;
+                rivalStrength += RuleConstants.GenoaStrength + RuleConstants.GenoaStrengthMultiplier * state.NumberOfPlayers;
             return rivalStrength;
         }
 
@@ -577,7 +577,7 @@ namespace RulesLibrary.Rules
             {
                 if (SatisfiesAllConditions(Rival.Rome, state))
                 {
-                    state.City.SetPrestige(8, null, state);
+                    state.City.SetPrestige(RuleConstants.RomePrestigeBonus, null, state);
                     foreach (PlayerState player in state.Players)
                         player.IncrementAmount(ResourceType.Spices, 2, true);
                     rewarded = true;
@@ -640,34 +640,34 @@ namespace RulesLibrary.Rules
         {
             if (rival == Rival.Rome)
             {
-                int spicesSold = state.City.RivalTraders[Rival.Rome]
+                int saltSold = state.City.RivalTraders[Rival.Rome]
                     .GetAbsoluteTurnTranscation(ResourceType.Salt).Item2;
                 // Every 5 salt sold gives 2 favour, and a remainder of 3 or 4 adds 1 more. For 13
                 // sold, that is 2*2 + 1 = 5.
-                int r1 = spicesSold / 5;
-                int r2 = spicesSold % 5 >= 3 ? 1 : 0;
+                int r1 = saltSold / 5;
+                int r2 = saltSold % 5 >= 3 ? 1 : 0;
                 IncrementFavour(Rival.Rome, r1 * 2 + r2, state);
             }
             else if (rival == Rival.Florence)
             {
                 if (state.RuleStateManager.UpgradeEducationBuilding)
                     IncrementFavour(Rival.Florence, 1, state);
-                bool hasUniversity = false;
+                bool leaderHasCityPlaza = false;
                 // Starting at int.MinValue makes the first player always the initial leader, even
                 // with negative influence.
-                int info = int.MinValue;
+                int topInfluence = int.MinValue;
                 for (int i = 0; i < state.Players.Count; i++)
                 {
                     // The comparison is strict, so on tied influence the earliest player in the
                     // list decides whether the plaza bonus applies.
-                    if (state.Players[i].influence > info)
+                    if (state.Players[i].influence > topInfluence)
                     {
-                        info = state.Players[i].influence;
-                        hasUniversity = state.Players[i].Buildings.Count(BuildingType.CityPlaza) > 0;
+                        topInfluence = state.Players[i].influence;
+                        leaderHasCityPlaza = state.Players[i].Buildings.Count(BuildingType.CityPlaza) > 0;
                     }
                 }
 
-                if (hasUniversity)
+                if (leaderHasCityPlaza)
                     IncrementFavour(Rival.Florence, 2, state);
             }
             else if (rival == Rival.Milan)
@@ -787,11 +787,11 @@ namespace RulesLibrary.Rules
             return 1 + 2 * player.Buildings.Count(BuildingType.MarketSquare);
         }
 
-        private int BuildingCount(PlayerState getMyBuildings, BuildingType building, IGameState state,
+        private int BuildingCount(PlayerState player, BuildingType building, IGameState state,
             PlayerState exclude = null)
         {
             int sum = 0;
-            // With exclude set, the count covers every other player, and getMyBuildings is not
+            // With exclude set, the count covers every other player, and player is not
             // used.
             if (exclude != null)
             {
@@ -803,7 +803,7 @@ namespace RulesLibrary.Rules
                 }
             }
             else
-                sum += getMyBuildings.Buildings.Count(building);
+                sum += player.Buildings.Count(building);
 
             return sum;
         }

@@ -149,14 +149,14 @@ namespace RulesLibrary.Rules
 
         public int EndOfTurnBuildingInfluence(PlayerState player, ITile tile, IGameState state)
         {
-            var cumMansion = HasBuilding(tile, BuildingType.CurtainMansion);
-            var didnMansion = HasBuilding(tile, BuildingType.DiningMansion);
-            var stoMansion = HasBuilding(tile, BuildingType.StorageMansion);
-            var cenPark = HasBuilding(tile, BuildingType.CentralPark);
+            var hasCurtainMansion = HasBuilding(tile, BuildingType.CurtainMansion);
+            var hasDiningMansion = HasBuilding(tile, BuildingType.DiningMansion);
+            var hasStorageMansion = HasBuilding(tile, BuildingType.StorageMansion);
+            var hasCentralPark = HasBuilding(tile, BuildingType.CentralPark);
 
             
                 
-            if (!cumMansion && !didnMansion && !stoMansion && !cenPark)
+            if (!hasCurtainMansion && !hasDiningMansion && !hasStorageMansion && !hasCentralPark)
             {
                 return 0;
             }
@@ -164,7 +164,7 @@ namespace RulesLibrary.Rules
             {
                 // Checks are ordered, so CurtainMansion (2) wins over DiningMansion (3);
                 // StorageMansion or CentralPark alone gives 1.
-                var housesPerPlayer = cumMansion ? 2 : didnMansion ? 3 : 1;
+                var housesPerPlayer = hasCurtainMansion ? 2 : hasDiningMansion ? 3 : 1;
                 var neighbours = tile.Neighbours(state.GameTiles, 1);
                 // Each distinct owner among the neighbours counts once, whatever the number of
                 // tiles they own. For example, three tiles held by two players next to a

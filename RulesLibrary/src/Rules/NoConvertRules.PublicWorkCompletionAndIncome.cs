@@ -116,9 +116,9 @@ namespace RulesLibrary.Rules
         {
             int toReturn = 0;
             //building prestige gains
-            toReturn += player.Buildings.Count(BuildingType.School) * 0;
-            toReturn += player.Buildings.Count(BuildingType.College) * 2;
-            toReturn += player.Buildings.Count(BuildingType.University) * 4;
+            toReturn += player.Buildings.Count(BuildingType.School) * RuleConstants.SchoolPrestige;
+            toReturn += player.Buildings.Count(BuildingType.College) * RuleConstants.CollegePrestige;
+            toReturn += player.Buildings.Count(BuildingType.University) * RuleConstants.UniversityPrestige;
             toReturn += player.Buildings.Count(BuildingType.Warehouse) * 2;
             // The first bank carries no penalty and each extra bank costs 2 prestige; with zero
             // banks this term adds 2.
@@ -185,7 +185,7 @@ namespace RulesLibrary.Rules
             // stage per 15 population with at least 5, e.g. 100 population gives 6 stages.
             if (!state.PublicWorks[PublicWorkType.Cathedral].Started)
                 state.PublicWorks[PublicWorkType.Cathedral].MainPhase.Stages =
-                    Math.Max(5, Math.FloorToInt(state.Players.Sum(x => x.Population()) / 15f));
+                    Math.Max(CathedralDefaultStages, Math.FloorToInt(state.Players.Sum(x => x.Population()) / 15f));
         }
 
         public List<PublicWork> AvailablePublicWorksStages(IGameState state, PlayerState player)

@@ -376,7 +376,7 @@ namespace RulesLibrary.Rules
             HexGrid<CubeCoordinate> hexGrid = new HexGrid<CubeCoordinate>();
             // For this work type the occupancy check at the end is skipped, because it is placed
             // on already-built tiles in a chain.
-            bool aqueyduct = publicWork.HasValue && publicWork.Value == (PublicWorkType)BankSellsJewelleryAt;
+            bool isAqueduct = publicWork.HasValue && publicWork.Value == (PublicWorkType)BankSellsJewelleryAt;
             if (tile.TileType == TileType.Mountain)        return false;
             if(publicWork.HasValue) {
                 if(publicWork.Value == PublicWorkType.PalaisRoyale && tile.TileType != TileType.River) return false;
@@ -391,7 +391,7 @@ namespace RulesLibrary.Rules
                         }
                     }
                     if(isOnMountainSite == false) return false;
-                } else if(aqueyduct) {
+                } else if(isAqueduct) {
                     // One step of the chain. The tile must not already hold this work. There must
                     // be a previous position, and the tile must sit on ring 1 around it. A river
                     // tile can only follow a river tile. With no previous position it can never be
@@ -401,9 +401,9 @@ namespace RulesLibrary.Rules
                     
                     if(!aqueductPos.HasValue) return false;
                     if(!hexGrid.OnRing(aqueductPos.Value, 1, tile.coordinate)) return false;
-                    ITile previosAqueduct = state.GameTiles[aqueductPos.Value];
+                    ITile previousAqueduct = state.GameTiles[aqueductPos.Value];
                     
-                    if(tile.TileType == TileType.River && previosAqueduct.TileType != TileType.River)
+                    if(tile.TileType == TileType.River && previousAqueduct.TileType != TileType.River)
                         return false;
                 }
             }
@@ -420,7 +420,7 @@ namespace RulesLibrary.Rules
             // out from existing territory.
             if (tile.Owner == null && !hasAdjacentSettlement) return false;
             
-            if (!aqueyduct && (tile.BuildingType != BuildingType.None || tile.PublicWorkType != PublicWorkType.None)) return false;
+            if (!isAqueduct && (tile.BuildingType != BuildingType.None || tile.PublicWorkType != PublicWorkType.None)) return false;
             
             return true;
         }

@@ -14,18 +14,14 @@ namespace RulesLibrary.Rules
     {
         #region basic fields
         private IGameLogicLogger _logger;
-        /// <summary>
-        /// This returns 3 directly rather than readyPoolAtStart. Both have the same value, so they
-        /// must be changed together.
-        /// </summary>
-        public int ReadyPoolAtStart => 3;
+        public int ReadyPoolAtStart => readyPoolAtStart;
         public int NumberOfPhases => numberOfPhases;
         public int WorkersForFarming => workersForFarming;
         public int ExpertPloughmenReq => expertPloughmenReq;
         public int FertilityRitesHarvest => fertilityRitesHarvest;
         public int BusyPoolAtStart => busyPoolAtStart;
         public int RestingPoolAtStart => restingPoolAtStart;
-        public int RegularHarvest => 1;
+        public int RegularHarvest => RuleConstants.RegularHarvest;
 
         public IRuleText RuleText { get; set; }
 
@@ -194,10 +190,10 @@ namespace RulesLibrary.Rules
 
         public PublicWorkRules PublicWorkRules = new PublicWorkRules();
 
-        private List<BuildingType> hAll = new List<BuildingType>() { BuildingType.Cottage, BuildingType.House, BuildingType.Apartment, BuildingType.Tenement };
-        private List<BuildingType> h1 = new List<BuildingType>() { BuildingType.Cottage };
-        private List<BuildingType> h2 = new List<BuildingType>() { BuildingType.House };
-        private List<BuildingType> h3 = new List<BuildingType>() { BuildingType.Apartment, BuildingType.Tenement };
+        private List<BuildingType> _allHousing = new List<BuildingType>() { BuildingType.Cottage, BuildingType.House, BuildingType.Apartment, BuildingType.Tenement };
+        private List<BuildingType> _level1Housing = new List<BuildingType>() { BuildingType.Cottage };
+        private List<BuildingType> _level2Housing = new List<BuildingType>() { BuildingType.House };
+        private List<BuildingType> _level3Housing = new List<BuildingType>() { BuildingType.Apartment, BuildingType.Tenement };
 
         private BuildingType[] _apothecaryUpgrade = new BuildingType[] { BuildingType.Apothecary };
         private BuildingType[] _waterwheelUpgrade = new BuildingType[] { BuildingType.Waterwheel };
@@ -468,15 +464,15 @@ namespace RulesLibrary.Rules
         {
             // Against Rome, jewellery drops the minimum buy to 0 after all other adjustments. A
             // Rome reward can also add 4 to the maximum.
-            bool hasMysticOn13 = (rival == Rival.Rome) && resource == ResourceType.Jewellery;
+            bool isRomeJewellery = (rival == Rival.Rome) && resource == ResourceType.Jewellery;
 
             // Base range: 5 plus 1 per Dock and 2 per Port, with the Milan reward adding 2 to the
             // maximum only. For example, one Port and the Milan reward give (7, 9).
-            int GuildMastersOn12 = player.Buildings.Count(new[] { BuildingType.Dock })
+            int dockAndPortBonus = player.Buildings.Count(new[] { BuildingType.Dock })
                                     + (2 * (player.Buildings.Count(new[] { BuildingType.Port })));
-            int BankTodayOn8 = state.RuleStateManager.DoesCityQualifyForRewards(Rival.Milan.Name) ? 2 : 0;
-            int minbuy = GuildMastersOn12 + 5;
-            int maxbuy = GuildMastersOn12 + 5 + BankTodayOn8;
+            int milanRewardBonus = state.RuleStateManager.DoesCityQualifyForRewards(Rival.Milan.Name) ? 2 : 0;
+            int minbuy = dockAndPortBonus + 5;
+            int maxbuy = dockAndPortBonus + 5 + milanRewardBonus;
 
             // Only the first player owning a Studio is used. Its presence lifts both limits for
             // everyone by the number of players, and the owner gets 2 more.
@@ -494,7 +490,7 @@ namespace RulesLibrary.Rules
                 }
             }
 
-            if (hasMysticOn13) minbuy = 0;
+            if (isRomeJewellery) minbuy = 0;
 
             if (state.RuleStateManager.DoesCityQualifyForRewards(Rival.Rome.Name) && resource == ResourceType.Jewellery)
                 maxbuy += 4;
@@ -515,10 +511,10 @@ namespace RulesLibrary.Rules
         {
             // Rates are returned as negative numbers. The Milan bonus applies only to goods, and
             // the Studio advantage applies only to the first Studio owner, as in GetBankLimit.
-            bool hasBankOn1 = state == null ? false : state.RuleStateManager.DoesCityQualifyForRewards(Rival.Milan.Name) && Goods.Contains(resource) ? true : false;
+            bool hasMilanGoodsBonus = state == null ? false : state.RuleStateManager.DoesCityQualifyForRewards(Rival.Milan.Name) && Goods.Contains(resource) ? true : false;
             // When player is non-null, state must also be non-null here, otherwise Players is
             // dereferenced on null.
-            bool hasAdvantageOn8 = (player == null) ? false : player.ID == state.Players.FirstOrDefault(x => x.Buildings.Count(new BuildingType[] { BuildingType.Studio }) > 0)?.ID ? true : false;
+            bool isFirstStudioOwner = (player == null) ? false : player.ID == state.Players.FirstOrDefault(x => x.Buildings.Count(new BuildingType[] { BuildingType.Studio }) > 0)?.ID ? true : false;
 
 
             // Gem returns the same rate in both directions: -3 with a Carpenter, -4 with a
@@ -526,13 +522,13 @@ namespace RulesLibrary.Rules
             if (resource == ResourceType.Gem)
                 return (player.Buildings.Count(new BuildingType[] { BuildingType.Carpenter }) > 0) ? -3 : ((BuildingCount(player, BuildingType.Stonemason, state, player) > 0) ? -4 : -5);
             else if (resource == ResourceType.Silver)
-                return givingResourcesToBank ? -8 + (hasAdvantageOn8 ? -1 : 0) + (hasBankOn1 ? -1 : 0) : -12;
+                return givingResourcesToBank ? -8 + (isFirstStudioOwner ? -1 : 0) + (hasMilanGoodsBonus ? -1 : 0) : -12;
             else if (resource == ResourceType.Jewellery)
-                return givingResourcesToBank ? -7 + (hasAdvantageOn8 ? -1 : 0) + (hasBankOn1 ? -1 : 0) : -11;
+                return givingResourcesToBank ? -7 + (isFirstStudioOwner ? -1 : 0) + (hasMilanGoodsBonus ? -1 : 0) : -11;
             else if (resource == ResourceType.Iron)
-                return givingResourcesToBank ? -4 + (hasAdvantageOn8 ? -1 : 0) : -6;
+                return givingResourcesToBank ? -4 + (isFirstStudioOwner ? -1 : 0) : -6;
             else
-                return givingResourcesToBank ? -currentSellRate + (hasAdvantageOn8 ? -1 : 0) + (hasBankOn1 ? -1 : 0) : -(currentSellRate + (NaturalResources.Contains(resource) ? BankProfitOnNaturalResources : BankProfitOnGoods));
+                return givingResourcesToBank ? -currentSellRate + (isFirstStudioOwner ? -1 : 0) + (hasMilanGoodsBonus ? -1 : 0) : -(currentSellRate + (NaturalResources.Contains(resource) ? BankProfitOnNaturalResources : BankProfitOnGoods));
 
 
         }

@@ -279,7 +279,7 @@ namespace RulesLibrary.Implementations.Base
 
 
         const int _tilesPurchasedThisTurn = 0;
-        private const int _resourcesFarmedThisTurn = 1;
+        private const int _resourcesFarmedThisAction = 1;
         private const int _resourcesPlantedThisAction = 2;
         private const int _buildingsBuiltThisAction = 3;
         private const int _buildingsUpgradedThisAction = 4;
@@ -334,9 +334,8 @@ namespace RulesLibrary.Implementations.Base
 
         public int ResourcesGatheredThisAction(PlayerState currentPlayer)
         {
-            // Despite this method's name, it reads the gather counter, and EndAction resets that
-            // counter.
-            return data[Index(currentPlayer.ID)][_resourcesFarmedThisTurn];
+            // Reads the gather counter, which EndAction resets.
+            return data[Index(currentPlayer.ID)][_resourcesFarmedThisAction];
         }
 
         public int BuildingsBuiltThisAction(PlayerState currentPlayer)
@@ -446,7 +445,7 @@ namespace RulesLibrary.Implementations.Base
 
         public void GatherResource(PlayerState currentPlayer)
         {
-            data[Index(currentPlayer.ID)][_resourcesFarmedThisTurn]++;
+            data[Index(currentPlayer.ID)][_resourcesFarmedThisAction]++;
         }
 
         public void PlantResource(PlayerState currentPlayer)
@@ -466,7 +465,7 @@ namespace RulesLibrary.Implementations.Base
         public void EndAction(PlayerState currentPlayer)
         {
             var index = Index(currentPlayer.ID);
-            data[index][_resourcesFarmedThisTurn] = 0;
+            data[index][_resourcesFarmedThisAction] = 0;
             data[index][_resourcesPlantedThisAction] = 0;
             data[index][_buildingsBuiltThisAction] = 0;
             data[index][_buildingsUpgradedThisAction] = 0;

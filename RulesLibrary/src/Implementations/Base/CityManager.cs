@@ -94,8 +94,7 @@ namespace RulesLibrary.Implementations.Base
             int increment)
         {
             RivalPrestigeModifiers[rival] += increment;
-            var prestige = GetPrestige(rival, rules);
-            return prestige;
+            return GetPrestige(rival, rules);
         }
 
         /// <summary>
@@ -129,9 +128,9 @@ namespace RulesLibrary.Implementations.Base
         /// </summary>
         public void SetPrestige(int increment, PlayerState player, IGameState state)
         {
-            var olddest = _prestige;
+            var oldPrestige = _prestige;
             _prestige += increment;
-            PrestigeUpdated?.Invoke(this, new PrestigeArgs { NewPrestige = _prestige, OldPrestige = olddest });
+            PrestigeUpdated?.Invoke(this, new PrestigeArgs { NewPrestige = _prestige, OldPrestige = oldPrestige });
             
             if (increment != 0)
                 state.History.Add(new HistoryItem(
