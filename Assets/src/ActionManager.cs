@@ -358,13 +358,13 @@ public class ActionManager
             }
 
             var stateManager = GameManager.Info.Manager.GameState.RuleStateManager;
-            var madeAction = stateManager.MadeExchangeThisAction(GameManager.Info.Manager.GameState.CurrentPlayer);
+            var madeExchange = stateManager.MadeExchangeThisAction(GameManager.Info.Manager.GameState.CurrentPlayer);
             var purchasedTile = stateManager.PurchasedTilesThisTurn(GameManager.Info.Manager.GameState.CurrentPlayer) > 0;
             // Pass is enabled only if passing is allowed, it is a human turn, and either a tile
             // was bought this turn or no exchange was made this action. For example, after one
             // exchange and no purchase the button stays disabled.
             buttonObject.GetComponent<Button>().interactable =
-                couldPass && !GameManager.Info.Manager.AiTurn && (purchasedTile || !madeAction);
+                couldPass && !GameManager.Info.Manager.AiTurn && (purchasedTile || !madeExchange);
         }
     }
 
@@ -428,10 +428,6 @@ public class ActionManager
             _actionMenus.Add(ActionName.RaidCity, RaidSubMenu);
             UpgradeSubMenu = GameObject.Find("UpgradeResourceInfo");
             _actionMenus.Add(ActionName.UpgradeBuilding, UpgradeSubMenu);
-            var error = string.Empty;
-            foreach (var subMenu in _actionMenus)
-                if (subMenu.Value == null)
-                    error += subMenu.Key.Name + " ";
 
             _initialized = true;
         }

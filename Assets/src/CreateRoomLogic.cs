@@ -7,7 +7,7 @@ using UnityEngine;
 public class CreateRoomLogic : MonoBehaviour
 {
     private static bool EnterRoom = false;
-    private static AutoResetEvent mre = new AutoResetEvent(true);
+    private static AutoResetEvent _stateLock = new AutoResetEvent(true);
     private static RoomDetails Room;
     
     public void Init()
@@ -20,24 +20,24 @@ public class CreateRoomLogic : MonoBehaviour
 
     private void Update()
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         if (EnterRoom)
         {
             EnterRoom = false;
             SettingsUiMap.Instance.TransitionTo<SettingsUiMap.LobbyRoomMap>();
             SettingsUiMap.Instance.LobbyRoomPanel.Panel.GetComponent<LobbyRoomLogic>().Init(Room, true);
         }
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void UpdateRoom(RoomDetails room)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         EnterRoom = true;
         Room = room;
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void Cancel()

@@ -330,8 +330,8 @@ public class ExchangeModalLogic : MonoBehaviour
         // negative Amount means the player buys. The two checks below test the player's own stock
         // for sells and the trader's stock for buys.
         var hasExchanges = _bankResourcesList.Any(x => x.Amount != 0);
-        var buyingStuffIShouldntHave = !_bankResourcesList.Where(x => x.Amount > 0).Any(x => GameManager.Info.Manager.GameState.CurrentPlayer.GetAmount(x.Resource) < x.Amount);
-        var selingStuffYouDontHave = !_bankResourcesList.Where(x => x.Amount < 0).Any(x => bank.GetAmount(x.Resource) < Math.Abs(x.Amount));
+        var playerHoldsSoldResources = !_bankResourcesList.Where(x => x.Amount > 0).Any(x => GameManager.Info.Manager.GameState.CurrentPlayer.GetAmount(x.Resource) < x.Amount);
+        var traderHoldsBoughtResources = !_bankResourcesList.Where(x => x.Amount < 0).Any(x => bank.GetAmount(x.Resource) < Math.Abs(x.Amount));
         // The total is the sum of the row Ducats. When it is negative the trader pays, so the
         // trader's coins are checked. When it is positive the player pays, so the player's coins
         // are checked. For example, selling rows worth -12 and buying rows worth 5 give -7, which
@@ -340,7 +340,7 @@ public class ExchangeModalLogic : MonoBehaviour
         
         // Trading is only enabled when at least one row is non-zero. A page left with every row at
         // 0 can never be finished, even though every other check passes.
-        return hasExchanges && enoughDucats && buyingStuffIShouldntHave && selingStuffYouDontHave;
+        return hasExchanges && enoughDucats && playerHoldsSoldResources && traderHoldsBoughtResources;
     }
 
     private void SetupTradeRival()

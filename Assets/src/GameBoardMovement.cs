@@ -133,9 +133,6 @@ public class GameBoardMovement : MonoBehaviour
             return;
         }
 
-        var screenWidth = Screen.width;
-        var screenHeight = Screen.height;
-
         Vector3? topmost = null;
         Vector3? bottommost = null;
         Vector3? leftmost = null;

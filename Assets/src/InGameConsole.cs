@@ -13,7 +13,7 @@ public class InGameConsole : MonoBehaviour
     float _consoleHeight;
     bool _needToPost = false;
 
-    private AutoResetEvent _mre;
+    private AutoResetEvent _logLock;
 
     List<string> _condition = new List<string>();
     List<string> _stacktrace = new List<string>();
@@ -21,22 +21,22 @@ public class InGameConsole : MonoBehaviour
     /// <summary>
     /// Static so the log history outlives this component and is replayed by a new console in Start.
     /// </summary>
-    static List<string> _stuff = new List<string>();
+    static List<string> _loggedLines = new List<string>();
     private Assets.CommonComponents.IConsoleProcessor Processor;
 
     void Awake()
     {
         // Created signalled, so the first waiter gets through. Log messages can arrive on any
         // thread.
-        _mre = new AutoResetEvent(true);
+        _logLock = new AutoResetEvent(true);
         Application.logMessageReceivedThreaded += ApplicationOnlogMessageReceivedThreaded;
     }
 
     private void ApplicationOnlogMessageReceivedThreaded(string condition, string stacktrace, LogType type)
     {
         //block until we can acquire the lock
-        _mre.WaitOne();
-        _mre.Reset();
+        _logLock.WaitOne();
+        _logLock.Reset();
 
         _condition.Add(condition);
         _stacktrace.Add(stacktrace);
@@ -45,7 +45,7 @@ public class InGameConsole : MonoBehaviour
         _needToPost = true;
 
         //release the lock
-        _mre.Set();
+        _logLock.Set();
     }
 
     public void LogException(Exception e)
@@ -63,7 +63,7 @@ public class InGameConsole : MonoBehaviour
         Processor = consoleDialog.transform.GetComponent<Assets.CommonComponents.IConsoleProcessor>();
 
         // The history lists row heights for a recreated console.
-        if (_stuff.Count > 0)
+        if (_loggedLines.Count > 0)
         {
             this.Repopulate();
         }
@@ -78,8 +78,8 @@ public class InGameConsole : MonoBehaviour
     void Update()
     {
         // Add Error to the console if game is running        
-        _mre.WaitOne();
-        _mre.Reset();
+        _logLock.WaitOne();
+        _logLock.Reset();
 
         if (_needToPost)
         {
@@ -89,7 +89,7 @@ public class InGameConsole : MonoBehaviour
                 // Each buffered entry sizes the content from its own starting height, so only the
                 // last one's resize sticks.
                 var rowPrefab = Resources.Load("Prefabs/ConsoleEntry");
-                var orginalHeight = _myContent.GetComponent<RectTransform>().GetHeight();
+                var originalHeight = _myContent.GetComponent<RectTransform>().GetHeight();
                 var addedHeight = 0f;
                 var row = AddRow(rowPrefab, _myContent.transform, _condition[i]);
 
@@ -104,9 +104,9 @@ public class InGameConsole : MonoBehaviour
                 }
 
                 //Only Resize Content if its less than the height of the scroll view if it's smaller than ScrollView resize otherwise user can scroll
-                if (orginalHeight < _consoleHeight)
+                if (originalHeight < _consoleHeight)
                 {
-                    _myContent.GetComponent<RectTransform>().SetHeight(orginalHeight + addedHeight);
+                    _myContent.GetComponent<RectTransform>().SetHeight(originalHeight + addedHeight);
                 }
             }
             this._condition.Clear();
@@ -137,7 +137,7 @@ public class InGameConsole : MonoBehaviour
         this.isFocused = _myInput.GetComponent<InputField>().isFocused;
 
         //release the lock
-        _mre.Set();
+        _logLock.Set();
 
             
     }
@@ -153,7 +153,7 @@ public class InGameConsole : MonoBehaviour
     private void Log(string text)
     {
         var rowPrefab = Resources.Load("Prefabs/ConsoleEntry");
-        var orginalHeight = _myContent.GetComponent<RectTransform>().GetHeight();
+        var originalHeight = _myContent.GetComponent<RectTransform>().GetHeight();
         var addedHeight = 0f;
         var row = AddRow(rowPrefab, _myContent.transform, text);
 
@@ -162,9 +162,9 @@ public class InGameConsole : MonoBehaviour
 
 
         //Only Resize Content if its less than the height of the scroll view if it's smaller than ScrollView resize otherwise user can scroll
-        if (orginalHeight < _consoleHeight)
+        if (originalHeight < _consoleHeight)
         {
-            _myContent.GetComponent<RectTransform>().SetHeight(orginalHeight + addedHeight);
+            _myContent.GetComponent<RectTransform>().SetHeight(originalHeight + addedHeight);
         }
     }
 
@@ -181,7 +181,7 @@ public class InGameConsole : MonoBehaviour
         // Repopulate passes false so replayed lines are not added to the history twice.
         if (addToHistory)
         {
-            InGameConsole._stuff.Add(text);
+            InGameConsole._loggedLines.Add(text);
         }
         
         return row;
@@ -190,16 +190,16 @@ public class InGameConsole : MonoBehaviour
     void Repopulate()
     {
         var rowPrefab = Resources.Load("Prefabs/ConsoleEntry");
-        var orginalHeight = _myContent.GetComponent<RectTransform>().GetHeight();
+        var originalHeight = _myContent.GetComponent<RectTransform>().GetHeight();
         var addedHeight = 0f;
 
-        foreach (var item in _stuff)
+        foreach (var item in _loggedLines)
         {
             var row = AddRow(rowPrefab, _myContent.transform, item, false);
             addedHeight += row.GetComponent<RectTransform>().GetHeight();
         }
 
-        _myContent.GetComponent<RectTransform>().SetHeight(orginalHeight + addedHeight);
+        _myContent.GetComponent<RectTransform>().SetHeight(originalHeight + addedHeight);
     }
 
     public void Clear()
@@ -211,6 +211,6 @@ public class InGameConsole : MonoBehaviour
         }
 
 
-        _stuff.Clear();
+        _loggedLines.Clear();
     }
 }

@@ -72,18 +72,18 @@ public class InfluenceModalLogic  : MonoBehaviour
             return;
         };
         
-        var szo = Mathf.Abs(_count);
+        var amount = Mathf.Abs(_count);
         PlayerState ps = GameManager.Info.Manager.GameState.CurrentPlayer;
         // A count of zero falls into the buy branch with an amount of zero.
         if (_count > 0) 
         {
-            GameManager.Info.Manager.Rules.SellInfluenceForGold(szo, ps, callback);
-            GameManager.Info.Manager.GameState.History.Add(new HistoryItem(ps.ID, $"{ps.Name} sold {szo} influence", DateTime.Now));
+            GameManager.Info.Manager.Rules.SellInfluenceForGold(amount, ps, callback);
+            GameManager.Info.Manager.GameState.History.Add(new HistoryItem(ps.ID, $"{ps.Name} sold {amount} influence", DateTime.Now));
         }
         else
         {
-            GameManager.Info.Manager.Rules.BuyInfluenceWithGold(szo, ps, callback);
-            GameManager.Info.Manager.GameState.History.Add(new HistoryItem(ps.ID, $"{ps.Name} bought {szo} influence", DateTime.Now));
+            GameManager.Info.Manager.Rules.BuyInfluenceWithGold(amount, ps, callback);
+            GameManager.Info.Manager.GameState.History.Add(new HistoryItem(ps.ID, $"{ps.Name} bought {amount} influence", DateTime.Now));
         }
         GameManager.Info.Manager.GameState.RuleStateManager.MakeExchange(ps);
         _manager?.CheckPassButtons();

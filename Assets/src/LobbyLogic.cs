@@ -11,7 +11,7 @@ public class LobbyLogic : MonoBehaviour
 {
     private static bool RefreshRooms = false;
     private static List<RoomDetails> Details = new List<RoomDetails>();
-    private static AutoResetEvent mre = new AutoResetEvent(true);
+    private static AutoResetEvent _stateLock = new AutoResetEvent(true);
     private static string JoinMessage = null;
     private static RoomDetails RoomToJoin = null;
     private static bool UpdateJoinRoom = false;
@@ -47,8 +47,8 @@ public class LobbyLogic : MonoBehaviour
 
     private void Update()
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         if (RefreshRooms)
         {
             RefreshRooms = false;
@@ -87,7 +87,7 @@ public class LobbyLogic : MonoBehaviour
                 SettingsUiMap.Instance.JoinRoomPanel.Failure.SetActive(true);
             }
         }
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void Init()
@@ -98,11 +98,11 @@ public class LobbyLogic : MonoBehaviour
 
     public void UpdateLobbyList(List<RoomDetails> rooms)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         RefreshRooms = true;
         Details = rooms;
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void Create()
@@ -138,12 +138,12 @@ public class LobbyLogic : MonoBehaviour
 
     public void JoinResult(RoomDetails room, string message)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         RoomToJoin = room;
         JoinMessage = message;
         UpdateJoinRoom = true;
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void Back()

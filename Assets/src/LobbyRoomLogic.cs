@@ -58,7 +58,7 @@ public class LobbyRoomLogic : MonoBehaviour
     /// fields, then sets it again. It starts set, so the first caller gets through. Every path that
     /// resets it must set it again, or Update blocks the main thread for good.
     /// </summary>
-    private static AutoResetEvent mre = new AutoResetEvent(true);
+    private static AutoResetEvent _stateLock = new AutoResetEvent(true);
 
     private GameManagerStruct? _loadedGame;
 
@@ -72,8 +72,8 @@ public class LobbyRoomLogic : MonoBehaviour
     /// </summary>
     void Update()
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         try
         {
             if (UpdateText)
@@ -118,7 +118,7 @@ public class LobbyRoomLogic : MonoBehaviour
         }
         finally
         {
-            mre.Set();
+            _stateLock.Set();
         }
     }
     private void CleanMessages()
@@ -210,22 +210,22 @@ public class LobbyRoomLogic : MonoBehaviour
     public void TriggerSetup(Dictionary<int, PlayerDetails> details, int seed, string guid)
     {
         var parsedGuid = Guid.Parse(guid);
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         SetupDetails = details;
         SetupSeed = seed;
         SetupGuid = parsedGuid;
         StartSetup = true;
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void TriggerSetup(GameManagerStruct details)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         NetworkSaveDetails = details;
         StartSaveSetup = true;
-        mre.Set();
+        _stateLock.Set();
     }
 
     /// <summary>
@@ -349,26 +349,26 @@ public class LobbyRoomLogic : MonoBehaviour
     #region Client Methods
     public void TextToUpdate(string user, string group, string message, DateTime time)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         UpdateText = true;
         MessageUser = user;
         Message = message;
         Time = time;
         Group = group;
-        mre.Set();
+        _stateLock.Set();
     }
 
     public void ServerUpdate(string user, string message)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         UpdateText = true;
         IsServer = true;
         MessageUser = user;
         Message = message;
         Time = DateTime.Now;
-        mre.Set();
+        _stateLock.Set();
     }
 
     /// <summary>
@@ -377,8 +377,8 @@ public class LobbyRoomLogic : MonoBehaviour
     /// </summary>
     public void UserJoined(string user, bool joining, DateTime joinTime)
     {
-        mre.WaitOne();
-        mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         UpdateText = true;
         MessageUser = user;
         Message = user + " has " + (joining ? "joined!" : "left");
@@ -386,7 +386,7 @@ public class LobbyRoomLogic : MonoBehaviour
         HandleJoin = true;
         Joining = joining;
         IsServer = true;
-        mre.Set();
+        _stateLock.Set();
     }
 
     private void RemoveUser(Transform parent, string name)

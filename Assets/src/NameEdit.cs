@@ -24,8 +24,7 @@ public class NameEdit : MonoBehaviour
         var input = this.gameObject.GetComponent<TMP_InputField>();
         if (!input.text.Contains("(AI)"))
         {
-            string newText = setup.AiPlayerNameOverride(input.text + " (AI)", value);
-            input.text = newText;
+            input.text = setup.AiPlayerNameOverride(input.text + " (AI)", value);
         }
         
     }

@@ -35,7 +35,7 @@ public class Phase2ButtonLogic : MonoBehaviour
     private static int UpgradeIndex = 0;
     private static int UpgradeHousingIndex = 1;
     private static string CurrentUpgradeTileName = string.Empty;
-    private static int upgradeIndex = -1;
+    private static int upgradeRiverSiteIndex = -1;
     private static HexDirections? CurrentHexDirection = default;
     private static List<(BuildingType, bool, List<ResourcePriceInfo>)> Buildings = new List<(BuildingType, bool, List<ResourcePriceInfo>)>();
     private static int BuildIndex = 0;
@@ -447,17 +447,17 @@ public class Phase2ButtonLogic : MonoBehaviour
         var sites = GameManager.CurrentTile.GetRiverSites();
         if (sites.Count == 0) return;
 
-        // upgradeIndex -1 stands for the tile's main site, and 0 to Count-1 are river sites. With
+        // upgradeRiverSiteIndex -1 stands for the tile's main site, and 0 to Count-1 are river sites. With
         // 2 sites, repeated +1 cycles -1, 0, 1, -1, and -1 from -1 jumps to 1.
-        upgradeIndex += direction;
+        upgradeRiverSiteIndex += direction;
 
-        if (upgradeIndex >= sites.Count)
+        if (upgradeRiverSiteIndex >= sites.Count)
         {
-            upgradeIndex = -1;
+            upgradeRiverSiteIndex = -1;
         }
-        else if (upgradeIndex < -1)
+        else if (upgradeRiverSiteIndex < -1)
         {
-            upgradeIndex = sites.Count - 1;
+            upgradeRiverSiteIndex = sites.Count - 1;
         }
         SetupUpgradeUi(ConvertUpgradeIndex());
     }
@@ -467,8 +467,8 @@ public class Phase2ButtonLogic : MonoBehaviour
         var sites = GameManager.CurrentTile?.GetRiverSites();
         // A main-site selection, a missing tile or a tile without river sites all map to null,
         // meaning the main site.
-        if (upgradeIndex == -1 || sites == null || sites.Count == 0) return default;
-        return sites[upgradeIndex].Item1;
+        if (upgradeRiverSiteIndex == -1 || sites == null || sites.Count == 0) return default;
+        return sites[upgradeRiverSiteIndex].Item1;
     }
 
     public static void SetupUpgradeUi(HexDirections? riverSite = default)
@@ -479,7 +479,7 @@ public class Phase2ButtonLogic : MonoBehaviour
         // Being called without a river site always returns the river paging to the main site.
         if (riverSite == null)
         {
-            upgradeIndex = -1;            
+            upgradeRiverSiteIndex = -1;            
         }
 
         if (GameManager.CurrentTile != null)
@@ -642,11 +642,11 @@ public class Phase2ButtonLogic : MonoBehaviour
     {
         var api = GameManager.Info.Manager;
 
-        // Despite its name, this is true once something has been built in this action. It unlocks
+        // This is true once something has been built in this action. It unlocks
         // finish and locks back.
-        bool canNotBuild = api.GameState.RuleStateManager.BuildingsBuiltThisAction(api.GameState.CurrentPlayer) != 0;
-        Manager.UiMap.BuildFinishButton.GetComponent<Button>().interactable = canNotBuild;
-        Manager.UiMap.BuildGoBackButton.GetComponent<Button>().interactable = !canNotBuild;
+        bool hasBuilt = api.GameState.RuleStateManager.BuildingsBuiltThisAction(api.GameState.CurrentPlayer) != 0;
+        Manager.UiMap.BuildFinishButton.GetComponent<Button>().interactable = hasBuilt;
+        Manager.UiMap.BuildGoBackButton.GetComponent<Button>().interactable = !hasBuilt;
         if (GameManager.CurrentTile == null)
         {
             Buildings.Clear();

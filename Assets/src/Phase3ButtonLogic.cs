@@ -125,19 +125,19 @@ public class Phase3ButtonLogic : MonoBehaviour
     private static void UpdateCraneControl(int amountToSet)
     {
         CranesUsed = amountToSet;
-        var manager = Manager.UiMap.PublicWorksMap;
-        manager.CraneControl.Container.SetActive(true);
+        var publicWorksMap = Manager.UiMap.PublicWorksMap;
+        publicWorksMap.CraneControl.Container.SetActive(true);
 
-        if (manager.CraneControl.Container.activeSelf)
+        if (publicWorksMap.CraneControl.Container.activeSelf)
         {
-            manager.CraneControl.Display.GetComponentInChildren<TextMeshProUGUI>().text = "Cranes";
-            manager.CraneControl.Count.GetComponentInChildren<TextMeshProUGUI>().text = CranesUsed.ToString();
-            manager.CraneControl.ToggleLeft.GetComponentInChildren<Button>().interactable = amountToSet > 0;
-            var rules = GameManager.Info.Manager;
-            var player = rules.GameState.CurrentPlayer;
+            publicWorksMap.CraneControl.Display.GetComponentInChildren<TextMeshProUGUI>().text = "Cranes";
+            publicWorksMap.CraneControl.Count.GetComponentInChildren<TextMeshProUGUI>().text = CranesUsed.ToString();
+            publicWorksMap.CraneControl.ToggleLeft.GetComponentInChildren<Button>().interactable = amountToSet > 0;
+            var gameManager = GameManager.Info.Manager;
+            var player = gameManager.GameState.CurrentPlayer;
             // Adding a crane is allowed only while the count is below both the player's cranes and
             // the rules' limit for this work and tile. An empty work list disables it.
-            manager.CraneControl.ToggleRight.GetComponentInChildren<Button>().interactable = _publicWorks.Count != 0 && amountToSet < player.GetAmount(ResourceType.Crane) && amountToSet < rules.Rules.MaxAllowedCranes(_publicWorks.Current(), GameManager.CurrentTile, player, rules.GameState);
+            publicWorksMap.CraneControl.ToggleRight.GetComponentInChildren<Button>().interactable = _publicWorks.Count != 0 && amountToSet < player.GetAmount(ResourceType.Crane) && amountToSet < gameManager.Rules.MaxAllowedCranes(_publicWorks.Current(), GameManager.CurrentTile, player, gameManager.GameState);
         }
     }
 
@@ -163,8 +163,8 @@ public class Phase3ButtonLogic : MonoBehaviour
 
                 Manager.UiMap.PublicWorksMap.ListLeft.SetActive(true);
                 Manager.UiMap.PublicWorksMap.ListRight.SetActive(true);
-                var rules = GameManager.Info.Manager;
-                var foundations = rules.Rules.AvailablePublicWorksFoundations(rules.GameState, rules.GameState.CurrentPlayer);
+                var gameManager = GameManager.Info.Manager;
+                var foundations = gameManager.Rules.AvailablePublicWorksFoundations(gameManager.GameState, gameManager.GameState.CurrentPlayer);
                 _publicWorks.UpdateList(foundations);
                 
                 // Valid foundation tiles are highlighted. An invalid tile that is currently
@@ -274,12 +274,12 @@ public class Phase3ButtonLogic : MonoBehaviour
         Manager.UiMap.PublicWorksMap.SubMenuPlace.GetComponent<Button>().interactable = GameManager.Info.Manager.GameState.RuleStateManager.WonderPartsBuiltInThisAction(GameManager.Info.Manager.GameState.CurrentPlayer) > 0;
         Manager.UiMap.PublicWorksMap.GoBackFromStageMenu.GetComponent<Button>().interactable = GameManager.Info.Manager.GameState.RuleStateManager.WonderPartsBuiltInThisAction(GameManager.Info.Manager.GameState.CurrentPlayer) == 0;
 
-        var isFinished = GameManager.Info.Manager.GameState.PublicWorks.Any(x => x.Value.Started);
-        var isStarted = GameManager.Info.Manager.GameState.PublicWorks.Any(x => x.Value.Started == false);
+        var anyStarted = GameManager.Info.Manager.GameState.PublicWorks.Any(x => x.Value.Started);
+        var anyNotStarted = GameManager.Info.Manager.GameState.PublicWorks.Any(x => x.Value.Started == false);
         
-        Manager.UiMap.PublicWorksMap.AddStage.GetComponent<Button>().interactable = isFinished;
+        Manager.UiMap.PublicWorksMap.AddStage.GetComponent<Button>().interactable = anyStarted;
         Manager.UiMap.PublicWorksMap.RemoveStage.GetComponent<Button>().interactable = false;
-        Manager.UiMap.PublicWorksMap.AddFoundation.GetComponent<Button>().interactable = isStarted;
+        Manager.UiMap.PublicWorksMap.AddFoundation.GetComponent<Button>().interactable = anyNotStarted;
     }
 
 
@@ -427,10 +427,10 @@ public class Phase3ButtonLogic : MonoBehaviour
         var totalRaidStrength = 0;
 
         Manager.UiMap.RaidSubMenu.NeutralCampaignContribution.Container.SetActive(true);
-        var neturalValue = gameState.City.GetNeutralCampaignValue(rival);
-        Manager.UiMap.RaidSubMenu.NeutralCampaignContribution.Text.GetComponent<TextMeshProUGUI>().text = neturalValue.ToString();
+        var neutralValue = gameState.City.GetNeutralCampaignValue(rival);
+        Manager.UiMap.RaidSubMenu.NeutralCampaignContribution.Text.GetComponent<TextMeshProUGUI>().text = neutralValue.ToString();
 
-        totalRaidStrength += neturalValue;
+        totalRaidStrength += neutralValue;
         // There are five preview slots. Slots at or beyond NumberOfPlayers are hidden.
         for (var i = 0; i < 5; i++)
         {
@@ -835,7 +835,6 @@ public class Phase3ButtonLogic : MonoBehaviour
         List<int> x = new List<int>();
         List<int> y = new List<int>();
         List<int> z = new List<int>();
-        List<string> tilenames = new List<string>();
 
         // These lists stay index-aligned, and entry 0 is the target tile. Its attackersInvolved
         // value is -1, while the later entries hold each attacking tile's involved weapons and
@@ -843,7 +842,6 @@ public class Phase3ButtonLogic : MonoBehaviour
         List<int> defendersLost = new List<int>(); defendersLost.Add(Pillage.DefendersLost);
         List<int> attackersInvolved = new List<int>(); attackersInvolved.Add(-1);
         x.Add(GameManager.CurrentTile.Coordinate.Position.X); y.Add(GameManager.CurrentTile.Coordinate.Position.Y); z.Add(GameManager.CurrentTile.Coordinate.Position.Z);
-        tilenames.Add($"{GameManager.CurrentTile.Coordinate.Position.X}_{GameManager.CurrentTile.Coordinate.Position.Y}_{GameManager.CurrentTile.Coordinate.Position.Z}");
 
         List<(ITile,int,int)> ids = new List<(ITile, int, int)>();
 
@@ -861,7 +859,6 @@ public class Phase3ButtonLogic : MonoBehaviour
             {
                 //for networked games
                 x.Add(entry.Value.Item3.Coordinate.Position.X); y.Add(entry.Value.Item3.Coordinate.Position.Y); z.Add(entry.Value.Item3.Coordinate.Position.Z);
-                tilenames.Add($"{entry.Value.Item3.Coordinate.Position.X}_{entry.Value.Item3.Coordinate.Position.Y}_{entry.Value.Item3.Coordinate.Position.Z}");
                 defendersLost.Add(entry.Value.Item4.Casualties);
                 attackersInvolved.Add(entry.Value.Item4.InvolvedCount);
             }
@@ -1032,23 +1029,23 @@ public class Phase3ButtonLogic : MonoBehaviour
         ui.Up.GetComponent<Button>().interactable = tileInfo.Item4.InvolvedCount < total;
         ui.Down.GetComponent<Button>().interactable = tileInfo.Item4.InvolvedCount > 0;
 
-        var ui2 = Manager.UiMap.PillageMenu;
-        var current = int.Parse(ui2.AttackTotal.GetComponent<TextMeshProUGUI>().text);
+        var pillageMenu = Manager.UiMap.PillageMenu;
+        var current = int.Parse(pillageMenu.AttackTotal.GetComponent<TextMeshProUGUI>().text);
         // The running attack total is read back from the label and adjusted, so it depends on the
         // label holding a plain integer as written during step 2 setup. For example, a label of
         // "7" and an increment of 1 gives "8".
-        ui2.AttackBonus0.GetComponent<TextMeshProUGUI>().text = $"{AttackCount}";
-        ui2.AttackTotal.GetComponent<TextMeshProUGUI>().text = $"{current += increment}";
+        pillageMenu.AttackBonus0.GetComponent<TextMeshProUGUI>().text = $"{AttackCount}";
+        pillageMenu.AttackTotal.GetComponent<TextMeshProUGUI>().text = $"{current += increment}";
 
         int garrison = GameManager.CurrentTile.GetDefensiveness().Garrison;
         Pillage = new PillageResult(Attacks.Total, Defense.Total, AttackCount, garrison);
-        ui2.AttackersDead.GetComponent<TextMeshProUGUI>().text = $"{Pillage.AttackersLost}";
-        ui2.DefendersDead.GetComponent<TextMeshProUGUI>().text = $"{Pillage.DefendersLost}";
-        ui2.ResourcesLooted.GetComponent<TextMeshProUGUI>().text = $"{Pillage.RaidScore}";
-        ui2.PillageTokens.GetComponent<TextMeshProUGUI>().text = $"{GameManager.Info.Manager.Rules.GetPillageTokenCount(Pillage.RaidScore)}";
+        pillageMenu.AttackersDead.GetComponent<TextMeshProUGUI>().text = $"{Pillage.AttackersLost}";
+        pillageMenu.DefendersDead.GetComponent<TextMeshProUGUI>().text = $"{Pillage.DefendersLost}";
+        pillageMenu.ResourcesLooted.GetComponent<TextMeshProUGUI>().text = $"{Pillage.RaidScore}";
+        pillageMenu.PillageTokens.GetComponent<TextMeshProUGUI>().text = $"{GameManager.Info.Manager.Rules.GetPillageTokenCount(Pillage.RaidScore)}";
 
         var pillageCanBeDone = AttackCount > 0 && Pillage.CanPillage;
-        ui2.FinishButton.GetComponent<Button>().interactable = pillageCanBeDone;
+        pillageMenu.FinishButton.GetComponent<Button>().interactable = pillageCanBeDone;
     }
 
 

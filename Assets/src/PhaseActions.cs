@@ -88,8 +88,8 @@ public class PhaseActions : IActionExecution {
 			var username = Account.UserName;
 			// First throws if no player has the signed-in user's name. The server is told only
 			// when that user's player is the one acting.
-			var isMultiplayer = GameManager.Info.Manager.GameState.Players.First(x => x.Name == username).ID == currentPlayer.ID;
-			if (isMultiplayer) {
+			var isLocalPlayer = GameManager.Info.Manager.GameState.Players.First(x => x.Name == username).ID == currentPlayer.ID;
+			if (isLocalPlayer) {
 				// networked
 				_hub.Connection.InvokeAsync("BuyTile", _network.NetworkRoom, _network.Key, tileToBuy.Name, currentPlayer.ID);
 			}

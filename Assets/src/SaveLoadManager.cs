@@ -131,10 +131,10 @@ public class SaveLoadManager : MonoBehaviour
         var jsonSaveObject = JsonConvert.SerializeObject(result, Formatting.Indented);
         if (!inMemory)
         {
-            var userName = Controls.FileName.GetComponent<TMP_InputField>().text;
+            var saveName = Controls.FileName.GetComponent<TMP_InputField>().text;
             // The save name typed by the player becomes the file name with ".sav" appended inside
             // the user's save folder.
-            System.IO.File.WriteAllText(GameConfiguration.GetSaveFolder(Account.UserName) + userName + ".sav", jsonSaveObject);
+            System.IO.File.WriteAllText(GameConfiguration.GetSaveFolder(Account.UserName) + saveName + ".sav", jsonSaveObject);
 
             if (Account.IsConnected)
             {

@@ -38,8 +38,7 @@ public class SettingsUiMap : InterfaceMapBase
         // already showing.
         if (lobbyActive)
         {
-            var l = LobbyPanel.Panel.GetComponent<LobbyLogic>();
-            l.Init();
+            LobbyPanel.Panel.GetComponent<LobbyLogic>().Init();
         }
         var introActive = IntroPanel.GetType() == t;
         IntroPanel.Panel.SetActive(introActive);

@@ -30,8 +30,7 @@ public class SetupGame : MonoBehaviour {
         get 
         {
             // Reads 0 until Start has found the slider.
-            var result = (int)(PlayerCountSlider?.value ?? 0);
-            return result; 
+            return (int)(PlayerCountSlider?.value ?? 0);
         } 
     }
 
@@ -266,17 +265,17 @@ public class SetupGame : MonoBehaviour {
         var helper = new AzureLogHelper(FindObjectOfType<AzureTableObject>().ConnectionString, 10);
 
         // A new game gets a new guid as its id; a loaded game keeps its saved id for the log.
-        var gameObjectManager = _loadedGame == null
+        var gameInfo = _loadedGame == null
             ? new GameInfoFactory().Create(guid,
             new GameLogger(new BasicFileHandler(),
             "GameLogs", helper, guid.ToString()),
             playerDetails, seedFinal, false)
-            : new GameInfoFactory().Create((RulesLibrary.Contracts.IGameLogicLogger)
+            : new GameInfoFactory().Create(
             new GameLogger(new BasicFileHandler(),
             "GameLogs", helper, _loadedGame.Value.GameId), _loadedGame.Value);
 
         // GameManager.Info has to be set before SetupGame and before the main game scene loads.
-        GameManager.Info = gameObjectManager;
+        GameManager.Info = gameInfo;
         GameManager.SetupGame();
 
         CameraControls.ResetCameras();

@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// Menu actions and the SignalR hub connection. The hub callbacks run off the main thread, so their
-/// results are handed to Update through fields guarded by _mre.
+/// results are handed to Update through fields guarded by _stateLock.
 /// </summary>
 public class SetupLogic : MonoBehaviour
 {
@@ -31,7 +31,7 @@ public class SetupLogic : MonoBehaviour
     /// Used as a simple lock: WaitOne followed by Reset claims it and Set releases it. It starts
     /// signalled, meaning free.
     /// </summary>
-    private AutoResetEvent _mre = new AutoResetEvent(true);
+    private AutoResetEvent _stateLock = new AutoResetEvent(true);
     private bool closed;
 
     /// <summary>
@@ -68,7 +68,6 @@ public class SetupLogic : MonoBehaviour
     public async Task CheckUser(string user, string pin)
     {
         await Connect();
-        var az = GameObject.FindObjectOfType<AzureTableObject>();
         await Connection.InvokeAsync("ValidateLogin",
             user,
             pin);
@@ -77,7 +76,6 @@ public class SetupLogic : MonoBehaviour
     public async Task CreateUser(string user,  string pin)
     {
         await Connect();
-        var az = GameObject.FindObjectOfType<AzureTableObject>();
         Debug.Log("call create user");
         await Connection.InvokeAsync("CreateUser",
             user,
@@ -105,18 +103,18 @@ public class SetupLogic : MonoBehaviour
     /// </summary>
     private void Login(bool state)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
 
         CanLogin = state;
-        _mre.Set();
+        _stateLock.Set();
     }
 
     // Update is called once per frame
     public void Update()
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
 
         if (CanLogin.HasValue)
         {
@@ -152,7 +150,7 @@ public class SetupLogic : MonoBehaviour
         }
         
         // Released before the closed check; that flag is not guarded by the lock.
-        _mre.Set();
+        _stateLock.Set();
 
         //Handle a closed connection to server
         if (closed)
@@ -201,8 +199,8 @@ public class SetupLogic : MonoBehaviour
 
     public void UpdateLobbyList(List<RoomDetails> rooms)
     {
-        _mre.WaitOne();
-        _mre.Reset();
+        _stateLock.WaitOne();
+        _stateLock.Reset();
         try
         {
             UpdateLobby = rooms;
@@ -211,7 +209,7 @@ public class SetupLogic : MonoBehaviour
         }
         finally
         {
-            _mre.Set();
+            _stateLock.Set();
         }
     }
     private async Task Connect(bool showError = true)

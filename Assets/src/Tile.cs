@@ -260,9 +260,9 @@ public class Tile : MonoBehaviour, ITile
     /// </summary>
     private void SetTileCampaignContribution()
     {
-        var pwCounter = transform.Find("CampaignWeapons");
-        pwCounter.GetComponentInChildren<TextMesh>().text = _campaignCommitment.ToString();
-        pwCounter.gameObject.SetActive(_campaignCommitment > 0);
+        var campaignCounter = transform.Find("CampaignWeapons");
+        campaignCounter.GetComponentInChildren<TextMesh>().text = _campaignCommitment.ToString();
+        campaignCounter.gameObject.SetActive(_campaignCommitment > 0);
     }
 
     public void PlaceBuilding(BuildingType type, HexDirections? riverSite = null)

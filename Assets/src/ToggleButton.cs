@@ -17,8 +17,6 @@ public class ToggleButton : PlayerControl {
     }
 
     public void Start() {
-        var parentButton = this.gameObject.GetComponentInParent<Button>();
-
         // The button for player 0 starts out selected.
         if (myPlayer == 0){
             Toggle();

@@ -21,7 +21,7 @@ using UnityEngine.UI;
 
 public class TradeModalLogic : TradeModalLogicBase
 {
-    private static ManualResetEvent _mre = new ManualResetEvent(true);
+    private static ManualResetEvent _networkStateLock = new ManualResetEvent(true);
     private static ManualResetEvent _uiLock = new ManualResetEvent(true);
 
     private List<CircleList<TradeItemEntry>> leftResourcesLists = new List<CircleList<TradeItemEntry>>();
@@ -81,9 +81,9 @@ public class TradeModalLogic : TradeModalLogicBase
 
     private void Update()
     {
-        // Network callbacks only record what arrived, and the main thread applies it here. _mre is
+        // Network callbacks only record what arrived, and the main thread applies it here. _networkStateLock is
         // held for the whole pass so no callback can change the shared flags halfway through.
-        Monitor.Enter(_mre);
+        Monitor.Enter(_networkStateLock);
         try
         {
 
@@ -246,9 +246,9 @@ public class TradeModalLogic : TradeModalLogicBase
             FindObjectOfType<InGameConsole>().LogException(e);
 
         }
-        // The UI lock is separate from _mre, so releasing add or delete buttons does not wait on,
+        // The UI lock is separate from _networkStateLock, so releasing add or delete buttons does not wait on,
         // or block, the network state lock.
-        Monitor.Exit(_mre);
+        Monitor.Exit(_networkStateLock);
         Monitor.Enter(_uiLock);
         try
         {
@@ -282,17 +282,17 @@ public class TradeModalLogic : TradeModalLogicBase
     /// </summary>
     public static void HandleTradeAgreement(bool? status)
     {
-        Monitor.Enter(_mre);
+        Monitor.Enter(_networkStateLock);
         partnerTradeAgreementStatus = status;
-        Monitor.Exit(_mre);
+        Monitor.Exit(_networkStateLock);
     }
 
     public static void HandlePartnerChangingAcceptState(bool accept, string userName)
     {
-        Monitor.Enter(_mre);
+        Monitor.Enter(_networkStateLock);
         currentPartnerStatus = accept;
 
-        Monitor.Exit(_mre);
+        Monitor.Exit(_networkStateLock);
     }
 
     /// <summary>
@@ -301,9 +301,9 @@ public class TradeModalLogic : TradeModalLogicBase
     /// </summary>
     public static void CreateTradeResource(ResourceType oldResource, ResourceType newResource, int newAmount, DateTime commandTime)
     {
-        Monitor.Enter(_mre);
+        Monitor.Enter(_networkStateLock);
         weGotAnItemCreate = true;
-        Monitor.Exit(_mre);
+        Monitor.Exit(_networkStateLock);
         AdjustTradeResource(oldResource, newResource, newAmount, commandTime);
     }
 
@@ -331,7 +331,7 @@ public class TradeModalLogic : TradeModalLogicBase
     /// </summary>
     public static void AdjustTradeResource(ResourceType oldResource, ResourceType newResource, int newAmount, DateTime commandTime)
     {
-        Monitor.Enter(_mre);
+        Monitor.Enter(_networkStateLock);
         try
         {
             if (_resourceUpdating.ContainsKey(oldResource))
@@ -357,15 +357,15 @@ public class TradeModalLogic : TradeModalLogicBase
 
         }
 
-        Monitor.Exit(_mre);
+        Monitor.Exit(_networkStateLock);
 
     }
 
     public static void DeleteTradeResource(int controlIndex)
     {
-        Monitor.Enter(_mre);
+        Monitor.Enter(_networkStateLock);
         _deleteResource = controlIndex;
-        Monitor.Exit(_mre);
+        Monitor.Exit(_networkStateLock);
     }
 
     /// <summary>
@@ -485,17 +485,17 @@ public class TradeModalLogic : TradeModalLogicBase
             if (!GameManager.Info.NetworkController.IsNetworked)
             {
                 var correctList = left ? leftResourcesLists : rightResourcesLists[rightPlayerTradeList.Index];
-                bool one = false;
+                bool anyOverMax = false;
                 foreach (var item in correctList)
                 {
                     var entry = item.Current();
                     if (entry.Amount > entry.MaxAmount)
                     {
-                        one = true;
+                        anyOverMax = true;
                         break;
                     }
                 }
-                canAccept = !one;
+                canAccept = !anyOverMax;
             }
             else
             {
@@ -700,7 +700,7 @@ public class TradeModalLogic : TradeModalLogicBase
             Debug.Log($"{i}:{listItem.Resource} at {listItem.Amount}");
 
             GameObject go = leftControls[i];
-            Debug.Log($"{i}UI: {((TextMeshProUGUI)go.transform.Find("ResourceName").GetComponent<TextMeshProUGUI>()).text}" + $" at {((TextMeshProUGUI)go.transform.Find("Count").GetComponent<TextMeshProUGUI>()).text} ");
+            Debug.Log($"{i}UI: {go.transform.Find("ResourceName").GetComponent<TextMeshProUGUI>().text}" + $" at {go.transform.Find("Count").GetComponent<TextMeshProUGUI>().text} ");
         }
 
         for (int i = 0; i < rightResourcesLists[rightPlayerTradeList.Index].Count; i++)
@@ -709,7 +709,7 @@ public class TradeModalLogic : TradeModalLogicBase
             Debug.Log($"{i}:{listItem.Resource} at {listItem.Amount}");
 
             GameObject go = rightControls[rightPlayerTradeList.Index][i];
-            Debug.Log($"{i}UI: {((TextMeshProUGUI)go.transform.Find("ResourceName").GetComponent<TextMeshProUGUI>()).text}" + $" at {((TextMeshProUGUI)go.transform.Find("Count").GetComponent<TextMeshProUGUI>()).text} ");
+            Debug.Log($"{i}UI: {go.transform.Find("ResourceName").GetComponent<TextMeshProUGUI>().text}" + $" at {go.transform.Find("Count").GetComponent<TextMeshProUGUI>().text} ");
         }
     }
     /// <summary>
@@ -781,15 +781,15 @@ public class TradeModalLogic : TradeModalLogicBase
 
                 // Rows stay editable when this side has not accepted. A computer side also stays
                 // editable while the other side has not accepted.
-                var save = state == false || (AI && otherAccept == false);
+                var editable = state == false || (AI && otherAccept == false);
                 var addButton = left ? Manager.UiMap.TradePanel.LeftAddTradeRow : Manager.UiMap.TradePanel.RightAddTradeRow;
-                addButton.SetActive(save);
+                addButton.SetActive(editable);
 
                 var controls = left ? leftControls : rightControls[rightPlayerTradeList.Index];
                 var correctList = left ? leftResourcesLists : rightResourcesLists[rightPlayerTradeList.Index];
                 for (int x = 0; x < controls.Count; x++)
                 {
-                    SetTradeRowInteractibility(correctList[x], new TradeItemRow().Init(controls[x]), save, save, save);
+                    SetTradeRowInteractibility(correctList[x], new TradeItemRow().Init(controls[x]), editable, editable, editable);
                 }
             }
             if (GameManager.Info.NetworkController.IsNetworked)
@@ -1192,8 +1192,6 @@ public class TradeModalLogic : TradeModalLogicBase
             chosenPlayer = indexToGo.Value;
         }
 
-        var tp = GameManager.GetTradePartner();
-
         rightPlayerTradeList = new CircleList<PlayerState>(otherPlayer, chosenPlayer);
 
         Manager.UiMap.TradePanel.RightAddTradeRow.GetComponent<Button>().interactable = GameManager.Info.Manager.Rules.TradeableResources.Any(x => rightPlayerTradeList.Current().GetAmount(x) >= 1);
@@ -1246,8 +1244,8 @@ public class TradeModalLogic : TradeModalLogicBase
         {
             if (ai == null) return false;
 
-            var minimumForTrade = ai.EvaluateTrade(partner, fromPartner, toPartner);
-            if (minimumForTrade)
+            var acceptsTrade = ai.EvaluateTrade(partner, fromPartner, toPartner);
+            if (acceptsTrade)
             {
                 status.SetActive(true);
                 status.GetComponent<TextMeshProUGUI>().text = "AI accepts trade";
@@ -1259,9 +1257,9 @@ public class TradeModalLogic : TradeModalLogicBase
 
             // The decision is applied as an explicit state, so a computer's choice is never sent
             // over the network.
-            toggle.GetComponent<TogglableButton>().Toggle(ToggleAction(left, minimumForTrade), minimumForTrade);
+            toggle.GetComponent<TogglableButton>().Toggle(ToggleAction(left, acceptsTrade), acceptsTrade);
 
-            return minimumForTrade;
+            return acceptsTrade;
         });
 
         evaluate(leftAi, true, rightPlayerTradeList.Current(), rightResources, leftResources, text, Manager.UiMap.TradePanel.LeftAccept);

@@ -337,7 +337,7 @@ public class UiMap : InterfaceMapBase
                 if (GameManager.Info.Manager.GameState.Players.Count > i)
                 {
                     Players[i].SetActive(true);
-                    Players[i].GetComponent<Image>().color = (Color)(GameManager.Info.Manager.GameState.Players[i] as Player).colour;
+                    Players[i].GetComponent<Image>().color = (GameManager.Info.Manager.GameState.Players[i] as Player).colour;
                 }
                 else
                 {
@@ -1243,37 +1243,37 @@ public class UiMap : InterfaceMapBase
             // Nothing leaves the prefab's type icon unchanged; the title and header rows use it.
             if (type != ResourceType.Nothing)
             {
-                ((Image)newRow.FindDescendant("TypeTitle").GetComponent<Image>()).sprite = GameObject.Find("GameInstance").GetComponent<SpriteHelpReferences>().GetSprite(type);
+                newRow.FindDescendant("TypeTitle").GetComponent<Image>().sprite = GameObject.Find("GameInstance").GetComponent<SpriteHelpReferences>().GetSprite(type);
             }
 
             int result;
             if (!string.IsNullOrEmpty(total))
             {
-                ((TextMeshProUGUI)newRow.FindDescendant("TotalAmount").GetComponent<TextMeshProUGUI>()).text = total;
-                ((Graphic)newRow.FindDescendant("TotalAmount").GetComponent<TextMeshProUGUI>()).color = GetColour(total);
+                newRow.FindDescendant("TotalAmount").GetComponent<TextMeshProUGUI>().text = total;
+                newRow.FindDescendant("TotalAmount").GetComponent<TextMeshProUGUI>().color = GetColour(total);
                 // Only numeric values get a maximum font size of 45; word labels keep the prefab's
                 // limit.
                 if(int.TryParse(total, out result))
                 {
-                    ((TextMeshProUGUI)newRow.FindDescendant("TotalAmount").GetComponent<TextMeshProUGUI>()).fontSizeMax = 45;
+                    newRow.FindDescendant("TotalAmount").GetComponent<TextMeshProUGUI>().fontSizeMax = 45;
                 }
             }
             if (!string.IsNullOrEmpty(raid))
             {
-                ((TextMeshProUGUI)newRow.FindDescendant("RaidTitle").GetComponent<TextMeshProUGUI>()).text = raid;
-                ((Graphic)newRow.FindDescendant("RaidTitle").GetComponent<TextMeshProUGUI>()).color = GetColour(raid);
+                newRow.FindDescendant("RaidTitle").GetComponent<TextMeshProUGUI>().text = raid;
+                newRow.FindDescendant("RaidTitle").GetComponent<TextMeshProUGUI>().color = GetColour(raid);
                 if(int.TryParse(raid, out result))
                 {
-                    ((TextMeshProUGUI)newRow.FindDescendant("RaidTitle").GetComponent<TextMeshProUGUI>()).fontSizeMax = 45;
+                    newRow.FindDescendant("RaidTitle").GetComponent<TextMeshProUGUI>().fontSizeMax = 45;
                 }
             }
             if (!string.IsNullOrEmpty(favour))
             {
-                ((TextMeshProUGUI)newRow.FindDescendant("FavourTitle").GetComponent<TextMeshProUGUI>()).text = favour;
-                ((Graphic)newRow.FindDescendant("FavourTitle").GetComponent<TextMeshProUGUI>()).color = GetColour(favour);
+                newRow.FindDescendant("FavourTitle").GetComponent<TextMeshProUGUI>().text = favour;
+                newRow.FindDescendant("FavourTitle").GetComponent<TextMeshProUGUI>().color = GetColour(favour);
                 if(int.TryParse(favour, out result))
                 {
-                    ((TextMeshProUGUI)newRow.FindDescendant("FavourTitle").GetComponent<TextMeshProUGUI>()).fontSizeMax = 45;
+                    newRow.FindDescendant("FavourTitle").GetComponent<TextMeshProUGUI>().fontSizeMax = 45;
                 }
             }
         }
@@ -1313,15 +1313,15 @@ public class UiMap : InterfaceMapBase
             var nameRowController = PlayerNameRow.GetComponent<ColumnSpacingController>();
             var colRowController = PlayerColumnRow.GetComponent<ColumnSpacingController>();
 
-            int collumnWidth = 12;
+            int columnWidth = 12;
             // Columns share a total of 60: each active column takes 12, and what is left is split
             // evenly into two margins. For 3 players the remainder is 24, the margins are 12, and
             // the string is "_12,12,12,12,_12". For 5 players it is "_0,12,12,12,12,12,_0". Counts
             // above 5 would make the margins negative.
-            int remainder = (60 - (collumnWidth * count));
+            int remainder = (60 - (columnWidth * count));
             int startEnd = remainder / 2;
             // The two margin entries carry a leading underscore and the column entries do not.
-            string spacing = string.Format("_{0},{1},_{2}", startEnd, string.Join(",", Enumerable.Repeat(collumnWidth + "", count).ToArray()), startEnd);
+            string spacing = string.Format("_{0},{1},_{2}", startEnd, string.Join(",", Enumerable.Repeat(columnWidth + "", count).ToArray()), startEnd);
             nameRowController.ColumnSpacing = spacing;
             colRowController.ColumnSpacing = spacing;
         }

@@ -18,7 +18,7 @@ namespace Assets.GameBase
             // saved count.
             var current = s.Foundation.StagesCompleted + s.MainPhase.StagesCompleted;
             var direction = current > input.StagesComplete ? -1 : 1;
-            var destroy = direction > 0;
+            var advance = direction > 0;
             var counter = 0;
 
             s.StageTracker = new Dictionary<Guid, int>(input.StageTracker);
@@ -26,7 +26,7 @@ namespace Assets.GameBase
 
             while (input.StagesComplete != current)
             {
-                if (destroy)
+                if (advance)
                 {
                     s.Advance(state.City, null);
                 }

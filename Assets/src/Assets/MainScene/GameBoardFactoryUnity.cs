@@ -199,7 +199,7 @@ namespace Assets.MainScene
             }
 
             // 30% chance of resource
-            if (this._random.Next() <= 0.3f)
+            if (this._random.Next() <= Resource.DefaultChance)
             {
                 System.Array enumerable = Enum.GetValues(typeof(ResourceType));
                 // Indices select by position in the enum's declared order, so reordering
@@ -505,12 +505,12 @@ namespace Assets.MainScene
             var maxColumnHeight = (int)Mathf.Floor(Mathf.Sqrt(_numTiles));
             // Hill cap is a quarter of the playable tiles, swamp cap an eighth; e.g. 45 tiles give
             // 11 and 5 (integer division happens before Floor).
-            var featureSets = (int)Mathf.Floor(tileRankSize / 4); // Hills per number of tiles
-            var swampSets = (int)Mathf.Floor(tileRankSize / 8);
+            var maxHills = (int)Mathf.Floor(tileRankSize / 4); // Hills per number of tiles
+            var maxSwamps = (int)Mathf.Floor(tileRankSize / 8);
             var actualSpacing = 0;
             var hillCounter = 0;
             var toggle = false;
-            var hillSwampCounter = 0;
+            var swampCounter = 0;
             var x = 0;
             var counter = 0;
             var actualCounter = 0;
@@ -540,8 +540,8 @@ namespace Assets.MainScene
 
                         if (!hasRiver)
                         {
-                            isHill = isFeature(ref hillCounter, featureSets, TileType.Hill);
-                            isSwamp = !isHill && isFeature(ref hillSwampCounter, swampSets, TileType.Swamp);
+                            isHill = isFeature(ref hillCounter, maxHills, TileType.Hill);
+                            isSwamp = !isHill && isFeature(ref swampCounter, maxSwamps, TileType.Swamp);
                             var resourceExists = counter == requiredResources.Item2 || counter == requiredResources.Item1 || counter == requiredResources.Item3;
                             myTileType = isHill ? TileType.Hill :
                                        isSwamp ? TileType.Swamp :
@@ -560,7 +560,7 @@ namespace Assets.MainScene
                                 }
                                 else
                                 {
-                                    hillSwampCounter++;
+                                    swampCounter++;
                                     myTileType = TileType.Swamp;
                                     isSwamp = true;
                                 }

@@ -127,7 +127,7 @@ namespace Assets.SetupScene
             manager.GameLogger = logger;
             manager.GameState = new GameState("", false, null);
             manager.GameState.CurrentTurn = 1;
-            manager.GameState.CurrentPhase = 0;
+            manager.GameState.CurrentPhase = GamePhases.Restoration;
             manager.GameState.City = new CityManager();
             manager.GameState.City.ResetPrestige(0);
             // NumberOfPlayers comes from the settings count, before any Player exists.

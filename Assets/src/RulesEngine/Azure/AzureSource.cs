@@ -72,13 +72,13 @@ namespace RulesEngine.Azure
             }
             // Ticks make each save's blob name distinct, so repeated saves under one name create
             // new blobs.
-            var dateString = string.Format("{0}_{1}_{2}", accountId, saveName, DateTime.Now.Ticks);
+            var blobName = string.Format("{0}_{1}_{2}", accountId, saveName, DateTime.Now.Ticks);
             await table.CreateIfNotExistsAsync();
             await blobContainer.CreateIfNotExistsAsync();
-            await CreateBlobEntry(dateString, gameState);
+            await CreateBlobEntry(blobName, gameState);
             // InsertOrReplace makes the row point at the newest blob for that account and save
             // name.
-            var operation = TableOperation.InsertOrReplace(new GameEntity(accountId, saveName, dateString));
+            var operation = TableOperation.InsertOrReplace(new GameEntity(accountId, saveName, blobName));
             await table.ExecuteAsync(operation);
             return true;
         }
