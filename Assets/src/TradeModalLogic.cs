@@ -21,8 +21,8 @@ using UnityEngine.UI;
 
 public class TradeModalLogic : TradeModalLogicBase
 {
-    private static ManualResetEvent _networkStateLock = new ManualResetEvent(true);
-    private static ManualResetEvent _uiLock = new ManualResetEvent(true);
+    private static readonly object _networkStateLock = new object();
+    private static readonly object _uiLock = new object();
 
     private List<CircleList<TradeItemEntry>> leftResourcesLists = new List<CircleList<TradeItemEntry>>();
     private List<List<CircleList<TradeItemEntry>>> rightResourcesLists = new List<List<CircleList<TradeItemEntry>>>();
