@@ -293,7 +293,7 @@ public class ExchangeModalLogic : MonoBehaviour
 
             var p = GameManager.Info.Manager.GameState.CurrentPlayer;
             // GetRate receives the signed Amount, and the display shows only its magnitude. The
-            // sign of Ducats is kept because the page total at 282 uses it to choose "Pay" or
+            // sign of Ducats is kept because the page total below uses it to choose "Pay" or
             // "Get".
             entry.Ducats = bank.GetRate(entry.Resource, p, GameManager.Info.Manager.GameState, entry.Amount);
             ducatAmount.text = Math.Abs(entry.Ducats).ToString();

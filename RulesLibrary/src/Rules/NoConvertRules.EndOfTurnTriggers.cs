@@ -50,9 +50,8 @@ namespace RulesLibrary.Rules
                 // per-tile loop that skips them.
                 player.IncrementAmount(ResourceType.Ducat, player.OwnedTiles.Count);
 
-                // Sampled before this player's tiles spend iron. The later iron returns at 180 and
-                // 185 depend on the stock at the start of the turn, not on what is left after
-                // conversions.
+                // Sampled before this player's tiles spend iron. The later iron returns depend on
+                // the stock at the start of the turn, not on what is left after conversions.
                 bool hasIron = player.GetAmount(ResourceType.Iron) > 0;
 
                 // Four influence per Orphanage or Ospedale building the player owns. For example,
@@ -146,7 +145,7 @@ namespace RulesLibrary.Rules
                     int bankers = BuildingCount(tile, (BuildingType)BankSellsJewelleryAt);
 
                     // Each of these also counts towards the turn's jewellery purchases, which
-                    // lower city prestige at 447.
+                    // lower city prestige later in the turn.
                     if (bankers > 0)
                     {
                         int bToRem = 2 * bankers;
@@ -218,7 +217,7 @@ namespace RulesLibrary.Rules
                         }
                     }
 
-                    // Only applies if the player held iron when its turn began (see 44).
+                    // Only applies if the player held iron when its turn began (see hasIron above).
                     if (hasIron)
                         player.IncrementAmount(ResourceType.Iron, loggiaScult * (hasAcqueducto ? 3 : 2));
 
@@ -382,8 +381,8 @@ namespace RulesLibrary.Rules
                     // reward is given only to the owner of that tile.
                     if (tile.PublicWorkType == PublicWorkType.CityHall && (cityHallDone))
                     {
-                        // Marks the City Hall as owned, which skips the neutral collection at 643
-                        // and changes the prestige argument at 602.
+                        // Marks the City Hall as owned, which skips the neutral collection and
+                        // changes the prestige argument further on.
                         cityHallOwned = true;
                         foreach (PlayerState player1 in state.Players)
                         {
@@ -403,7 +402,7 @@ namespace RulesLibrary.Rules
                     }
                     else if (tile.PublicWorkType == PublicWorkType.LaRotonda && rotondaDone)
                     {
-                        // Prevents the unowned La Rotonda pass at 563 from scoring it a second
+                        // Prevents the unowned La Rotonda pass below from scoring it a second
                         // time.
                         laRotondaScored = true;
                         CalculateLaRotonda(player, tile, state, hasQuarantino, hasAcqueducto);
@@ -719,7 +718,7 @@ namespace RulesLibrary.Rules
             foreach (ITile tile in state.GameTiles.All())
             {
                 // Only unowned Bibliotekas are handled here. Owned ones were scored by their
-                // owner's tile loop at 344.
+                // owner's tile loop above.
                 if (tile.Owner == null && tile.PublicWorkType == PublicWorkType.Biblioteka && bibliotecaDone)
                 {
                     IEnumerable<ITile> toCheck = tile.Neighbours(state.GameTiles).Concat(new List<ITile> { tile });
@@ -753,7 +752,7 @@ namespace RulesLibrary.Rules
             }
 
             // A neutral City Hall pays every player. An owned one already moved ducats between
-            // players at 317.
+            // players in the tile loop above.
             if (cityHallDone && !cityHallOwned) //collect from each player if city hall is neutral
             {
                 foreach (PlayerState player in state.Players)
