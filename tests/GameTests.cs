@@ -5,7 +5,9 @@ using System.Threading;
 using Assets.SetupScene;
 using Newtonsoft.Json;
 using RulesLibrary.Contracts;
+using RulesLibrary.Implementations;
 using TransportTypes;
+using TransportTypes.GameTypes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -83,5 +85,35 @@ public class GameTests
         var manager = StartGame(2);
         new GameObject("Console").AddComponent<ConsoleProcessor>().Process("setprestige 5");
         Assert.Equal(5, manager.GameState.City.Prestige);
+    }
+
+    [Fact]
+    public void ABoardActionTheRulesRefuseChangesNothing()
+    {
+        var manager = StartGame(Enumerable.Range(0, 2).ToDictionary(i => i, i => new PlayerDetails("Human " + i, "Knight")));
+        var player = manager.GameState.CurrentPlayer;
+        // The rules price no fort, so placing one fails, and the tile's defence stays as it was.
+        var tile = manager.GameState.GameTiles[0];
+        Assert.Throws<ArgumentOutOfRangeException>(() => manager.Actions.BuildBuilding(tile, player, null, BuildingSlot.Building, 0, BuildingType.Fort));
+        Assert.Equal(0, tile.GetDefensiveness().Score);
+        // With no workers left, farming is refused.
+        player.UseWorkers(player.GetAmount(ResourceType.Workers));
+        Assert.Equal(PhaseActionResult.Warning, ((PhaseActions)manager.Actions).FarmResource((Tile)tile, player).Result);
+    }
+
+    [Fact]
+    public void AConsoleCommandThatFailsLeavesTheGameRunning()
+    {
+        GameManager.Info = null;
+        Program.LoadScene("maingame");
+        Program.RunFrame();
+        // With no game loaded, history throws inside the console's frame.
+        foreach (var line in new[] { "BackQuote", "Return", "type ConsoleInput history", "Return" })
+        {
+            Program.Handle(line);
+            Program.RunFrame();
+            Input.EndFrame();
+        }
+        Assert.True(System.Threading.Tasks.Task.Run(() => Debug.Log("still running")).Wait(5000));
     }
 }

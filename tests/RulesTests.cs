@@ -72,4 +72,38 @@ public class RulesTests
         Assert.Equal(2, state.CurrentTurn);
         Assert.Equal(stone.Select(s => s + 1), state.Players.Select(p => p.IncrementAmount(ResourceType.Stone, 0, false)));
     }
+
+    [Fact]
+    public void AnActionTheRulesRefuseChangesNothing()
+    {
+        var (state, _, actions) = NewGame();
+        var player = state.CurrentPlayer;
+        // These rules price no ghost camp, so placing one fails, and the tile's defence stays as it was.
+        var tile = state.GameTiles[0];
+        Assert.Throws<System.ArgumentOutOfRangeException>(() => actions.BuildBuilding(tile, player, null, BuildingSlot.Building, 0, BuildingType.GhostCamp));
+        Assert.Equal(0, tile.GetDefensiveness().Score);
+        // With no workers left, farming is refused and the hook is not called.
+        player.UseWorkers(player.GetAmount(ResourceType.Workers));
+        var hooked = false;
+        Assert.Equal(PhaseActionResult.Warning, actions.FarmResource(tile, player, _ => hooked = true).Result);
+        Assert.False(hooked);
+    }
+
+    [Fact]
+    public void ATenementHousesTwoWorkersMoreThanAHouse()
+    {
+        var (state, rules, _) = NewGame();
+        rules.UpgradeHousing(state.CurrentPlayer, state, BuildingType.Tenement, BuildingType.House);
+        Assert.Equal(2, state.RuleStateManager.GetWorkersToAdd(state.CurrentPlayer));
+    }
+
+    [Fact]
+    public void AGoldPriceStaysAboveZero()
+    {
+        var (state, rules, _) = NewGame();
+        // A Stonemason two tiles away takes 3 off a gold price of 2 on a plain tile.
+        var tile = state.GameTiles[1];
+        state.GameTiles.All().First(x => new CubeCoordinate(x.coordinate).Distance(new CubeCoordinate(tile.coordinate)) == 2).PlaceBuilding(BuildingType.Stonemason);
+        Assert.Equal(1, rules.AdjustPrice(ResourceType.Gold, 2, state.CurrentPlayer, tile, state).amount);
+    }
 }

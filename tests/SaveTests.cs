@@ -106,9 +106,11 @@ public class SaveTests
     public void ASavedGameLoadsWithEveryResourceAndTheTurn()
     {
         PlayInSetupScene(1);
-        // A tile farmed in this turn is still farmed when the game is loaded.
+        // A tile farmed in this turn is still farmed when the game is loaded,
         var state = GameManager.Info.Manager.GameState;
         Assert.True(GameManager.Info.Manager.Rules.FarmResource(state.CurrentPlayer.OwnedTiles[0], state.CurrentPlayer, false, state, out _));
+        // and a work completed in this turn is completed once, not once per player.
+        state.RuleStateManager.CompleteWork(PublicWorkType.Cathedral);
         var saved = Save("roundtrip");
 
         // The first turn's production hands out resources past the first saves' thirteen.
@@ -126,6 +128,8 @@ public class SaveTests
         try
         {
             var saved = Save("cloud");
+            // A local save of the same name made before logging in is listed too.
+            File.WriteAllText(GameConfiguration.GetCommonSaveFolder() + "cloud.sav", saved);
             var row = Query<RulesEngine.Azure.AzureSource.GameEntity>("savegames", user).Single();
             Assert.Equal("cloud", row.RowKey);
             Assert.Equal(saved, Blob("savegames", row.GameInfo));

@@ -114,6 +114,9 @@ public class InGameConsole : MonoBehaviour
             this._stacktrace.Clear();
         }
 
+        // Released before the command runs, so its log messages and errors don't wait on it.
+        _logLock.Set();
+
         if(Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return))
         {
             var inputField = _myInput.GetComponent<InputField>();
@@ -135,11 +138,6 @@ public class InGameConsole : MonoBehaviour
         }
 
         this.isFocused = _myInput.GetComponent<InputField>().isFocused;
-
-        //release the lock
-        _logLock.Set();
-
-            
     }
 
     private void Callback(List<string> input)

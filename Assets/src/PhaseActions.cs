@@ -36,12 +36,13 @@ public class PhaseActions : IActionExecution {
 	}
 
 	/// <summary>
-	/// Farms a tile through the rules, then updates the tile's Resource component; the rules'
-	/// outcome and cost are ignored, so this always reports Success.
+	/// Farms a tile through the rules, then updates the tile's Resource component; a farm the
+	/// rules refuse changes nothing and reports NoResources, as CanFarmResource does.
 	/// </summary>
 	public ActionResult FarmResource(Tile tileToFarm, PlayerState currentPlayer) {
 		int cost;
-		GameManager.Info.Manager.Rules.FarmResource(tileToFarm, currentPlayer, false, GameManager.Info.Manager.GameState, out cost);
+		if (!GameManager.Info.Manager.Rules.FarmResource(tileToFarm, currentPlayer, false, GameManager.Info.Manager.GameState, out cost))
+			return new ActionResult(PhaseActionResult.Warning, ActionWarning.NoResources);
 		tileToFarm.gameObject.GetComponentInChildren<Resource>().FarmResource();
 		return new ActionResult(PhaseActionResult.Success, ActionWarning.NoWarning);
 	}
@@ -191,19 +192,17 @@ public class PhaseActions : IActionExecution {
 			return new ActionResult(PhaseActionResult.Busy, ActionWarning.NoWarning);
 		}
 
-		// The fort's defence bonuses are set before the placement check, so they stay even when
-		// placement is then refused.
-		if (type == BuildingType.Fort) {
-			foreach (var adjacentTile in targetTile.Neighbours(GameManager.Info.Manager.GameState.GameTiles)) {
-				if (adjacentTile.Owner == currentPlayer.ID) {
-					// Each of the player's adjacent tiles gains one point of adjacency defence.
-					adjacentTile.GetDefensiveness().Adjacency += 1;
-				}
-			}
-			targetTile.GetDefensiveness().Building = 1;
-		}
-
 		if (GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, GameManager.Info.Manager.GameState, riverSite, slot, cranesUsed, out var result, out var price)) {
+			// The fort's defence bonuses are set only once placement is allowed.
+			if (type == BuildingType.Fort) {
+				foreach (var adjacentTile in targetTile.Neighbours(GameManager.Info.Manager.GameState.GameTiles)) {
+					if (adjacentTile.Owner == currentPlayer.ID) {
+						// Each of the player's adjacent tiles gains one point of adjacency defence.
+						adjacentTile.GetDefensiveness().Adjacency += 1;
+					}
+				}
+				targetTile.GetDefensiveness().Building = 1;
+			}
 			return PlaceBuildingTailEnd(tile, currentPlayer, type, riverSite, price);
 		}
 		return result;

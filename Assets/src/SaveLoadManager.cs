@@ -179,14 +179,17 @@ public class SaveLoadManager : MonoBehaviour
                     _gameNames.Add(key, new List<(string, string, DateTime, bool)>(4));
                 }
                 _gameNames[key].Add(file);
-                // Dictionary.Add throws if the same display string appears twice in the list
-                // returned.
-                _gameNames.Add(display, new List<(string, string, DateTime, bool)> { file });
+                // The same display string comes twice for a local save of one name in both the
+                // user's and the common folder; both go under it.
+                if (!_gameNames.ContainsKey(display))
+                {
+                    _gameNames.Add(display, new List<(string, string, DateTime, bool)>(1));
+                }
+                _gameNames[display].Add(file);
 
                 rowItem.GetComponent<Button>().onClick.AddListener(() =>
                 {
-                    // Clicking a row fills the input with the display string, which maps to
-                    // exactly one save.
+                    // Clicking a row fills the input with the display string.
                     PopulateInput(display);
                 });
 

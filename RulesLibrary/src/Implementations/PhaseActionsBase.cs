@@ -49,9 +49,10 @@ namespace RulesLibrary.Implementations
         /// <returns>State of this action</returns>
         public ActionResult FarmResource(ITile tileToFarm, PlayerState currentPlayer, Action<ITile> unityHook)
         {
-            // The hook is called and Success is returned whatever the rules call decides; its out
-            // value is discarded.
-            _rules.FarmResource(tileToFarm, currentPlayer, false, _state, out _);
+            // A farm the rules refuse calls no hook and reports NoResources, as CanFarmResource
+            // does; the price is discarded.
+            if (!_rules.FarmResource(tileToFarm, currentPlayer, false, _state, out _))
+                return new ActionResult(PhaseActionResult.Warning, ActionWarning.NoResources);
             unityHook?.Invoke(tileToFarm);
             return new ActionResult(PhaseActionResult.Success);
         }
@@ -337,8 +338,10 @@ namespace RulesLibrary.Implementations
             // changes.
             if (type == BuildingType.None) throw new ArgumentNullException(nameof(targetTile));
 
-            // The ghost camp defence changes happen before the placement check. They stay in place
-            // even if placement is then refused.
+            if (!_rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, _state, riverSite, slot, cranesUsed, out ActionResult failResult, out List<ResourcePriceInfo> price))
+                return failResult;
+
+            // The ghost camp defence changes happen only once placement is allowed.
             if (type == BuildingType.GhostCamp)
             {
                 // Each owned neighbour gains one adjacency defence, and the camp tile's building
@@ -347,9 +350,6 @@ namespace RulesLibrary.Implementations
                     neigh.GetDefensiveness().Adjacency++;
                 targetTile.GetDefensiveness().Building = 1;
             }
-
-            if (!_rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, _state, riverSite, slot, cranesUsed, out ActionResult failResult, out List<ResourcePriceInfo> price))
-                return failResult;
 
             return PlaceBuildingTailEnd(targetTile, currentPlayer, type, riverSite, slot, price);
         }

@@ -242,7 +242,7 @@ namespace RulesLibrary.Rules
         {
 
             // The worker change is the new building's housing value minus the old one's. Apartment
-            // is worth 3+2+1=6, House 1+2=3, Cottage 1, and Tenement -2+2+1=1. For example, going
+            // is worth 3+2+1=6, Tenement 2+2+1=5, House 1+2=3 and Cottage 1. For example, going
             // from House to Apartment gives 6-3=+3 workers.
             var delta = 0;
             switch (newbuilding)
@@ -260,10 +260,7 @@ namespace RulesLibrary.Rules
                     delta += 1;
                     break;
                 case BuildingType.Tenement:
-                    // Tenement subtracts its hospital value while the others add theirs. The
-                    // matching sign flip in the old-building switch keeps the two switches exact
-                    // inverses.
-                    delta -= HospitalTenementValue;
+                    delta += HospitalTenementValue;
                     delta += 2;
                     delta += 1;
                     break;
@@ -287,7 +284,7 @@ namespace RulesLibrary.Rules
                     delta -= 1;
                     break;
                 case BuildingType.Tenement:
-                    delta += HospitalTenementValue;
+                    delta -= HospitalTenementValue;
                     delta -= 2;
                     delta -= 1;
                     break;
@@ -380,7 +377,8 @@ namespace RulesLibrary.Rules
 
                     }
 
-                    result -= discount;
+                    // Floored at 1, like the other discounted resources.
+                    result = Math.Max(1, result - discount);
                     break;
 
                 case ResourceType.Weapons:
@@ -393,7 +391,7 @@ namespace RulesLibrary.Rules
 
 
             // The third value is the saving. It is amount minus result, so it is zero when nothing
-            // changed and can go past amount when a gold price turns negative.
+            // changed and negative when a surcharge or the floor raised the price.
             return new ResourcePriceInfo(resource, result, amount - result);
         }
 

@@ -42,15 +42,14 @@ namespace Assets.GameBase
 
                 s.MoveWeapon(player,input.WeaponsMovedThisAction[player.ID.ToString()]);
 
-                // This loop sits inside the player loop, so each completed work is passed to
-                // CompleteWork once per player.
-                foreach(var work in input.PublicWorksCompletedThisTurn)
-                    s.CompleteWork(work);
-
                 // First throws if a player has no passed entry.
                 if(input.PassedInThisPhase.First(x => x.Item1 == player.ID.ToString()).Item2)
                     s.Pass(player);
             }
+
+            // Each completed work is passed to CompleteWork once, whatever the player count.
+            foreach(var work in input.PublicWorksCompletedThisTurn)
+                s.CompleteWork(work);
 
             return s;
         }
