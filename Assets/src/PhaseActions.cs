@@ -192,20 +192,22 @@ public class PhaseActions : IActionExecution {
 			return new ActionResult(PhaseActionResult.Busy, ActionWarning.NoWarning);
 		}
 
-		if (GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, GameManager.Info.Manager.GameState, riverSite, slot, cranesUsed, out var result, out var price)) {
-			// The fort's defence bonuses are set only once placement is allowed.
-			if (type == BuildingType.Fort) {
-				foreach (var adjacentTile in targetTile.Neighbours(GameManager.Info.Manager.GameState.GameTiles)) {
-					if (adjacentTile.Owner == currentPlayer.ID) {
-						// Each of the player's adjacent tiles gains one point of adjacency defence.
-						adjacentTile.GetDefensiveness().Adjacency += 1;
-					}
-				}
-				targetTile.GetDefensiveness().Building = 1;
-			}
-			return PlaceBuildingTailEnd(tile, currentPlayer, type, riverSite, price);
+		if (!GameManager.Info.Manager.Rules.AllowedToPlaceBuilding(type, targetTile, currentPlayer, GameManager.Info.Manager.GameState, riverSite, slot, cranesUsed, out var result, out var price)) {
+			return result;
 		}
-		return result;
+
+		// The fort's defence bonuses are set only once placement is allowed.
+		if (type == BuildingType.Fort) {
+			foreach (var adjacentTile in targetTile.Neighbours(GameManager.Info.Manager.GameState.GameTiles)) {
+				if (adjacentTile.Owner == currentPlayer.ID) {
+					// Each of the player's adjacent tiles gains one point of adjacency defence.
+					adjacentTile.GetDefensiveness().Adjacency += 1;
+				}
+			}
+			targetTile.GetDefensiveness().Building = 1;
+		}
+
+		return PlaceBuildingTailEnd(tile, currentPlayer, type, riverSite, price);
 	}
 
 	/// <summary>
